@@ -1,0 +1,10 @@
+namespace norroRex
+{
+    /// <summary>
+    /// Platform service contract for hiding the app.
+    /// </summary>
+    public interface IAppHider
+    {
+        void HideApp();
+    }
+}

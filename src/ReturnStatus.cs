@@ -1,0 +1,14 @@
+using System;
+
+namespace norroRex
+{
+    /// <summary>
+    /// Three-way result that keeps Exception apart from a plain False.
+    /// </summary>
+    public enum ReturnStatus
+    {
+        True,
+        False,
+        Exception
+    }
+}

@@ -1,0 +1,238 @@
+using FFImageLoading.Forms;
+using ZXing.Mobile;
+using Rg.Plugins.Popup.Pages;
+using System;
+using System.Collections.Generic;
+using Xamarin.Forms;
+using System.Threading.Tasks;
+using Rg.Plugins.Popup.Extensions;
+namespace norroRex
+{
+    public class TechniciansPopup : Rg.Plugins.Popup.Pages.PopupPage
+    {
+        int w, h;
+        AbsoluteLayout Container;
+        List<RequestTechnician> selectionList;
+        CachedImage ImgCancel;
+        Entry ESearch;
+        ListView LVSearchResult;
+        List<RequestTechnician> selectedItems;
+        AbsoluteLayout ALSubmitButtons;
+        Button BTContinue, BTCancel;
+        /// <summary>
+        /// Setting the list runs the filter at once, so ESearch must exist first; the constructor
+        /// builds it before a caller can set this.
+        /// </summary>
+        public List<RequestTechnician> SelectionList { get { return selectionList; } set { selectionList = value; GetSearchItems(); } }
+        System.Threading.Timer t;
+        public List<MultiSelectViewItem> TechnicianViewItemList = new List<MultiSelectViewItem>();
+        public string Tag = "";
+        public string ESearchPlaceHolder { get => eSearchPlaceHolder; set { eSearchPlaceHolder = value; ESearch.Placeholder = value; } }
+        public List<RequestTechnician> SelectedItems { get => selectedItems; set => selectedItems = value; }
+
+        HomePage home;
+        string eSearchPlaceHolder = "Search";
+        public TechniciansPopup(int w, int h, HomePage home)
+        {
+
+            // A 30-unit margin on each side: a 360-wide screen gives a 300-wide popup.
+            this.w = w - 60;
+            this.h = h;
+            this.home = home;
+            Container = new AbsoluteLayout { WidthRequest = this.w, VerticalOptions = LayoutOptions.Center, HorizontalOptions = LayoutOptions.Center, BackgroundColor = Color.Transparent };
+            InitializeComponents();
+            Settings.SetFont(ref Container);
+            StackLayout mainstack = new StackLayout
+            {
+                Children = {
+                      new CustomLabel { HeightRequest=h/4, BackgroundColor=Color.Transparent},
+                     Container,
+                     ALSubmitButtons
+                }
+            };
+
+            Content = mainstack;
+        }
+        private void InitializeComponents()
+        {
+            double fontsize = Settings.FontSize;
+            int heightRequest = 45;
+            int w1 = w;
+            int h = 23;
+            double _absUp = 0;
+
+            ESearch = new Entry { WidthRequest = w1, HeightRequest = heightRequest, Placeholder = "Search", Text = "", HorizontalTextAlignment = TextAlignment.Start, FontSize = fontsize, FontFamily = Settings.EnglishFontFamily, BackgroundColor = Color.White, Margin = new Thickness(0, 0, 0, 0) };
+
+            var gridPoint = new Xamarin.Forms.Point(0, _absUp);
+            Container.Children.Add(ESearch, gridPoint);
+
+            ImgCancel = new CachedImage { WidthRequest = 30, HeightRequest = 30, Margin = new Thickness(0, 0, 0, 0), Source = ImageSource.FromResource("norroRex.Images.delete.png") };
+
+
+            // The cancel icon sits over the right end of the search box: with w1 = 300 it is
+            // placed at x = 270.
+            Container.Children.Add(ImgCancel, new Xamarin.Forms.Point(ESearch.WidthRequest - ImgCancel.WidthRequest, _absUp));
+
+
+
+            LVSearchResult = new ListView { WidthRequest = w1, Margin = new Thickness(0, 0, 0, 0), BackgroundColor = Color.White, RowHeight = h + 10, HeightRequest = 200 };
+
+            Settings.width = w1;
+            Settings.height = h;
+            Settings.TechnicianViewWidth = w1;
+            // MultiSelectView rows size themselves from these shared settings, so they must be set
+            // before the template creates any row.
+            Settings.TechnicianViewHeight = LVSearchResult.RowHeight;
+            LVSearchResult.ItemTemplate = new DataTemplate(typeof(MultiSelectView));
+
+            // The list starts 2 units above the bottom of the 45-high search box (y = 43), so the
+            // two overlap and show no gap.
+            _absUp = _absUp + heightRequest - 2;
+
+            var gridPoint1 = new Xamarin.Forms.Point(0, _absUp);
+            Container.Children.Add(LVSearchResult, gridPoint1);
+
+            ALSubmitButtons = new AbsoluteLayout { WidthRequest = w1, HeightRequest = heightRequest, BackgroundColor = Color.White, HorizontalOptions = LayoutOptions.Center };
+            BTCancel = new Button { WidthRequest = w1 / 2d - 2.5, HeightRequest = heightRequest, TextColor = Color.White, BackgroundColor = Settings.DarkColor, FontSize = fontsize, Margin = new Thickness(0, 0, 0, 0), Text = "Cancel", FontAttributes = FontAttributes.Bold };
+            ALSubmitButtons.Children.Add(BTCancel, new Xamarin.Forms.Point(0, 0));
+            BTContinue = new Button { WidthRequest = w1 / 2d - 2.5, HeightRequest = heightRequest, TextColor = Color.White, BackgroundColor = Settings.AppColor, FontSize = fontsize, Margin = new Thickness(0, 0, 0, 0), Text = "Save", FontAttributes = FontAttributes.Bold };
+            // The two buttons each take half the width less 2.5, leaving a 5-unit gap: with w1 =
+            // 300 they are 147.5 wide and Save starts at 152.5.
+            ALSubmitButtons.Children.Add(BTContinue, new Xamarin.Forms.Point((BTCancel.WidthRequest + 5), 0));
+
+            var tgr = new TapGestureRecognizer();
+            tgr.Command = new Command(() => { ImgCancelClickAsync(); });
+            ImgCancel.GestureRecognizers.Add(tgr);
+
+            LVSearchResult.ItemSelected += LVSearchResult_ItemSelected;
+            LVSearchResult.ItemTapped += LVSearchResult_ItemTapped;
+            ESearch.TextChanged += ESearch_TextChanged;
+            BTCancel.Clicked += BTCancel_ClickedAsync;
+            BTContinue.Clicked += BTContinue_ClickedAsync;
+
+        }
+
+        async void LVSearchResult_ItemTapped(object sender, ItemTappedEventArgs e)
+        {
+            MultiSelectViewItem mw = (MultiSelectViewItem)e.Item;
+            // Index is the position in SelectionList saved when the row was built, so it still
+            // points at the right technician while the list is filtered.
+            RequestTechnician rt = SelectionList[mw.Index];
+            // Only a real status is shown; "Selected" is the internal tick marker and is not
+            // reported.
+            if (!string.IsNullOrWhiteSpace(rt.Status) && rt.Status != "Selected")
+                await DisplayAlert(rt.Name, "Status: " + rt.Status + "\nRemarks: " + rt.Remarks, "Ok");
+        }
+        async void BTContinue_ClickedAsync(object sender, EventArgs e)
+        {
+            SelectedItems = new List<RequestTechnician>();
+            for (int i = 0; i < Settings.MultiSelectViewList.Count; i++)
+            {
+                // Only rows whose tick image is the Pass source count as chosen; the rows are the
+                // views built from the current filter, so ticked technicians hidden by the search
+                // are not collected here.
+                if (Settings.MultiSelectViewList[i].ImgSelected.Source == MultiSelectView.Pass)
+                {
+                    // Matching is by name text, so every technician whose trimmed name equals the
+                    // ticked row's name is added, and duplicate names all get selected.
+                    string s = Settings.MultiSelectViewList[i].LBName.FormattedText.Spans[1].Text.Trim();
+
+                    for (int p = 0; p < SelectionList.Count; p++)
+                    {
+                        if (SelectionList[p].Name.Trim() == s)
+                        {
+                            // An empty or null status becomes "Selected", so a later
+                            // GetSearchItems shows the row ticked, and a tap on it shows no status
+                            // alert.
+                            if (SelectionList[p].Status == "" || SelectionList[p].Status == null)
+                                SelectionList[p].Status = "Selected";
+                            SelectedItems.Add(SelectionList[p]);
+                        }
+                    }
+                }
+            }
+            // With nothing ticked the popup stays open and SelectedItems is null, the same as on
+            // cancel, so callers read null as "no choice".
+            if (SelectedItems.Count < 1)
+            {
+                SelectedItems = null;
+                Settings.Message = "Please select 1 technician at least";
+            }
+            else
+                await home.Navigation.PopPopupAsync();
+        }
+        async void BTCancel_ClickedAsync(object sender, EventArgs e)
+        {
+            SelectedItems = null;
+            await home.Navigation.PopPopupAsync();
+        }
+        void LVSearchResult_ItemSelected(object sender, SelectedItemChangedEventArgs e)
+        {
+            ListView lv = (ListView)sender;
+            // Clearing the selection keeps the native highlight off and lets the same row fire
+            // ItemTapped again.
+            lv.SelectedItem = null;
+        }
+      
+        async Task ImgCancelClickAsync()
+        {
+            SelectedItems = null;
+            await home.Navigation.PopPopupAsync();
+        }
+        void GetSearchItems()
+        {
+            TechnicianViewItemList = new List<MultiSelectViewItem>();
+            // The shared view list is reset before the rebuild; views created by the new template
+            // add themselves to it, so it matches the rows on screen.
+            Settings.MultiSelectViewList = new List<MultiSelectView>();
+            for (int i = 0; i < SelectionList.Count; i++)
+            {
+                // Matching ignores case, and an empty search text matches every name.
+                string s = ESearch.Text.ToUpper();
+                if (SelectionList[i].Name.ToUpper().Contains(s))
+                {
+                    int j = i;
+                    FormattedString fStr = Settings.SetFormattedText("", SelectionList[i].Name, Color.Blue, Color.Black);
+                    // Any status other than "" shows ticked, a null status included, so a freshly
+                    // loaded technician with a null status shows ticked.
+                    TechnicianViewItemList.Add(new MultiSelectViewItem { Name = fStr, ImgSelected = SelectionList[i].Status != "" ? MultiSelectView.Pass : MultiSelectView.PassUn, Index = j });
+                }
+            }
+
+            LVSearchResult.ItemsSource = TechnicianViewItemList;
+        }
+
+        private void ESearch_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            StartSearch();
+
+        }
+        void StartSearch()
+        {
+            GetSearchItems();
+
+        }
+        protected override bool OnBackButtonPressed()
+        {
+
+            // Back counts as cancel, so callers see no selection.
+            SelectedItems = null;
+            return base.OnBackButtonPressed();
+        }
+
+        protected override bool OnBackgroundClicked()
+        {
+            bool IsIOS = false;
+            Device.OnPlatform(
+                           Android: () => { },
+                           WinPhone: () => { },
+                           iOS: () => { IsIOS = true; });
+
+            // A tap outside closes the popup only on iOS; elsewhere returning false keeps it open.
+            if (IsIOS == true)
+                return base.OnBackgroundClicked();
+            else
+                return false;
+        }
+    }
+}
