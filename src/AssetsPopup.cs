@@ -116,7 +116,7 @@ namespace norroRex
             {
                 WidthRequest = 30,
                 HeightRequest = 30,
-                Source = ImageSource.FromResource("norroRex.Images.delete.png", null),
+                Source = ImageSource.FromResource("norroRex.Images.delete.png"),
             };
             // Places the cancel image at the right end of the search box, at x = w - 30.
             Container.Children.Add(ImgCancel, new Point(ESearch.WidthRequest - ImgCancel.WidthRequest, StartLoc));

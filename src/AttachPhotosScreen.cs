@@ -436,7 +436,7 @@ namespace norroRex
                     }
                 }
 
-                MediaFile file;
+                Plugin.Media.Abstractions.MediaFile file;
                 if (button == BTSelectPhoto)
                 {
                     file = await CrossMedia.Current.PickPhotoAsync();

@@ -3,9 +3,7 @@ using Xamarin.Forms;
 using System.Collections.Generic;
 using System.Net.Http;
 using FFImageLoading.Forms;
-using FFImageLoading.Transformations;
 using FFImageLoading;
-using FFImageLoading.Cache;
 
 namespace norroRex
 {

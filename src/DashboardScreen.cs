@@ -14,7 +14,6 @@ using Plugin.Media;
 using System.Threading.Tasks;
 using Microcharts;
 using SkiaSharp;
-using SkiaSharp.Views.Forms;
 #endregion
 
 namespace norroRex

@@ -1,6 +1,5 @@
 using System;
 using Xamarin.Forms;
-using Rg.Plugins.Popup.Services;
 using FFImageLoading.Forms;
 using Newtonsoft.Json;
 using ZXing;

@@ -6,9 +6,7 @@ using AsNum.XFControls;
 using FFImageLoading.Forms;
 using Newtonsoft.Json;
 using Rg.Plugins.Popup.Pages;
-using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
-using XLabs.Ioc;
 
 namespace norroRex
 {

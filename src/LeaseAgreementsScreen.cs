@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using FFImageLoading.Forms;
 using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
-using XLabs.Ioc;
 
 namespace norroRex
 {

@@ -7,7 +7,6 @@ using Xamarin.Forms;
 using Newtonsoft.Json;
 using FFImageLoading.Forms;
 
-using norroRex.Models;
 using AsNum.XFControls;
 
 namespace norroRex

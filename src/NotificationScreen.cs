@@ -4,7 +4,6 @@ using Xamarin.Forms;
 using System.Reflection;
 using System.Net.Http;
 using System.Threading.Tasks;
-using norroRex.MClasses;
 using Xamarin.Forms.PlatformConfiguration;
 using FFImageLoading.Forms;
 
@@ -101,7 +100,7 @@ namespace norroRex
              ImgBack = new CachedImage
             {
                 Aspect = Aspect.AspectFit,
-                Source = ImageSource.FromResource("norroRex.Images.Back.png", typeof(FirstPage).GetTypeInfo().Assembly),
+                Source = ImageSource.FromResource("norroRex.Images.Back.png", typeof(HomePage).GetTypeInfo().Assembly),
                 WidthRequest = LBTop.HeightRequest - 10,
                 HeightRequest = LBTop.HeightRequest - 10
             };
@@ -147,7 +146,7 @@ namespace norroRex
             ImgBackgroundHeight = (h - (LBTop.HeightRequest + 8));
             ImgBackground = new CachedImage()
             {
-                Source = ImageSource.FromResource("norroRex.Images.Controlbackground.png", typeof(FirstPage).GetTypeInfo().Assembly),
+                Source = ImageSource.FromResource("norroRex.Images.Controlbackground.png", typeof(HomePage).GetTypeInfo().Assembly),
                 WidthRequest = w,
                 HeightRequest = ImgBackgroundHeight,
                 Aspect = Aspect.AspectFill,

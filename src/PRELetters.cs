@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using FFImageLoading.Forms;
-using XLabs.Ioc;
 using Plugin.Media;
 
 namespace norroRex

@@ -115,7 +115,7 @@ namespace norroRex
             ImgBack = new CachedImage()
             {
                 Aspect = Aspect.AspectFit,
-                Source = ImageSource.FromResource("norroRex.Images.Back.png", null)
+                Source = ImageSource.FromResource("norroRex.Images.Back.png")
             };
             ImgBack.WidthRequest = ImgBack.HeightRequest = LBTop.HeightRequest - 10;
             MenuBar.Children.Add(ImgBack, new Point(5, 5));

@@ -9,6 +9,10 @@ namespace norroRex
     {
         True,
         False,
-        Exception
+        Exception,
+        // Other names that callers read for True: a setting that is on.
+        Success = True,
+        NotExist = True,
+        NonUpdated = True
     }
 }

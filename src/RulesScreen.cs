@@ -1,8 +1,6 @@
 using System;
 using Xamarin.Forms;
 using Newtonsoft.Json;
-using XLabs.Platform.Services.Media;
-using XLabs.Platform.Services;
 using System.Net.Http;
 
 namespace norroRex

@@ -3,7 +3,6 @@ using Newtonsoft.Json;
 using Plugin.Geolocator;
 using Rg.Plugins.Popup.Extensions;
 using SkiaSharp;
-using SkiaSharp.Views.Forms;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -1908,8 +1907,8 @@ namespace norroRex
                         // unit goes back to its placeholder and must be picked.
                         if (Settings.CustomerData.CustomerPropertyList[index11].CustomerUnitList.Count == 1)
                         {
-                            FormattedString fs2 = Settings.SetFormattedText("UnitNo: ", SelectedProperty.CustomerUnitList[0].UnitNo, Color.Blue, Color.Black);
-                            LBUnitNo.FormattedText = fs2;
+                            FormattedString fsUnit = Settings.SetFormattedText("UnitNo: ", SelectedProperty.CustomerUnitList[0].UnitNo, Color.Blue, Color.Black);
+                            LBUnitNo.FormattedText = fsUnit;
                             SelectedUnit = SelectedProperty.CustomerUnitList[0];
                             if (Settings.cash.user.UserType != "Customer" || Settings.cash.user.Exp4 != "1" && Settings.cash.user.Exp4 != "0")
                             {

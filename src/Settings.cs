@@ -8,7 +8,6 @@ using Newtonsoft.Json;
 using Plugin.Geolocator;
 using System.Net.Http;
 using System.Threading.Tasks;
-using XLabs.Platform.Services.Media;
 
 namespace norroRex
 {

@@ -44,7 +44,7 @@ namespace norroRex
                 WidthRequest = w - 20,
                 HeightRequest = w - 20,
                 Aspect = Aspect.Fill,
-                Source = ImageSource.FromResource("norroRex.Images.1.png", null)
+                Source = ImageSource.FromResource("norroRex.Images.1.png")
             };
 
             // Both offsets use the width because the image is square; e.g. w=400, h=800 gives a
@@ -175,7 +175,7 @@ namespace norroRex
                     }
                     else
                     {
-                        UserModel user = Settings.cash.user;
+                        User user = Settings.cash.user;
                         Point aa = new Point(0, 0);
                         // App data is loaded only once; a value left from earlier is reused.
                         if (Settings.AppData == null)

@@ -241,10 +241,10 @@ namespace norroRex
                     case "Property":
                         {
                             var FS = Settings.SetFormattedText(
-                                prependText: "Property: ",
-                                mainText: selectionPopup.SelectedItem,
-                                prependColor: Color.Blue,
-                                mainTextColor: Color.Black);
+                                "Property: ",
+                                selectionPopup.SelectedItem,
+                                Color.Blue,
+                                Color.Black);
                             LBProperty.FormattedText = FS;
                             var index = selectionPopup.SelectedIndex;
                             SelectedProperty = Settings.CustomerData.CustomerPropertyList[index];
@@ -252,10 +252,10 @@ namespace norroRex
                             if (Settings.CustomerData.CustomerPropertyList[index].CustomerUnitList.Count == 1)
                             {
                                 var FS1 = Settings.SetFormattedText(
-                                     prependText: "UnitNo: ",
-                                     mainText: SelectedProperty.CustomerUnitList[0].UnitNo,
-                                     prependColor: Color.Blue,
-                                     mainTextColor: Color.Black);
+                                     "UnitNo: ",
+                                     SelectedProperty.CustomerUnitList[0].UnitNo,
+                                     Color.Blue,
+                                     Color.Black);
                                 LBUnitNo.FormattedText = FS1;
                                 SelectedUnit = SelectedProperty.CustomerUnitList[0];
 
@@ -275,10 +275,10 @@ namespace norroRex
                     case "UnitNo":
                         {
                             var FS1 = Settings.SetFormattedText(
-                                 prependText: "UnitNo: ",
-                                 mainText: selectionPopup.SelectedItem,
-                                 prependColor: Color.Blue,
-                                 mainTextColor: Color.Black);
+                                 "UnitNo: ",
+                                 selectionPopup.SelectedItem,
+                                 Color.Blue,
+                                 Color.Black);
                             LBUnitNo.FormattedText = FS1;
 
                             SelectedUnit = SelectedProperty.CustomerUnitList[selectionPopup.SelectedIndex];
@@ -309,18 +309,18 @@ namespace norroRex
             if (Settings.CustomerData.CustomerPropertyList.Count == 1 && Settings.CustomerData.CustomerPropertyList[0].CustomerUnitList.Count == 1)
             {
                 var FS = Settings.SetFormattedText(
-                    prependText: "Property: ",
-                    mainText: Settings.CustomerData.CustomerPropertyList[0].PropertyName,
-                    prependColor: Color.Blue,
-                    mainTextColor: Color.Black);
+                    "Property: ",
+                    Settings.CustomerData.CustomerPropertyList[0].PropertyName,
+                    Color.Blue,
+                    Color.Black);
                 LBProperty.FormattedText = FS;
                 SelectedProperty = Settings.CustomerData.CustomerPropertyList[0];
 
                 FS = Settings.SetFormattedText(
-                     prependText: "Unit No: ",
-                     mainText: Settings.CustomerData.CustomerPropertyList[0].CustomerUnitList[0].UnitNo,
-                     prependColor: Color.Blue,
-                     mainTextColor: Color.Black);
+                     "Unit No: ",
+                     Settings.CustomerData.CustomerPropertyList[0].CustomerUnitList[0].UnitNo,
+                     Color.Blue,
+                     Color.Black);
                 LBUnitNo.FormattedText = FS;
                 SelectedUnit = Settings.CustomerData.CustomerPropertyList[0].CustomerUnitList[0];
 
@@ -331,10 +331,10 @@ namespace norroRex
             else if (Settings.CustomerData.CustomerPropertyList.Count == 1 && Settings.CustomerData.CustomerPropertyList[0].CustomerUnitList.Count > 1)
             {
                 var FS = Settings.SetFormattedText(
-                    prependText: "Property: ",
-                    mainText: Settings.CustomerData.CustomerPropertyList[0].PropertyName,
-                    prependColor: Color.Blue,
-                    mainTextColor: Color.Black);
+                    "Property: ",
+                    Settings.CustomerData.CustomerPropertyList[0].PropertyName,
+                    Color.Blue,
+                    Color.Black);
                 LBProperty.FormattedText = FS;
                 SelectedProperty = Settings.CustomerData.CustomerPropertyList[0];
 

@@ -176,7 +176,7 @@ namespace norroRex
             MenuBar = new AbsoluteLayout() { BackgroundColor = Settings.DarkColor, WidthRequest = w, HeightRequest = ButtonHeight + 20 };
             LBTop = new CustomLabel() { WidthRequest = w, HeightRequest = ButtonHeight + 20, TextColor = Color.White, FontSize = LabelSize + 2, Text = "Add WorkingHours", BackgroundColor = Settings.AppColor, HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center };
             MenuBar.Children.Add(LBTop, new Point(0, 0));
-            ImgBack = new FFImageLoading.Forms.CachedImage() { Aspect = Aspect.AspectFit, Source = ImageSource.FromResource("norroRex.Images.Back.png", null) };
+            ImgBack = new FFImageLoading.Forms.CachedImage() { Aspect = Aspect.AspectFit, Source = ImageSource.FromResource("norroRex.Images.Back.png") };
             // The back icon is 10 smaller than the bar and placed at (5,5), which centres it: 33
             // units inside 43.
             ImgBack.WidthRequest = ImgBack.HeightRequest = LBTop.HeightRequest - 10;

@@ -3,14 +3,7 @@ using System.Net.Http;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 using FFImageLoading.Forms;
-using Rg.Plugins.Popup.Services;
 using SignaturePad.Forms;
-using ZXing.Net.Mobile.Forms;
-using Microcharts;
-using XLabs.Ioc;
-using XLabs.Platform.Services;
-using Microsoft.AppCenter;
-using Microsoft.AppCenter.Push;
 
 namespace norroRex
 {

@@ -1,0 +1,26 @@
+// Stand-in for AsNum.XFControls (Radio), which no registry here serves: a labelled radio that a tap selects.
+using Xamarin.Forms;
+
+namespace AsNum.XFControls
+{
+    public class Radio : View
+    {
+        public static readonly BindableProperty IsSelectedProperty = BindableProperty.Create(nameof(IsSelected), typeof(bool), typeof(Radio), false);
+
+        public Radio()
+        {
+            var tap = new TapGestureRecognizer();
+            tap.Tapped += (s, e) => IsSelected = true;
+            GestureRecognizers.Add(tap);
+        }
+        public string Text { get; set; }
+        public bool IsSelected
+        {
+            get { return (bool)GetValue(IsSelectedProperty); }
+            set { SetValue(IsSelectedProperty, value); }
+        }
+        public TextAlignment TextAlignment { get; set; }
+        public ImageSource OnImg { get; set; }
+        public ImageSource OffImg { get; set; }
+    }
+}

@@ -1,0 +1,84 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+
+namespace norroRex.Tests
+{
+    /// <summary>The app run in the device stand-in, as a person types at it: each command answers the screen it leads to.</summary>
+    public sealed class Phone : IDisposable
+    {
+        readonly Process process;
+        readonly BlockingCollection<string> lines = new BlockingCollection<string>();
+        public readonly string DataFolder;
+        public string Screen { get; private set; }
+
+        public static string Root
+        {
+            get
+            {
+                var dir = new DirectoryInfo(AppContext.BaseDirectory);
+                while (!File.Exists(Path.Combine(dir.FullName, "norroRex.sln"))) dir = dir.Parent;
+                return dir.FullName;
+            }
+        }
+
+        public static string Built(string project, string assembly)
+        {
+            var config = AppContext.BaseDirectory.Contains("/Release/") ? "Release" : "Debug";
+            return Path.Combine(Root, project, "bin", config, "net10.0", assembly);
+        }
+
+        public Phone(string service = null, string dataFolder = null)
+        {
+            DataFolder = dataFolder ?? Directory.CreateTempSubdirectory("norroRex").FullName;
+            var start = new ProcessStartInfo("dotnet", Built("stubs/Device", "norroRex.Device.dll"))
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                UseShellExecute = false
+            };
+            start.Environment["NORROREX_DATA"] = DataFolder;
+            if (service != null) start.Environment["NORROREX_SERVICE"] = service;
+            process = Process.Start(start);
+            process.OutputDataReceived += (s, e) => { if (e.Data == null) lines.CompleteAdding(); else lines.Add(e.Data); };
+            process.BeginOutputReadLine();
+            ReadScreen();
+            ReadScreen();
+        }
+
+        string ReadScreen()
+        {
+            var text = new StringBuilder();
+            while (!lines.IsCompleted && lines.TryTake(out var line, TimeSpan.FromSeconds(120)) && line != "================================")
+                text.AppendLine(line);
+            return Screen = text.ToString();
+        }
+
+        public string Do(string command)
+        {
+            process.StandardInput.WriteLine(command);
+            return ReadScreen();
+        }
+
+        /// <summary>The number of the first element whose line holds the text.</summary>
+        public int Number(string text, int skip = 0)
+        {
+            var line = Screen.Split('\n').Where(l => l.Contains(text) && Regex.IsMatch(l, @"^\s*\[\d+\]")).Skip(skip).FirstOrDefault()
+                ?? throw new InvalidOperationException("no element '" + text + "' on the screen:\n" + Screen);
+            return int.Parse(Regex.Match(line, @"\[(\d+)\]").Groups[1].Value);
+        }
+
+        public string Tap(string text, int skip = 0) => Do("tap " + Number(text, skip));
+        public string Type(string field, string value) => Do("type " + Number(field) + " " + value);
+
+        public void Dispose()
+        {
+            try { process.StandardInput.WriteLine("quit"); process.WaitForExit(10000); } catch { }
+            if (!process.HasExited) process.Kill(true);
+        }
+    }
+}

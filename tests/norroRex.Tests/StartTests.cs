@@ -1,0 +1,29 @@
+using Xunit;
+
+namespace norroRex.Tests
+{
+    public class StartTests
+    {
+        [Fact]
+        public void TheAppStartsOnTheSignInScreen()
+        {
+            using (var phone = new Phone())
+            {
+                Assert.Contains("Email or Mobile Number", phone.Screen);
+                Assert.Contains("(*) Tenant", phone.Screen);
+                Assert.Contains("Please Enter Your Email Or Phone Number", phone.Tap("Sign In"));
+            }
+        }
+
+        [Fact]
+        public void BackPopsToTheScreenUnderItAndHidesTheAppOnARoot()
+        {
+            using (var phone = new Phone())
+            {
+                Assert.Contains("FORGOT PASSWORD", phone.Tap("Register/Forgot Password?"));
+                Assert.Contains("Sign In", phone.Do("back"));
+                Assert.Contains("(the app went to the background)", phone.Do("back"));
+            }
+        }
+    }
+}
