@@ -10,7 +10,8 @@ namespace AsNum.XFControls
         public Radio()
         {
             var tap = new TapGestureRecognizer();
-            tap.Tapped += (s, e) => IsSelected = true;
+            // Selected after the handlers that the app adds, which read the state the tap found.
+            tap.Tapped += (s, e) => Device.BeginInvokeOnMainThread(() => IsSelected = true);
             GestureRecognizers.Add(tap);
         }
         public string Text { get; set; }

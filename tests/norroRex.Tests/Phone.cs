@@ -72,6 +72,15 @@ namespace norroRex.Tests
             return int.Parse(Regex.Match(line, @"\[(\d+)\]").Groups[1].Value);
         }
 
+        /// <summary>Signs in from the sign-in screen, as a tenant or, with employee, as staff.</summary>
+        public string SignIn(string user, string password, bool employee = false)
+        {
+            if (employee) Tap("( ) Employee");
+            Type("Email or Mobile Number", user);
+            Type("Password", password);
+            return Tap("Sign In");
+        }
+
         public string Tap(string text, int skip = 0) => Do("tap " + Number(text, skip));
         public string Type(string field, string value) => Do("type " + Number(field) + " " + value);
 

@@ -1,0 +1,44 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace norroRex.Tests
+{
+    /// <summary>The web service stand-in on a free loopback port, with its seed data fresh.</summary>
+    public sealed class WebService : IDisposable
+    {
+        readonly Process process;
+        public readonly ConcurrentQueue<string> Console = new ConcurrentQueue<string>();
+        public readonly string Url;
+
+        public WebService()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            Url = "http://127.0.0.1:" + port + "/norroRexWebService.asmx";
+            var start = new ProcessStartInfo("dotnet", norroRex.Tests.Phone.Built("stubs/WebService", "norroRex.WebService.dll")) { RedirectStandardOutput = true, UseShellExecute = false };
+            start.Environment["NORROREX_PORT"] = port.ToString();
+            process = Process.Start(start);
+            process.OutputDataReceived += (s, e) => { if (e.Data != null) Console.Enqueue(e.Data); };
+            process.BeginOutputReadLine();
+            for (int i = 0; i < 300; i++)
+            {
+                try { using (new TcpClient("127.0.0.1", port)) return; }
+                catch (SocketException) { Thread.Sleep(100); }
+            }
+            throw new TimeoutException("the web service stand-in did not start");
+        }
+
+        public Phone Phone(string dataFolder = null) => new Phone(Url, dataFolder);
+
+        public void Dispose()
+        {
+            if (!process.HasExited) process.Kill(true);
+        }
+    }
+}
