@@ -88,10 +88,8 @@ namespace norroRex.WebService
             methods["GetAppData"] = request => data["AppData"];
             methods["GetCustomerData"] = request => (object)data["Customers"][Text(request, "CustomerId")] ?? "false";
             methods["GetTechnicians"] = request => Technicians();
-            RegisterMore();
+            RegisterAccounts();
         }
-
-        static partial void RegisterMore();
 
         /// <summary>The technicians and contractors, as the app's Technicain.</summary>
         static JArray Technicians()
