@@ -888,7 +888,7 @@ namespace norroRex
                         // popup is never needed for it.
                         if(Settings.CustomerData.CustomerPropertyList[j].CustomerUnitList.Count == 1)
                         {
-                            FormattedString s1 = Settings.SetFormattedText("UnitNo: ",popup.SelectedItem, Color.Blue, Color.Black);
+                            FormattedString s1 = Settings.SetFormattedText("UnitNo: ", SelectedProperty.CustomerUnitList[0].UnitNo, Color.Blue, Color.Black);
                             LBUnitNo.FormattedText = s1;
                             SelectedUnit = SelectedProperty.CustomerUnitList[0];
                         }else

@@ -57,19 +57,25 @@ namespace norroRex.Device
         {
             var view = element as View;
             if (view == null || !view.IsVisible || view.Opacity == 0) return;
-            var tap = Tappable(view) ? Number(view) : "";
+            string tap() => Tappable(view) ? Number(view) : "";
             switch (view)
             {
                 case ListView list:
                     for (int i = 0; i < list.TemplatedItems.Count; i++)
                     {
-                        Line(indent, Number(new ListRow(list, i)) + "row " + (i + 1));
+                        var row = Number(new ListRow(list, i));
+                        var start = text.Length;
                         if (list.TemplatedItems[i] is ViewCell cell) Walk(cell.View, indent + "    ");
                         else if (list.TemplatedItems[i] is TextCell textCell) Line(indent + "    ", textCell.Text);
+                        // A row of one plain line is printed on the line of its number.
+                        var cellText = text.ToString(start, text.Length - start);
+                        text.Length = start;
+                        if (cellText.Trim().Contains('\n') || cellText.TrimStart().StartsWith("[")) Line(indent, row + "row " + (i + 1) + "\n" + cellText.TrimEnd());
+                        else Line(indent, row + cellText.Trim());
                     }
                     break;
                 case Label label:
-                    Line(indent, tap + (label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text));
+                    Line(indent, tap() + (label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text));
                     break;
                 case Button button:
                     Line(indent, Number(button) + "( " + button.Text + " )");
@@ -90,13 +96,13 @@ namespace norroRex.Device
                     Line(indent, Number(time) + "time: " + new DateTime(time.Time.Ticks).ToString("HH:mm"));
                     break;
                 case Radio radio:
-                    Line(indent, tap + (radio.IsSelected ? "(*) " : "( ) ") + radio.Text);
+                    Line(indent, tap() + (radio.IsSelected ? "(*) " : "( ) ") + radio.Text);
                     break;
                 case CachedImage cached:
-                    Picture(indent, tap, cached.Source);
+                    Picture(indent, view, cached.Source);
                     break;
                 case Image image:
-                    Picture(indent, tap, image.Source);
+                    Picture(indent, view, image.Source);
                     break;
                 case WebView web:
                     Line(indent, "web: " + (web.Source as UrlWebViewSource)?.Url);
@@ -117,35 +123,38 @@ namespace norroRex.Device
                     Walk(contentView.Content, indent);
                     break;
                 case Grid grid:
-                    if (tap != "") Line(indent, tap + "tap:");
-                    foreach (var child in grid.Children.OrderBy(Grid.GetRow).ThenBy(Grid.GetColumn))
+                    if (Tappable(view)) Line(indent, tap() + "tap:");
+                    foreach (var cell in grid.Children.Where(c => c.IsVisible).GroupBy(c => (Grid.GetRow(c), Grid.GetColumn(c))).OrderBy(g => g.Key))
                     {
-                        var row = Grid.GetRow(child);
+                        var row = cell.Key.Item1;
                         if (row < grid.RowDefinitions.Count && grid.RowDefinitions[row].Height.IsAbsolute && grid.RowDefinitions[row].Height.Value == 0) continue;
-                        Walk(child, indent);
+                        // A child with a background of its own covers those added before it in the same cell.
+                        var children = cell.ToList();
+                        var top = children.FindLastIndex(c => c.BackgroundColor.A > 0);
+                        foreach (var child in children.Skip(Math.Max(top, 0))) Walk(child, indent);
                     }
                     break;
                 case AbsoluteLayout absolute:
-                    if (tap != "") Line(indent, tap + "tap:");
+                    if (Tappable(view)) Line(indent, tap() + "tap:");
                     foreach (var child in absolute.Children.OrderBy(c => AbsoluteLayout.GetLayoutBounds(c).Y).ThenBy(c => AbsoluteLayout.GetLayoutBounds(c).X))
                         Walk(child, indent);
                     break;
                 case Layout<View> layout:
-                    if (tap != "") Line(indent, tap + "tap:");
+                    if (Tappable(view)) Line(indent, tap() + "tap:");
                     foreach (var child in layout.Children) Walk(child, indent);
                     break;
                 default:
-                    if (tap != "") Line(indent, tap + "tap");
+                    if (Tappable(view)) Line(indent, tap() + "tap");
                     break;
             }
         }
 
-        void Picture(string indent, string tap, ImageSource source)
+        void Picture(string indent, View view, ImageSource source)
         {
             var name = ImageName(source);
             // Pictures from the app's own resources are shown only where they take a tap.
-            if (tap != "" || name != null && (name.Contains(' ') || name.Contains('/')))
-                Line(indent, tap + "image " + name);
+            if (name != null && (Tappable(view) || name.Contains(' ') || name.Contains('/')))
+                Line(indent, (Tappable(view) ? Number(view) : "") + "image " + name);
         }
 
         public static string ImageName(ImageSource source)

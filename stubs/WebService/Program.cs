@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
@@ -86,9 +87,25 @@ namespace norroRex.WebService
             };
             // One object that the app reads both as AppData and as SettingData.
             methods["GetAppData"] = request => data["AppData"];
-            methods["GetCustomerData"] = request => (object)data["Customers"][Text(request, "CustomerId")] ?? "false";
+            methods["GetCustomerData"] = request => (object)data["Customers"][Text(request, "CustomerId")] ?? StaffProperties(User(Text(request, "CustomerId")));
             methods["GetTechnicians"] = request => Technicians();
             RegisterAccounts();
+            RegisterTasks();
+        }
+
+        /// <summary>Staff work in every tenant's properties: those, with their units, under the staff member's name.</summary>
+        static object StaffProperties(JObject user)
+        {
+            if (user == null) return "false";
+            var properties = new JArray();
+            foreach (var customer in ((JObject)data["Customers"]).Properties())
+                foreach (var property in customer.Value["CustomerPropertyList"])
+                {
+                    var known = properties.FirstOrDefault(p => Text(p, "PropertyNo") == Text(property, "PropertyNo"));
+                    if (known == null) properties.Add(property.DeepClone());
+                    else foreach (var unit in property["CustomerUnitList"]) ((JArray)known["CustomerUnitList"]).Add(unit.DeepClone());
+                }
+            return new JObject { ["CustomerName"] = user["FullName"], ["CustomerPropertyList"] = properties };
         }
 
         /// <summary>The technicians and contractors, as the app's Technicain.</summary>
