@@ -62,6 +62,8 @@ namespace norroRex.Device
 
             var app = new App(Width, Height);
             var home = (HomePage)app.MainPage;
+            // A page whose platform is on sends its alerts at once.
+            home.IsPlatformEnabled = true;
             Show(home);
             // The splash screen switches on a timer of its own: wait for it.
             var splash = home.Content;
@@ -99,9 +101,11 @@ namespace norroRex.Device
             while (quiet.ElapsedMilliseconds < 300 && total.ElapsedMilliseconds < 60000)
             {
                 bool busy = false;
+                foreach (var popup in PopupPage.Stack) popup.IsPlatformEnabled = true;
                 while (main.RunOne()) busy = true;
                 busy |= platform.RunDueTimers();
-                if (busy || main.Running > 0 || HttpWatch.InFlight > 0) quiet.Restart();
+                // A handler that awaits the user's answer to an alert is not pending work.
+                if (busy || main.Running > 0 && alerts.Count == 0 || HttpWatch.InFlight > 0) quiet.Restart();
                 Thread.Sleep(5);
             }
         }

@@ -36,6 +36,24 @@ namespace norroRex.WebService
             return task["Technicians"].Any(t => Text(t, "Id") == Text(user, "UserId"));
         }
 
+        /// <summary>Writes the request form's fields onto the task; availability not given is "01-Jan-1900 00:00", as the details screen expects.</summary>
+        static void Edit(JObject task, JObject request)
+        {
+            foreach (var field in new[] { "Description", "ProblemType", "PropertyNo", "PropertyName", "UnitNo", "RefNo", "AvailabilityNote" })
+                task[field] = Text(request, field);
+            task["AvailableFrom"] = Text(request, "AvailableFrom") == "" ? "01-Jan-1900 00:00" : Text(request, "AvailableFrom");
+            task["AvailabileTo"] = Text(request, "AvailableTo") == "" ? "01-Jan-1900 00:00" : Text(request, "AvailableTo");
+            task["Assets"] = new JArray((request["SelectedAssets"] ?? new JArray()).Select(a => new JObject { ["RecordId"] = a["Id"], ["AssetName"] = a["Name"] }));
+        }
+
+        static string SetStatus(string taskRecordId, string status)
+        {
+            var task = Find("Tasks", "TaskRecordId", taskRecordId);
+            if (task == null) return "false";
+            task["Status"] = task["TechnicianStatus"] = status;
+            return "true";
+        }
+
         static void RegisterTasks()
         {
             foreach (var task in List("Tasks"))
@@ -66,6 +84,55 @@ namespace norroRex.WebService
                 return new JArray(tasks.OrderByDescending(t => When(t, "CreatedOn")).Take(20));
             };
             methods["GetTaskDetails"] = request => (object)Find("Tasks", "TaskRecordId", Text(request, "TaskId")) ?? "false";
+            methods["SendRequest"] = request =>
+            {
+                var number = List("Tasks").Max(t => int.Parse(Text(t, "RequestNo"))) + 1;
+                var task = new JObject
+                {
+                    ["TaskRecordId"] = "T" + number, ["RequestNo"] = number.ToString(), ["TaskCode"] = "TC-" + number,
+                    ["CustomerNo"] = request["CustomerNo"], ["Name"] = request["CustomerName"], ["Mobile"] = request["ContactNo"],
+                    ["Status"] = "Pending", ["TechnicianStatus"] = "Pending", ["Remarks"] = "", ["AssetNo"] = "", ["AssetName"] = "",
+                    ["Date"] = Now(), ["AssignedDate"] = Now(), ["CreatedOn"] = Now(), ["Latitude"] = "", ["Longitude"] = "",
+                    ["AssignedTo"] = "", ["Technicians"] = new JArray(), ["IsPPM"] = "0", ["TaskCategory"] = "Corrective",
+                    ["CustomerRating"] = "", ["CustomerReview"] = "", ["SupervisorRemarks"] = "", ["TaskImageList"] = new JArray()
+                };
+                var problems = request["SelectedProblems"]?.Select(p => Text(p, "Name")).ToList();
+                if (problems != null && problems.Count > 0) request["ProblemType"] = string.Join(", ", problems);
+                Edit(task, request);
+                List("Tasks").Add(task);
+                return task;
+            };
+            methods["EditRequest"] = request =>
+            {
+                var task = Find("Tasks", "TaskRecordId", Text(request, "RecordId"));
+                if (task == null) return "false";
+                Edit(task, request);
+                return task;
+            };
+            methods["CancelRequest"] = request => SetStatus(Text(request, "RecordId"), "Cancelled");
+            methods["GetMoreDetails"] = request =>
+            {
+                var task = Find("Tasks", "TaskRecordId", Text(request, "TaskRecordId"));
+                if (task == null) return "false";
+                return "Task Code: " + Text(task, "TaskCode") + "\nCategory: " + Text(task, "TaskCategory") + "\nStatus: " + Text(task, "Status")
+                    + "\nTechnicians: " + string.Join(", ", task["Technicians"].Select(t => Text(t, "Name"))) + "\nCreated On: " + When(task, "CreatedOn").ToString("d-MMM-yyyy HH:mm");
+            };
+            methods["RateEmployee"] = request =>
+            {
+                var task = Find("Tasks", "TaskRecordId", Text(request, "TaskId"));
+                if (task == null) return "false";
+                task["CustomerRating"] = request["CustomerRating"];
+                task["CustomerReview"] = request["CustomerReview"];
+                if (Text(request, "Signature") != "") task["CustomerSignature"] = Store(Convert.FromBase64String(Text(request, "Signature")));
+                return "true";
+            };
+            methods["TaskReopen"] = request =>
+            {
+                var task = Find("Tasks", "TaskRecordId", Text(request, "TaskId"));
+                if (task == null) return "false";
+                task["CustomerReview"] = request["CustomerReview"];
+                return SetStatus(Text(task, "TaskRecordId"), "Pending");
+            };
         }
     }
 }

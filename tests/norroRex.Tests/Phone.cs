@@ -64,13 +64,23 @@ namespace norroRex.Tests
             return ReadScreen();
         }
 
-        /// <summary>The number of the first element whose line holds the text.</summary>
+        /// <summary>The number of the first element whose line holds the text, or of the list row that holds that line.</summary>
         public int Number(string text, int skip = 0)
         {
-            var line = Screen.Split('\n').Where(l => l.Contains(text) && Regex.IsMatch(l, @"^\s*\[\d+\]")).Skip(skip).FirstOrDefault()
-                ?? throw new InvalidOperationException("no element '" + text + "' on the screen:\n" + Screen);
-            return int.Parse(Regex.Match(line, @"\[(\d+)\]").Groups[1].Value);
+            var lines = Screen.Split('\n');
+            var numbers = new System.Collections.Generic.List<int>();
+            for (int i = 0; i < lines.Length; i++)
+            {
+                if (!lines[i].Contains(text)) continue;
+                var j = i;
+                while (j >= 0 && !Regex.IsMatch(lines[j], @"^\s*\[\d+\]")) j--;
+                if (j >= 0 && (j == i || Indent(lines[j]) < Indent(lines[i]))) numbers.Add(int.Parse(Regex.Match(lines[j], @"\[(\d+)\]").Groups[1].Value));
+            }
+            if (numbers.Count <= skip) throw new InvalidOperationException("no element '" + text + "' on the screen:\n" + Screen);
+            return numbers[skip];
         }
+
+        static int Indent(string line) => line.Length - line.TrimStart().Length;
 
         /// <summary>Signs in from the sign-in screen, as a tenant or, with employee, as staff.</summary>
         public string SignIn(string user, string password, bool employee = false)
