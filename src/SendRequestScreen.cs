@@ -1558,7 +1558,7 @@ namespace norroRex
         {
             IsReady = false;
             AILoading.IsRunning = true;
-            if (Settings.TechnicianList == null)
+            if (Settings.EngineerList == null)
             {
                 await Settings.LoadEngineerList();
             }

@@ -36,7 +36,9 @@ namespace norroRex.Device
         public bool RunOne()
         {
             if (!queue.TryDequeue(out var item)) return false;
-            item.Item1(item.Item2);
+            // An exception that would end the app on a phone is printed, and the phone goes on.
+            try { item.Item1(item.Item2); }
+            catch (Exception ex) { Program.Print("error: " + ex.GetBaseException().Message); }
             return true;
         }
         public bool IsEmpty => queue.IsEmpty;
@@ -55,6 +57,23 @@ namespace norroRex.Device
         public override Size PixelScreenSize => new Size(Program.Width, Program.Height);
         public override Size ScaledScreenSize => PixelScreenSize;
         public override double ScalingFactor => 1;
+    }
+
+    /// <summary>The app's private storage (Xamarin.Forms keeps its image cache there): a folder under the temp folder.</summary>
+    class Storage : IIsolatedStorageFile
+    {
+        static readonly string root = Path.Combine(Path.GetTempPath(), "norroRex-storage");
+        static string Full(string path) => Path.Combine(root, path);
+        public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(Full(path)));
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTime(Full(path))));
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Full(path)));
+            return Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
+        }
     }
 
     class SystemResources : ISystemResourcesProvider
@@ -90,7 +109,7 @@ namespace norroRex.Device
         }
         public Color GetNamedColor(string name) => Color.Default;
         public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => new HttpClient().GetStreamAsync(uri, cancellationToken);
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+        public IIsolatedStorageFile GetUserStoreForApplication() => new Storage();
         public void OpenUriAction(Uri uri) => Program.Print("open: " + uri);
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {

@@ -91,6 +91,7 @@ namespace norroRex.WebService
             methods["GetTechnicians"] = request => Technicians();
             RegisterAccounts();
             RegisterTasks();
+            RegisterAssets();
         }
 
         /// <summary>Staff work in every tenant's properties: those, with their units, under the staff member's name.</summary>

@@ -9,6 +9,7 @@ namespace norroRex.WebService
 {
     public static partial class Service
     {
+        static readonly Dictionary<string, string> parts = new Dictionary<string, string>();
         static readonly string[] dateFields = { "Date", "AssignedDate", "CreatedOn" };
 
         /// <summary>A seed date such as "today-3 10:00" or "2026-12-01 10:00", as the DateTime.ToBinary text the app reads.</summary>
@@ -18,7 +19,7 @@ namespace norroRex.WebService
             var parts = seed.Split(' ');
             var day = parts[0].StartsWith("today") ? DateTime.Today.AddDays(parts[0].Length > 5 ? int.Parse(parts[0].Substring(5)) : 0)
                 : DateTime.ParseExact(parts[0], "yyyy-MM-dd", CultureInfo.InvariantCulture);
-            return (day + TimeSpan.Parse(parts[1], CultureInfo.InvariantCulture)).ToBinary().ToString();
+            return new DateTime((day + TimeSpan.Parse(parts[1], CultureInfo.InvariantCulture)).Ticks).ToBinary().ToString();
         }
 
         static DateTime When(JToken item, string field) => DateTime.FromBinary(long.Parse(Text(item, field)));
@@ -92,13 +93,16 @@ namespace norroRex.WebService
                     ["TaskRecordId"] = "T" + number, ["RequestNo"] = number.ToString(), ["TaskCode"] = "TC-" + number,
                     ["CustomerNo"] = request["CustomerNo"], ["Name"] = request["CustomerName"], ["Mobile"] = request["ContactNo"],
                     ["Status"] = "Pending", ["TechnicianStatus"] = "Pending", ["Remarks"] = "", ["AssetNo"] = "", ["AssetName"] = "",
-                    ["Date"] = Now(), ["AssignedDate"] = Now(), ["CreatedOn"] = Now(), ["Latitude"] = "", ["Longitude"] = "",
-                    ["AssignedTo"] = "", ["Technicians"] = new JArray(), ["IsPPM"] = "0", ["TaskCategory"] = "Corrective",
+                    ["Date"] = Now(), ["AssignedDate"] = Now(), ["CreatedOn"] = Now(),
+                    ["AssignedTo"] = null, ["Technicians"] = new JArray(), ["IsPPM"] = "0", ["TaskCategory"] = "Corrective",
                     ["CustomerRating"] = "", ["CustomerReview"] = "", ["SupervisorRemarks"] = "", ["TaskImageList"] = new JArray()
                 };
                 var problems = request["SelectedProblems"]?.Select(p => Text(p, "Name")).ToList();
                 if (problems != null && problems.Count > 0) request["ProblemType"] = string.Join(", ", problems);
                 Edit(task, request);
+                var property = ((JObject)data["Customers"]).Properties().SelectMany(c => c.Value["CustomerPropertyList"]).FirstOrDefault(p => Text(p, "PropertyNo") == Text(task, "PropertyNo"));
+                task["Latitude"] = property?["Latitude"] ?? "";
+                task["Longitude"] = property?["Longitude"] ?? "";
                 List("Tasks").Add(task);
                 return task;
             };
@@ -124,6 +128,36 @@ namespace norroRex.WebService
                 task["CustomerRating"] = request["CustomerRating"];
                 task["CustomerReview"] = request["CustomerReview"];
                 if (Text(request, "Signature") != "") task["CustomerSignature"] = Store(Convert.FromBase64String(Text(request, "Signature")));
+                return "true";
+            };
+            methods["GetTechnicianList"] = request => Technicians();
+            // The status the app sends is a description from AppData's MaintenanceStatusList; its Index gives the list it moves to.
+            methods["UpdateRequest"] = request =>
+            {
+                var task = Find("Tasks", "TaskRecordId", Text(request, "RecordId"));
+                if (task == null) return "false";
+                var status = data["AppData"]["MaintenanceStatusList"].FirstOrDefault(s => Text(s, "Description") == Text(request, "Status"));
+                if (status != null) task["Status"] = task["TechnicianStatus"] = new[] { "Pending", "InProcess", "Completed", "Cancelled" }[int.Parse(Text(status, "Index")) - 1];
+                task["Remarks"] = request["Remarks"];
+                task["AssetNo"] = request["AssetNo"];
+                task["AssetName"] = request["AssetName"];
+                if (request["Technicians"] is JArray technicians && technicians.Count > 0)
+                {
+                    task["Technicians"] = technicians;
+                    task["AssignedTo"] = string.Concat(technicians.Select(t => Text(t, "Name") + ";"));
+                }
+                return "true";
+            };
+            // A picture comes in parts, in order; the last part stores it and adds it to the task's pictures.
+            methods["UploadImagePart"] = request =>
+            {
+                var task = Find("Tasks", "TaskRecordId", Text(request, "TaskRecordId"));
+                if (task == null) return "false";
+                var key = Text(request, "TaskRecordId") + Text(request, "PicType");
+                if (Text(request, "ImagePartIndex") == "0") parts[key] = "";
+                parts[key] += Text(request, "ImagePart");
+                if (Text(request, "IsLastPart") == "true")
+                    ((JArray)task["TaskImageList"]).Add(new JObject { ["ImagePath"] = Store(Convert.FromBase64String(parts[key])), ["PicType"] = request["PicType"] });
                 return "true";
             };
             methods["TaskReopen"] = request =>

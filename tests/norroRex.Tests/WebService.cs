@@ -36,6 +36,23 @@ namespace norroRex.Tests
 
         public Phone Phone(string dataFolder = null) => new Phone(Url, dataFolder);
 
+        /// <summary>Posts to a web method as the app does and answers the text of its reply.</summary>
+        public string Call(string method, string content)
+        {
+            using (var client = new System.Net.Http.HttpClient())
+            {
+                var form = new System.Net.Http.FormUrlEncodedContent(new[] { new System.Collections.Generic.KeyValuePair<string, string>("Content", content) });
+                var reply = client.PostAsync(Url + "/" + method, form).Result.Content.ReadAsStringAsync().Result;
+                return System.Xml.Linq.XElement.Parse(reply).Value;
+            }
+        }
+
+        public byte[] Download(string address)
+        {
+            using (var client = new System.Net.Http.HttpClient())
+                return client.GetByteArrayAsync(address).Result;
+        }
+
         public void Dispose()
         {
             if (!process.HasExited) process.Kill(true);
