@@ -293,6 +293,7 @@ namespace norroRex
                 if (Settings.AppData != null)
                 {
                     Settings.updateMaterial.Operation = "Add";
+                    Settings.updateMaterial.Request = Request;
                     home.Content = Settings.updateMaterial.MainLayout;
                 }
                 else

@@ -255,11 +255,11 @@ namespace norroRex
                 await Settings.LoadAppDataAsync();
                 AILoading.IsRunning = false;
                 IsReady = true;
-                // Unlike the branch above, this path does not set the Request on the update
-                // screen.
+                // As in the branch above, the update screen gets the Request too.
                 if (Settings.AppData != null)
                 {
                     Settings.updateWorkingHours.Operation = "Add";
+                    Settings.updateWorkingHours.Request = Request;
                     home.Content = Settings.updateWorkingHours.MainLayout;
                 }
                 else

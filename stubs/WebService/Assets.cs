@@ -38,13 +38,7 @@ namespace norroRex.WebService
                 if (add) List("Assets").Insert(0, asset);
                 return add || Text(request, "CachedImage") == "" ? "true" : Text(asset, "Image");
             };
-            methods["DeleteAsset"] = request =>
-            {
-                var asset = Find("Assets", "RecordId", Text(request, "RecordId"));
-                if (asset == null) return "false";
-                asset.Remove();
-                return "true";
-            };
+            methods["DeleteAsset"] = request => Remove("Assets", "RecordId", Text(request, "RecordId"));
         }
     }
 }

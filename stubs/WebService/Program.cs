@@ -92,6 +92,7 @@ namespace norroRex.WebService
             RegisterAccounts();
             RegisterTasks();
             RegisterAssets();
+            RegisterWork();
         }
 
         /// <summary>Staff work in every tenant's properties: those, with their units, under the staff member's name.</summary>

@@ -1,0 +1,110 @@
+using Xunit;
+
+namespace norroRex.Tests
+{
+    public class TaskWorkTests
+    {
+        static Phone Staff(WebService service, string user, string password)
+        {
+            var phone = service.Phone();
+            phone.Do("position 25.2048 55.2708");
+            phone.SignIn(user, password, employee: true);
+            return phone;
+        }
+
+        static string AddMaterial(Phone phone, string quantity)
+        {
+            phone.Tap("Add Material Request");
+            phone.Tap("Select Service");
+            phone.Tap("Replace");
+            phone.Tap("Select Type");
+            phone.Tap("Inventory Items");
+            phone.Tap("Select Item");
+            phone.Tap("PVC Pipe");
+            phone.Tap("Select Cost Center 4");
+            phone.Tap("Zone A");
+            phone.Tap("Select Cost Center 5");
+            phone.Tap("Project X");
+            phone.Type("Quantity", quantity);
+            return phone.Tap("( Save )");
+        }
+
+        [Fact]
+        public void ATechnicianRequestsMaterialsForATask()
+        {
+            using (var service = new WebService())
+            using (var phone = Staff(service, "tech", "tech123"))
+            {
+                phone.Tap("SourtCut1Technician.png");
+                phone.Tap("Job No: 1001");
+                phone.Tap("Materials");
+                Assert.Contains("toast: Please Enter Valid Quantity Value", AddMaterial(phone, "x"));
+                phone.Do("back");
+                Assert.Contains("Material was added successfully", AddMaterial(phone, "2"));
+                var list = phone.Do("ok");
+                Assert.Contains("Item Name: PVC Pipe", list);
+                Assert.Contains("Status: Pending for supervisor approval", list);
+                Assert.Contains("toast: Duplicate material entry", AddMaterial(phone, "3"));
+                phone.Do("back");
+                phone.Tap("Item Name: PVC Pipe");
+                phone.Tap("( Delete )");
+                phone.Do("yes");
+                Assert.DoesNotContain("PVC Pipe", phone.Do("ok"));
+            }
+        }
+
+        [Fact]
+        public void WorkingHoursAreAddedByTheTechnicianAndApprovedByTheSupervisor()
+        {
+            using (var service = new WebService())
+            {
+                using (var phone = Staff(service, "tech", "tech123"))
+                {
+                    phone.Tap("SourtCut1Technician.png");
+                    phone.Tap("Job No: 1001");
+                    phone.Tap("W.H");
+                    phone.Tap("Add Working Hours");
+                    phone.Do("set " + phone.Number("time:") + " 08:00");
+                    phone.Do("set " + phone.Number("time:", 1) + " 07:00");
+                    Assert.Contains("Time In must be less than time Out", phone.Tap("( Save )"));
+                    phone.Do("ok");
+                    phone.Do("set " + phone.Number("time:", 1) + " 12:30");
+                    Assert.Contains("Record was added successfully", phone.Tap("( Save )"));
+                    var list = phone.Do("ok");
+                    Assert.Contains("Working Hours: 4.5", list);
+                    Assert.Contains("Status: Pending", list);
+                }
+                using (var phone = Staff(service, "supervisor", "super123"))
+                {
+                    phone.Tap("SourtCut1Technician.png");
+                    phone.Tap("Job No: 1001");
+                    phone.Tap("W.H");
+                    phone.Tap("Technician: tech");
+                    Assert.Contains("Approved successfully", phone.Tap("Approve"));
+                    Assert.Contains("Status: Approved", phone.Do("ok"));
+                }
+            }
+        }
+
+        [Fact]
+        public void TheCheckListOfAPpmTaskIsAnsweredAndSaved()
+        {
+            using (var service = new WebService())
+            using (var phone = Staff(service, "tech", "tech123"))
+            {
+                phone.Tap("PPM.png");
+                phone.Tap("Job No: 2001");
+                phone.Tap("C.L");
+                phone.Tap("( ) Yes");
+                phone.Tap("( ) No", 2);
+                phone.Tap("Not Applicable", 2);
+                phone.Type("____ : ", "Filters cleaned");
+                Assert.Contains("Data was saved successfully", phone.Tap("( Save )"));
+                phone.Do("ok");
+                var list = phone.Tap("C.L");
+                Assert.Contains("Filters cleaned", list);
+                Assert.Matches(@"\(\*\) Yes[\s\S]*\(\*\) No[\s\S]*\(\*\) Not Applicable", list);
+            }
+        }
+    }
+}
