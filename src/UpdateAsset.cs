@@ -91,6 +91,7 @@ namespace norroRex
 					LBTop.Text = "Edit Asset";
 					EAssetNo.IsEnabled = false;
 				}
+				picture = new byte[0];
 				Asset = new AssetDetails() { AssetName = "", AssetNo = "", AssetValue = "", CostCenter1 = "", Image = "", Location = "", Model = "", RecordId = "", Remarks = "", SerialNo = "" };
 				operation = value;
 			}

@@ -102,6 +102,8 @@ namespace norroRex.Device
             {
                 bool busy = false;
                 foreach (var popup in PopupPage.Stack) popup.IsPlatformEnabled = true;
+                ScreenText.Realize(Settings.homePage.Content);
+                if (PopupPage.Stack.Count > 0) ScreenText.Realize(PopupPage.Stack.Last().Content);
                 while (main.RunOne()) busy = true;
                 busy |= platform.RunDueTimers();
                 // A handler that awaits the user's answer to an alert is not pending work.

@@ -149,6 +149,29 @@ namespace norroRex.Device
             }
         }
 
+        /// <summary>Builds the cells of the lists on the screen, as a phone's list does when it lays them out.</summary>
+        public static void Realize(Element element)
+        {
+            switch (element)
+            {
+                case View view when !view.IsVisible:
+                    break;
+                case ListView list:
+                    for (int i = 0; i < list.TemplatedItems.Count; i++)
+                        if (list.TemplatedItems[i] is ViewCell cell) Realize(cell.View);
+                    break;
+                case ScrollView scroll:
+                    Realize(scroll.Content);
+                    break;
+                case ContentView content:
+                    Realize(content.Content);
+                    break;
+                case Layout<View> layout:
+                    foreach (var child in layout.Children.ToList()) Realize(child);
+                    break;
+            }
+        }
+
         void Picture(string indent, View view, ImageSource source)
         {
             var name = ImageName(source);
