@@ -123,7 +123,7 @@ namespace norroRex.Device
                     Walk(contentView.Content, indent);
                     break;
                 case Grid grid:
-                    if (Tappable(view)) Line(indent, tap() + "tap:");
+                    if (Tappable(view)) { Line(indent, tap() + "tap:"); indent += "    "; }
                     foreach (var cell in grid.Children.Where(c => c.IsVisible).GroupBy(c => (Grid.GetRow(c), Grid.GetColumn(c))).OrderBy(g => g.Key))
                     {
                         var row = cell.Key.Item1;
@@ -135,12 +135,12 @@ namespace norroRex.Device
                     }
                     break;
                 case AbsoluteLayout absolute:
-                    if (Tappable(view)) Line(indent, tap() + "tap:");
+                    if (Tappable(view)) { Line(indent, tap() + "tap:"); indent += "    "; }
                     foreach (var child in absolute.Children.OrderBy(c => AbsoluteLayout.GetLayoutBounds(c).Y).ThenBy(c => AbsoluteLayout.GetLayoutBounds(c).X))
                         Walk(child, indent);
                     break;
                 case Layout<View> layout:
-                    if (Tappable(view)) Line(indent, tap() + "tap:");
+                    if (Tappable(view)) { Line(indent, tap() + "tap:"); indent += "    "; }
                     foreach (var child in layout.Children) Walk(child, indent);
                     break;
                 default:

@@ -93,6 +93,7 @@ namespace norroRex.WebService
             RegisterTasks();
             RegisterAssets();
             RegisterWork();
+            RegisterNotices();
         }
 
         /// <summary>Staff work in every tenant's properties: those, with their units, under the staff member's name.</summary>
