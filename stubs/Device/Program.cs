@@ -126,6 +126,7 @@ namespace norroRex.Device
                     var text = parts.Length > 2 ? parts[2] : "";
                     switch (Target())
                     {
+                        case InputView input when !input.IsEnabled: throw new InvalidOperationException("that field takes no typing");
                         case InputView input: input.Text = text; break;
                         default: throw new InvalidOperationException("not a text field");
                     }

@@ -81,7 +81,7 @@ namespace norroRex.Device
                     Line(indent, Number(button) + "( " + button.Text + " )");
                     break;
                 case Entry entry:
-                    Line(indent, Number(entry) + "____ " + entry.Placeholder + ": " + (entry.IsPassword ? new string('*', (entry.Text ?? "").Length) : entry.Text));
+                    Line(indent, Number(entry) + (entry.IsEnabled ? "____ " : "(fixed) ") + entry.Placeholder + ": " + (entry.IsPassword ? new string('*', (entry.Text ?? "").Length) : entry.Text));
                     break;
                 case Editor editor:
                     Line(indent, Number(editor) + "____ " + editor.Placeholder + ": " + editor.Text);

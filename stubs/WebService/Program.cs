@@ -41,6 +41,8 @@ namespace norroRex.WebService
                 var text = reply as string ?? JsonConvert.SerializeObject(reply);
                 return Results.Text("<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n<string xmlns=\"http://tempuri.org/\">" + text.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;") + "</string>", "text/xml; charset=utf-8");
             });
+            // What the stand-in holds, for a person or a test to read.
+            app.MapGet("/data/{name}", (string name) => { lock (data) return Results.Text(data[name]?.ToString() ?? "null", "application/json"); });
             app.MapGet("/files/{name}", (string name) =>
                 files.TryGetValue(name, out var bytes) ? Results.Bytes(bytes, "image/png") : Results.NotFound());
             Console.WriteLine("web service stand-in: " + self);
@@ -94,6 +96,7 @@ namespace norroRex.WebService
             RegisterAssets();
             RegisterWork();
             RegisterNotices();
+            RegisterTenants();
         }
 
         /// <summary>Staff work in every tenant's properties: those, with their units, under the staff member's name.</summary>

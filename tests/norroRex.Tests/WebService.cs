@@ -47,6 +47,13 @@ namespace norroRex.Tests
             }
         }
 
+        /// <summary>What the stand-in holds under the name, as JSON.</summary>
+        public string Data(string name)
+        {
+            using (var client = new System.Net.Http.HttpClient())
+                return client.GetStringAsync(Url.Replace("/norroRexWebService.asmx", "/data/" + name)).Result;
+        }
+
         public byte[] Download(string address)
         {
             using (var client = new System.Net.Http.HttpClient())
