@@ -5,11 +5,9 @@ namespace norroRex.Tests
 {
     public class AssetTests
     {
-        static Phone Assets(WebService service)
+        static Phone OpenAssets(WebService service)
         {
-            var phone = service.Phone();
-            phone.Do("position 25.2048 55.2708");
-            phone.SignIn("tech", "tech123", employee: true);
+            var phone = service.Staff("tech", "tech123");
             phone.Tap("SourtCut3Technician.png");
             return phone;
         }
@@ -18,7 +16,7 @@ namespace norroRex.Tests
         public void TheAssetsPageWithLoadMoreAndPreviousAndTheSearchFiltersThePage()
         {
             using (var service = new WebService())
-            using (var phone = Assets(service))
+            using (var phone = OpenAssets(service))
             {
                 Assert.Contains("Asset No: A-100", phone.Screen);
                 Assert.DoesNotContain("Asset No: A-110", phone.Screen);
@@ -37,7 +35,7 @@ namespace norroRex.Tests
         public void AnAssetIsAddedWithACroppedPhoto()
         {
             using (var service = new WebService())
-            using (var phone = Assets(service))
+            using (var phone = OpenAssets(service))
             {
                 phone.Tap("ADD Asset");
                 phone.Do("picture " + TaskUpdateTests.Photo);
@@ -63,7 +61,7 @@ namespace norroRex.Tests
         public void AnAssetIsEdited()
         {
             using (var service = new WebService())
-            using (var phone = Assets(service))
+            using (var phone = OpenAssets(service))
             {
                 phone.Tap("edit.png");
                 phone.Type("Asset Name", "Electric Water Heater");
@@ -77,7 +75,7 @@ namespace norroRex.Tests
         public void AnAssetIsDeleted()
         {
             using (var service = new WebService())
-            using (var phone = Assets(service))
+            using (var phone = OpenAssets(service))
             {
                 phone.Tap("delete.png");
                 Assert.DoesNotContain("Asset No: A-100", phone.Do("yes"));

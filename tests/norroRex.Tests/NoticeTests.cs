@@ -41,10 +41,8 @@ namespace norroRex.Tests
         public void TheSupervisorSeesTheEmployeesPositions()
         {
             using (var service = new WebService())
-            using (var phone = service.Phone())
+            using (var phone = service.Staff("supervisor", "super123"))
             {
-                phone.Do("position 25.2048 55.2708");
-                phone.SignIn("supervisor", "super123", employee: true);
                 var all = phone.Tap("LocationTracker.png");
                 Assert.Contains("Name: Sami Contractor", all);
                 var found = phone.Type("search", "ali");

@@ -4,13 +4,6 @@ namespace norroRex.Tests
 {
     public class RequestTests
     {
-        static Phone Tenant(WebService service)
-        {
-            var phone = service.Phone();
-            phone.SignIn("tenant@example.com", "tenant123");
-            return phone;
-        }
-
         static string Details(Phone phone, string tab, string jobNo)
         {
             phone.Tap("SourtCut1Customer.png");
@@ -22,7 +15,7 @@ namespace norroRex.Tests
         public void ATenantSendsARequestWithTwoProblemsAndAnAsset()
         {
             using (var service = new WebService())
-            using (var phone = Tenant(service))
+            using (var phone = service.Tenant())
             {
                 phone.Tap("SourtCut2Customer.png");
                 phone.Tap("Select Property");
@@ -53,7 +46,7 @@ namespace norroRex.Tests
         public void ATenantEditsARequest()
         {
             using (var service = new WebService())
-            using (var phone = Tenant(service))
+            using (var phone = service.Tenant())
             {
                 Details(phone, "Pending", "1005");
                 phone.Tap("Edit Request");
@@ -70,7 +63,7 @@ namespace norroRex.Tests
         public void ATenantCancelsARequest()
         {
             using (var service = new WebService())
-            using (var phone = Tenant(service))
+            using (var phone = service.Tenant())
             {
                 Details(phone, "Pending", "1005");
                 Assert.Contains("Are you sure you want to cancel your request?", phone.Tap("Cancel Request"));
@@ -84,7 +77,7 @@ namespace norroRex.Tests
         public void ATenantRatesTheTechnicianOfACompletedRequest()
         {
             using (var service = new WebService())
-            using (var phone = Tenant(service))
+            using (var phone = service.Tenant())
             {
                 Details(phone, "Completed", "1040");
                 phone.Tap("Job Done?");
@@ -103,7 +96,7 @@ namespace norroRex.Tests
         public void ATenantReopensAJobNotDone()
         {
             using (var service = new WebService())
-            using (var phone = Tenant(service))
+            using (var phone = service.Tenant())
             {
                 Details(phone, "Completed", "1040");
                 Assert.Contains("Job Reopen Request", phone.Tap("Job not done?"));

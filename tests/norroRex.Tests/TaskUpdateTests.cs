@@ -9,19 +9,11 @@ namespace norroRex.Tests
     {
         public static readonly string Photo = Path.Combine(Phone.Root, "tests", "norroRex.Tests", "photo.png");
 
-        static Phone Staff(WebService service, string user, string password, string position)
-        {
-            var phone = service.Phone();
-            phone.Do("position " + position);
-            phone.SignIn(user, password, employee: true);
-            return phone;
-        }
-
         [Fact]
         public void ATechnicianUpdatesATaskOnSiteWithAPhotoAndASignature()
         {
             using (var service = new WebService())
-            using (var phone = Staff(service, "tech", "tech123", "25.30 55.40"))
+            using (var phone = service.Staff("tech", "tech123", "25.30 55.40"))
             {
                 phone.Tap("SourtCut1Technician.png");
                 phone.Tap("Job No: 1001");
@@ -59,7 +51,7 @@ namespace norroRex.Tests
         public void ASupervisorAssignsTwoTechnicians()
         {
             using (var service = new WebService())
-            using (var phone = Staff(service, "supervisor", "super123", "25.2048 55.2708"))
+            using (var phone = service.Staff("supervisor", "super123"))
             {
                 phone.Tap("SourtCut1Technician.png");
                 phone.Tap("Job No: 1005");
@@ -81,7 +73,7 @@ namespace norroRex.Tests
         public void ATechnicianCompletingATaskTakesTheCustomersRatingFirst()
         {
             using (var service = new WebService())
-            using (var phone = Staff(service, "tech", "tech123", "25.2048 55.2708"))
+            using (var phone = service.Staff("tech", "tech123"))
             {
                 phone.Tap("SourtCut1Technician.png");
                 phone.Tap("InProcess");

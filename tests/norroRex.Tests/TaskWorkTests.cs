@@ -4,14 +4,6 @@ namespace norroRex.Tests
 {
     public class TaskWorkTests
     {
-        static Phone Staff(WebService service, string user, string password)
-        {
-            var phone = service.Phone();
-            phone.Do("position 25.2048 55.2708");
-            phone.SignIn(user, password, employee: true);
-            return phone;
-        }
-
         static string AddMaterial(Phone phone, string quantity)
         {
             phone.Tap("Add Material Request");
@@ -33,7 +25,7 @@ namespace norroRex.Tests
         public void ATechnicianRequestsMaterialsForATask()
         {
             using (var service = new WebService())
-            using (var phone = Staff(service, "tech", "tech123"))
+            using (var phone = service.Staff("tech", "tech123"))
             {
                 phone.Tap("SourtCut1Technician.png");
                 phone.Tap("Job No: 1001");
@@ -58,7 +50,7 @@ namespace norroRex.Tests
         {
             using (var service = new WebService())
             {
-                using (var phone = Staff(service, "tech", "tech123"))
+                using (var phone = service.Staff("tech", "tech123"))
                 {
                     phone.Tap("SourtCut1Technician.png");
                     phone.Tap("Job No: 1001");
@@ -74,7 +66,7 @@ namespace norroRex.Tests
                     Assert.Contains("Working Hours: 4.5", list);
                     Assert.Contains("Status: Pending", list);
                 }
-                using (var phone = Staff(service, "supervisor", "super123"))
+                using (var phone = service.Staff("supervisor", "super123"))
                 {
                     phone.Tap("SourtCut1Technician.png");
                     phone.Tap("Job No: 1001");
@@ -90,7 +82,7 @@ namespace norroRex.Tests
         public void TheCheckListOfAPpmTaskIsAnsweredAndSaved()
         {
             using (var service = new WebService())
-            using (var phone = Staff(service, "tech", "tech123"))
+            using (var phone = service.Staff("tech", "tech123"))
             {
                 phone.Tap("PPM.png");
                 phone.Tap("Job No: 2001");

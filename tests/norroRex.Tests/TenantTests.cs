@@ -4,18 +4,11 @@ namespace norroRex.Tests
 {
     public class TenantTests
     {
-        static Phone Tenant(WebService service)
-        {
-            var phone = service.Phone();
-            phone.SignIn("tenant@example.com", "tenant123");
-            return phone;
-        }
-
         [Fact]
         public void TheLeaseOfAUnitShowsItsFiguresAndReceipts()
         {
             using (var service = new WebService())
-            using (var phone = Tenant(service))
+            using (var phone = service.Tenant())
             {
                 phone.Tap("SourtCut3Customer.png");
                 phone.Tap("Select Property");
@@ -36,10 +29,8 @@ namespace norroRex.Tests
         {
             using (var service = new WebService())
             {
-                using (var phone = service.Phone())
+                using (var phone = service.Staff("tech", "tech123"))
                 {
-                    phone.Do("position 25.2048 55.2708");
-                    phone.SignIn("tech", "tech123", employee: true);
                     phone.Tap("AccountSettingsMenu.png");
                     phone.Type("Type your password", "short");
                     phone.Type("Re-type your password", "short");
@@ -64,7 +55,7 @@ namespace norroRex.Tests
         public void ARequestToUpdateTheTenantsDetailsIsSentWithTheIdPicture()
         {
             using (var service = new WebService())
-            using (var phone = Tenant(service))
+            using (var phone = service.Tenant())
             {
                 Assert.Contains("(fixed) Email address", phone.Tap("AccountSettingsMenu.png"));
                 phone.Tap("Request to update my details");
@@ -84,7 +75,7 @@ namespace norroRex.Tests
         public void TheContactFormIsSent()
         {
             using (var service = new WebService())
-            using (var phone = Tenant(service))
+            using (var phone = service.Tenant())
             {
                 phone.Tap("ContactUsMenu.png");
                 Assert.Contains("toast: Please enter your message.", phone.Tap("( Send )"));
@@ -98,7 +89,7 @@ namespace norroRex.Tests
         public void AServiceRequestIsSent()
         {
             using (var service = new WebService())
-            using (var phone = Tenant(service))
+            using (var phone = service.Tenant())
             {
                 phone.Tap("ServiceRequest.png");
                 phone.Tap("Select Property");

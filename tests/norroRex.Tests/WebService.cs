@@ -36,6 +36,22 @@ namespace norroRex.Tests
 
         public Phone Phone(string dataFolder = null) => new Phone(Url, dataFolder);
 
+        public Phone Tenant()
+        {
+            var phone = Phone();
+            phone.SignIn("tenant@example.com", "tenant123");
+            return phone;
+        }
+
+        /// <summary>A phone signed in as staff, standing at the position (by default at the seed tasks' property).</summary>
+        public Phone Staff(string user, string password, string position = "25.2048 55.2708")
+        {
+            var phone = Phone();
+            phone.Do("position " + position);
+            phone.SignIn(user, password, employee: true);
+            return phone;
+        }
+
         /// <summary>Posts to a web method as the app does and answers the text of its reply.</summary>
         public string Call(string method, string content)
         {
