@@ -75,6 +75,6 @@ namespace norroRex.Device
     {
         // NORROREX_STORE_VERSION is the version the app store answers.
         public Task<string> GetAppStoreAppVersion() => Task.FromResult(Environment.GetEnvironmentVariable("NORROREX_STORE_VERSION") ?? "1.0");
-        public void OpenAppOnAppStore() => Program.Print("open: app store page of norroRex");
+        public void OpenAppOnAppStore() => Program.Print("open: https://store.example/apps/norroRex");
     }
 }
