@@ -14,10 +14,6 @@ namespace Rg.Plugins.Popup.Pages
         {
             return true;
         }
-        public bool SendBackgroundClicked()
-        {
-            return OnBackgroundClicked();
-        }
     }
 }
 
