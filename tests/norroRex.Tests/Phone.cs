@@ -32,7 +32,7 @@ namespace norroRex.Tests
             return Path.Combine(Root, project, "bin", config, "net10.0", assembly);
         }
 
-        public Phone(string service = null, string dataFolder = null)
+        public Phone(string service = null, string dataFolder = null, string storeVersion = null)
         {
             DataFolder = dataFolder ?? Directory.CreateTempSubdirectory("norroRex").FullName;
             var start = new ProcessStartInfo("dotnet", Built("stubs/Device", "norroRex.Device.dll"))
@@ -43,6 +43,7 @@ namespace norroRex.Tests
             };
             start.Environment["NORROREX_DATA"] = DataFolder;
             if (service != null) start.Environment["NORROREX_SERVICE"] = service;
+            if (storeVersion != null) start.Environment["NORROREX_STORE_VERSION"] = storeVersion;
             process = Process.Start(start);
             process.OutputDataReceived += (s, e) => { if (e.Data == null) lines.CompleteAdding(); else lines.Add(e.Data); };
             process.BeginOutputReadLine();

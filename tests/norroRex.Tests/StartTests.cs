@@ -16,6 +16,16 @@ namespace norroRex.Tests
         }
 
         [Fact]
+        public void ANewerStoreVersionOffersTheUpdateAndOpensTheStore()
+        {
+            using (var phone = new Phone(storeVersion: "99.0"))
+            {
+                Assert.Contains("A new version of Northwind Properties is available on App Store.", phone.Screen);
+                Assert.Contains("open: https://store.example/apps/norroRex", phone.Do("yes"));
+            }
+        }
+
+        [Fact]
         public void BackPopsToTheScreenUnderItAndHidesTheAppOnARoot()
         {
             using (var phone = new Phone())
