@@ -213,7 +213,7 @@ namespace norroRex
 
 
             }
-            int IconIndex = ServiceCount;
+            int IconIndex = ServiceCount + 2;
             if (Settings.cash.user.Exp4 == "User" && Settings.cash.user.UserRole == "Customer")
             {
                 ImgServiceList[2].IsVisible = false;
