@@ -16,12 +16,13 @@ namespace norroRex.WebService
                 var asset = List("Assets").FirstOrDefault(a => Same(Text(a, "AssetNo"), Text(request, "AssetNo")));
                 return (object)asset ?? "false";
             };
-            // Newest first; the cursor is "Current" or the RecordId of the last asset the screen shows.
+            // Newest first, so RecordIds go down the list; the cursor is "Current" or the RecordId of the last asset the screen shows,
+            // which may since have been deleted.
             methods["GetAssets"] = request =>
             {
                 var assets = List("Assets").AsEnumerable();
                 if (Text(request, "RecordId") != "Current")
-                    assets = assets.SkipWhile(a => Text(a, "RecordId") != Text(request, "RecordId")).Skip(1);
+                    assets = assets.Where(a => int.Parse(Text(a, "RecordId")) < int.Parse(Text(request, "RecordId")));
                 return new JArray(assets.Take(AssetPage));
             };
             methods["AddUpdateAsset"] = request =>

@@ -40,7 +40,7 @@ namespace norroRex.WebService
             methods["GetDetailedRequest"] = request =>
             {
                 var task = Find("Tasks", "TaskRecordId", Text(request, "TaskRecordId"));
-                return task == null ? "false" : new JObject { ["TaskDetails"] = task, ["Request"] = task, ["CurrentStatus"] = task["Status"] };
+                return task == null ? "false" : new JObject { ["TaskDetails"] = Reading(request, task), ["Request"] = task, ["CurrentStatus"] = task["Status"] };
             };
         }
 

@@ -37,6 +37,17 @@ namespace norroRex.WebService
             return task["Technicians"].Any(t => Text(t, "Id") == Text(user, "UserId"));
         }
 
+        /// <summary>The task as the reader sees it: to a customer, a copy whose Name and Mobile are the company's supervisor's, whom the details screen names and calls.</summary>
+        static JObject Reading(JObject request, JObject task)
+        {
+            if (task == null || Text(request, "UserType") != "Customer") return task;
+            var supervisor = List("Users").First(u => Text(u, "Exp3") == "Supervisor");
+            var copy = (JObject)task.DeepClone();
+            copy["Name"] = supervisor["FullName"];
+            copy["Mobile"] = supervisor["ContactNo"];
+            return copy;
+        }
+
         /// <summary>Writes the request form's fields onto the task; availability not given is "01-Jan-1900 00:00", as the details screen expects.</summary>
         static void Edit(JObject task, JObject request)
         {
@@ -70,9 +81,11 @@ namespace norroRex.WebService
                 if (search != "")
                     tasks = tasks.Where(t => Same(Text(t, "TaskCode"), search) || Text(t, "RequestNo") == search
                         || Text(t, "Description").Contains(search, StringComparison.OrdinalIgnoreCase) || Text(t, "ProblemType").Contains(search, StringComparison.OrdinalIgnoreCase));
-                // 1993-10-01 01:01:01 means no date; otherwise the task's date falls in FromDate's day to SelectedDate's.
+                // 1993-10-01 01:01:01 means no date, and the answer is a page of 20; otherwise the task's date falls in FromDate's day
+                // to SelectedDate's, and the answer is the whole range, which the app pages itself.
                 var from = DateTime.FromBinary(long.Parse(Text(request, "FromDate")));
-                if (from != new DateTime(1993, 10, 1, 1, 1, 1))
+                var ranged = from != new DateTime(1993, 10, 1, 1, 1, 1);
+                if (ranged)
                 {
                     var to = DateTime.FromBinary(long.Parse(Text(request, "SelectedDate"))).Date.AddDays(1);
                     tasks = tasks.Where(t => When(t, "Date") >= from.Date && When(t, "Date") < to);
@@ -82,9 +95,9 @@ namespace norroRex.WebService
                     var cursor = DateTime.FromBinary(long.Parse(Text(request, "ModifiedOn")));
                     tasks = tasks.Where(t => When(t, "CreatedOn") < cursor);
                 }
-                return new JArray(tasks.OrderByDescending(t => When(t, "CreatedOn")).Take(20));
+                return new JArray(tasks.OrderByDescending(t => When(t, "CreatedOn")).Take(ranged ? int.MaxValue : 20));
             };
-            methods["GetTaskDetails"] = request => (object)Find("Tasks", "TaskRecordId", Text(request, "TaskId")) ?? "false";
+            methods["GetTaskDetails"] = request => (object)Reading(request, Find("Tasks", "TaskRecordId", Text(request, "TaskId"))) ?? "false";
             methods["SendRequest"] = request =>
             {
                 var number = List("Tasks").Max(t => int.Parse(Text(t, "RequestNo"))) + 1;

@@ -23,7 +23,9 @@ namespace norroRex.WebService
                 if (material == null) return "false";
                 foreach (var field in new[] { "Service", "Type", "ItemName", "ItemNo", "Quantity", "ItemSpecification", "RequestType", "CostCenter4", "CostCenter5" })
                     material[field] = Text(request, field);
-                material["ItemPrice"] = data["AppData"]["ItemList"].FirstOrDefault(i => Text(i, "ItemNo") == Text(request, "ItemNo"))?["SalePrice"] ?? "";
+                // An item of type Assets is priced at the asset's value, an inventory item at its sale price.
+                material["ItemPrice"] = (Text(request, "Type") == "Assets" ? data["AppData"]["AssetList"].FirstOrDefault(a => Text(a, "AssetNo") == Text(request, "ItemNo"))?["AssetValue"]
+                    : data["AppData"]["ItemList"].FirstOrDefault(i => Text(i, "ItemNo") == Text(request, "ItemNo"))?["SalePrice"]) ?? "";
                 var approved = Text(request, "IsApprove") == "1";
                 material["Status"] = approved ? "Approved" : "Pending for supervisor approval";
                 material["StatusColor"] = approved ? "Green" : "Orange";

@@ -1,3 +1,5 @@
+using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace norroRex.Tests
@@ -24,6 +26,21 @@ namespace norroRex.Tests
                 Assert.Contains("Job No: 1041", phone.Tap("Completed"));
                 Assert.Contains("Job No: 1051", phone.Tap("Cancelled"));
                 Assert.Contains("Request Details", phone.Tap("row 1"));
+            }
+        }
+
+        [Fact]
+        public void TheSearchViewGetsTheWholeRangeAndPagesItTwentyAtATime()
+        {
+            using (var service = new WebService())
+            using (var phone = service.Phone())
+            {
+                phone.SignIn("tenant@example.com", "tenant123");
+                var first = Regex.Matches(phone.Tap("SourtCut1Customer.png"), @"Job No: (\d+)").Select(m => int.Parse(m.Groups[1].Value)).ToList();
+                Assert.Contains("toast: Search Completed..! Results: 23", phone.Screen);
+                var second = Regex.Matches(phone.Tap("LOAD MORE"), @"Job No: (\d+)").Select(m => int.Parse(m.Groups[1].Value)).ToList();
+                Assert.Equal(20, first.Count);
+                Assert.Equal(Enumerable.Range(1001, 23), first.Concat(second).OrderBy(n => n));
             }
         }
 

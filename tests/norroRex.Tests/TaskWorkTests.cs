@@ -4,15 +4,15 @@ namespace norroRex.Tests
 {
     public class TaskWorkTests
     {
-        static string AddMaterial(Phone phone, string quantity)
+        static string AddMaterial(Phone phone, string quantity, string type = "Inventory Items", string item = "PVC Pipe")
         {
             phone.Tap("Add Material Request");
             phone.Tap("Select Service");
             phone.Tap("Replace");
             phone.Tap("Select Type");
-            phone.Tap("Inventory Items");
+            phone.Tap(type);
             phone.Tap("Select Item");
-            phone.Tap("PVC Pipe");
+            phone.Tap(item);
             phone.Tap("Select Cost Center 4");
             phone.Tap("Zone A");
             phone.Tap("Select Cost Center 5");
@@ -42,6 +42,12 @@ namespace norroRex.Tests
                 phone.Tap("( Delete )");
                 phone.Do("yes");
                 Assert.DoesNotContain("PVC Pipe", phone.Do("ok"));
+                // An asset is priced at its value, which an edit checks again.
+                Assert.Contains("Material was added successfully", AddMaterial(phone, "1", "Assets", "Split AC"));
+                phone.Do("ok");
+                phone.Tap("Item Name: Split AC");
+                phone.Type("Quantity", "4");
+                Assert.Contains("Material was updated successfully", phone.Tap("( Save )"));
             }
         }
 
