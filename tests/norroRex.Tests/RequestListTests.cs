@@ -35,11 +35,12 @@ namespace norroRex.Tests
             using (var service = new WebService())
             using (var phone = service.Phone())
             {
+                int[] Jobs(string screen) => Regex.Matches(screen, @"Job No: (\d+)").Select(m => int.Parse(m.Groups[1].Value)).ToArray();
                 phone.SignIn("tenant@example.com", "tenant123");
-                var first = Regex.Matches(phone.Tap("SourtCut1Customer.png"), @"Job No: (\d+)").Select(m => int.Parse(m.Groups[1].Value)).ToList();
+                var first = Jobs(phone.Tap("SourtCut1Customer.png"));
                 Assert.Contains("toast: Search Completed..! Results: 23", phone.Screen);
-                var second = Regex.Matches(phone.Tap("LOAD MORE"), @"Job No: (\d+)").Select(m => int.Parse(m.Groups[1].Value)).ToList();
-                Assert.Equal(20, first.Count);
+                var second = Jobs(phone.Tap("LOAD MORE"));
+                Assert.Equal(20, first.Length);
                 Assert.Equal(Enumerable.Range(1001, 23), first.Concat(second).OrderBy(n => n));
             }
         }
