@@ -366,13 +366,13 @@ namespace norroRex
             try
             {
                 await Plugin.Media.CrossMedia.Current.Initialize();
-                var File = await Plugin.Media.CrossMedia.Current.PickPhotoAsync();
+                using var File = await Plugin.Media.CrossMedia.Current.PickPhotoAsync();
                 if (File == null)
                     return;
                 var Image = new System.IO.MemoryStream();
                 // The picked file is copied into memory so the cropper can read it after this
                 // method returns.
-                File.GetStream().CopyTo(Image);
+                using (var stream = File.GetStream()) stream.CopyTo(Image);
 
                 var Size = DependencyService.Get<IImageResource>().GetSize(File.Path);
                 MediaFile mediaFile = new MediaFile

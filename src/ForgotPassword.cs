@@ -339,7 +339,7 @@ namespace norroRex
                         User sign = new User();
                         try
                         {
-                            sign = JsonConvert.DeserializeObject<User>(json);
+                            sign = JsonConvert.DeserializeObject<User>(json) ?? throw new JsonSerializationException("no user found");
                             // The found user is stored in the cache before navigating, so the
                             // code-sending step can read it from Settings.cash as well as from its
                             // User property.

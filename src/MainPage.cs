@@ -214,7 +214,7 @@ namespace norroRex
 
             }
             int IconIndex = ServiceCount + 2;
-            if (Settings.cash.user.Exp4 == "User" && Settings.cash.user.UserRole == "Customer")
+            if (Settings.cash.user.Exp4 == "User" && Settings.cash.user.UserRole == "Customer" && Settings.cash.user.Exp2 != "0")
             {
                 ImgServiceList[2].IsVisible = false;
                 ImgServiceList[3].TranslationX = 0 - (35 + ImgServiceList[3].WidthRequest);

@@ -88,11 +88,11 @@ namespace norroRex
         }
 
         /// <summary>
-        /// Returning true keeps the popup open when the area outside the box is tapped.
+        /// Returning false keeps the popup open when the area outside the box is tapped.
         /// </summary>
         protected override bool OnBackgroundClicked()
         {
-            return true;
+            return false;
         }
     }
 }

@@ -75,6 +75,7 @@ namespace norroRex
                     }
                 }
                 LBMobile.Text = m;
+                LBMobileCode.IsVisible = LBMobile.IsVisible = CRBMobile.IsVisible = true;
 
                 string mail = user.Email;
                 int x = mail.IndexOf('@') + 1;

@@ -160,14 +160,14 @@ namespace norroRex
             var stream = source;
             var streamLength = stream.Length;
             var storedData = new byte[streamLength];
-            stream.Read(storedData, 0, (int)streamLength);
+            stream.ReadExactly(storedData, 0, (int)streamLength);
             return System.Convert.ToBase64String(storedData);
         }
         public static async Task LoadAppDataAsync()
         {
             try
             {
-                HttpClient httpClient = new HttpClient();
+                using HttpClient httpClient = new HttpClient();
                 httpClient.Timeout = new System.TimeSpan(0,0,150);
                 var GetAppDataRequest = new GetAppData() { UserName = cash.user.UserName, AppKey = AppKey, CompanyId = cash.user.CompanyId, BaseDBName = cash.BaseDBName, DBName = cash.DBName };
                 string data = JsonConvert.SerializeObject(GetAppDataRequest);
@@ -849,7 +849,7 @@ namespace norroRex
         }
         public static decimal CalculateDistance(decimal latA, decimal longA, decimal latB, decimal longB)
         {
-            return Convert.ToDecimal(RadiansToDegrees((decimal)Math.Acos(Math.Sin(DegreesToRadians(latA)) * Math.Sin(DegreesToRadians(latB)) + Math.Cos(DegreesToRadians(latA)) * Math.Cos(DegreesToRadians(latB)) * Math.Cos(DegreesToRadians(longA - longB))))) * 69.09M * 1.6093M;
+            return Convert.ToDecimal(RadiansToDegrees((decimal)Math.Acos(Math.Min(1, Math.Sin(DegreesToRadians(latA)) * Math.Sin(DegreesToRadians(latB)) + Math.Cos(DegreesToRadians(latA)) * Math.Cos(DegreesToRadians(latB)) * Math.Cos(DegreesToRadians(longA - longB)))))) * 69.09M * 1.6093M;
         }
         static double RadiansToDegrees(decimal angle)
         {

@@ -142,9 +142,9 @@ namespace norroRex
                 {
                     Cash = await DependencyService.Get<ISaveAndLoad>().LoadTextAsync("Cash.txt");
                 });
-                // A missing or malformed file makes deserialization fail or return null; the catch
-                // supplies a logged-out state for the failure case.
-                Settings.cash = JsonConvert.DeserializeObject<Cash>(Cash);
+                // A missing, empty or malformed file makes deserialization fail or return null; the
+                // catch supplies a logged-out state for both.
+                Settings.cash = JsonConvert.DeserializeObject<Cash>(Cash) ?? throw new JsonSerializationException("Cash.txt is empty");
             }
             catch
             {

@@ -12,7 +12,7 @@ namespace Plugin.Media.Abstractions
         public int CompressionQuality { get; set; }
     }
 
-    public class MediaFile
+    public class MediaFile : System.IDisposable
     {
         public MediaFile(string path)
         {
@@ -22,6 +22,10 @@ namespace Plugin.Media.Abstractions
         public Stream GetStream()
         {
             return File.OpenRead(Path);
+        }
+        // Each GetStream opens its own stream, which its caller disposes; the file holds nothing open.
+        public void Dispose()
+        {
         }
     }
 }

@@ -28,6 +28,19 @@ namespace norroRex.Tests
         }
 
         [Fact]
+        public void ATenantUserWithoutTheThirdTileGetsTheFourthAndTheRestOfTheMenu()
+        {
+            using (var service = new WebService())
+            using (var phone = service.Phone())
+            {
+                var tiles = phone.SignIn("user@example.com", "user123");
+                foreach (var tile in new[] { "SourtCut1Customer.png", "SourtCut2Customer.png", "SourtCut4Customer.png", "AccountSettingsMenu.png", "NotificationMenu.png" })
+                    Assert.Contains(tile, tiles);
+                Assert.DoesNotContain("SourtCut3Customer.png", tiles);
+            }
+        }
+
+        [Fact]
         public void TheUsersPhotoIsChangedToACroppedSquare()
         {
             using (var service = new WebService())

@@ -17,6 +17,7 @@ namespace norroRex.Tests
                 Assert.Contains("toast: Your search did not return any results", phone.Tap("( Search )"));
                 phone.Type("Search with your Email", "tenant@example.com");
                 Assert.Contains("te****@example.com", phone.Tap("( Search )"));
+                Assert.Contains("05*******1", phone.Screen);
                 Assert.Contains("ENTER THE CODE", phone.Tap("( Continue )"));
                 var code = service.Console.Last(line => line.StartsWith("outbox: to tenant@example.com")).Split(' ').Last();
                 phone.Type("Code", "000000");

@@ -13,6 +13,10 @@ namespace norroRex.Tests
                 Assert.Contains("(*) Tenant", phone.Screen);
                 Assert.Contains("Please Enter Your Email Or Phone Number", phone.Tap("Sign In"));
             }
+            var empty = System.IO.Directory.CreateTempSubdirectory("norroRex").FullName;
+            System.IO.File.WriteAllText(System.IO.Path.Combine(empty, "Cash.txt"), "");
+            using (var phone = new Phone(dataFolder: empty))
+                Assert.Contains("Email or Mobile Number", phone.Screen);
         }
 
         [Fact]
