@@ -32,6 +32,8 @@ namespace norroRex
         HomePage home;
         System.Threading.Timer t;
         public List<MultiSelectViewItem> AssetViewItemList = new List<MultiSelectViewItem>();
+        // The tick of each SelectionList index, kept from the rows of every filter.
+        Dictionary<int, ImageSource> Ticks = new Dictionary<int, ImageSource>();
         public string Tag = "";
         /// <summary>
         /// Assigning the list rebuilds the rows at once and reads ESearch.Text, so it must only be
@@ -195,15 +197,15 @@ namespace norroRex
         private async void BTContinue_ClickedAsync(object sender, EventArgs e)
         {
             SelectedItems = new List<SelectionItem>();
-            // The ticked state comes from the row views in Settings.MultiSelectViewList, by
-            // comparing the image source with MultiSelectView.Pass. Each ticked row is matched to
-            // SelectionList by the id held in LBId.Tag. Every entry with that id is added, so
-            // duplicate ids add more than one item.
-            for (int i = 0; i < Settings.MultiSelectViewList.Count; i++)
+            // The ticked state is the tick kept for each item from the rows of every search text,
+            // compared with MultiSelectView.Pass. Each ticked item is matched to SelectionList by
+            // its id. Every entry with that id is added, so duplicate ids add more than one item.
+            foreach (MultiSelectViewItem item in AssetViewItemList) Ticks[item.Index] = item.ImgSelected;
+            for (int i = 0; i < SelectionList.Count; i++)
             {
-                if (Settings.MultiSelectViewList[i].ImgSelected.Source == MultiSelectView.Pass)
+                if (Ticks.TryGetValue(i, out ImageSource tick) && tick == MultiSelectView.Pass)
                 {
-                    string Id = Settings.MultiSelectViewList[i].LBId.Tag;
+                    string Id = SelectionList[i].Id;
                     for (int j = 0; j < SelectionList.Count; j++)
                     {
                         if (SelectionList[j].Id == Id)
@@ -251,9 +253,10 @@ namespace norroRex
 
         void GetSearchItems()
         {
+            foreach (MultiSelectViewItem item in AssetViewItemList) Ticks[item.Index] = item.ImgSelected;
             AssetViewItemList = new List<MultiSelectViewItem>();
-            // Rebuilt on every keystroke. The shared row-view list is reset here as well, and Save
-            // reads from it.
+            // Rebuilt on every keystroke, after the ticks of the rows shown are kept. The shared
+            // row-view list is reset here as well.
             Settings.MultiSelectViewList = new List<MultiSelectView>();
             for (int i = 0; i < SelectionList.Count; i++)
             {
@@ -269,7 +272,7 @@ namespace norroRex
                     AssetViewItemList.Add(new MultiSelectViewItem
                     {
                         Name = s,
-                        ImgSelected = (SelectionList[i].Status != "" ? MultiSelectView.Pass : MultiSelectView.PassUn),
+                        ImgSelected = Ticks.TryGetValue(i, out ImageSource tick) ? tick : (!string.IsNullOrEmpty(SelectionList[i].Status) ? MultiSelectView.Pass : MultiSelectView.PassUn),
                         Index = index,
                         Id = SelectionList[i].Id
                     });

@@ -77,6 +77,7 @@ namespace norroRex
                     {
                         BTakePhoto.TranslateTo(0, 0, 250);
                         BTSelectPhoto.IsVisible = true;
+                        BTCustomerSignature.IsVisible = false;
                     }
                     else
                     {
@@ -459,8 +460,9 @@ namespace norroRex
                 // stream is gone. The stream is rewound before each read.
                 MemoryStream ms = new MemoryStream();
                 
-                file.GetStream().CopyTo(ms); 
+                using (var stream = file.GetStream()) stream.CopyTo(ms);
                 AddPhoto(ms, file.Path, false);
+                file.Dispose();
             }
             catch(Exception)
             {
@@ -524,11 +526,11 @@ namespace norroRex
             {
                 // Only images that are not yet uploaded can be removed. All tiles are then laid
                 // out again so the two-column positions close the gap.
-                if (!selectImageView.IsUploaded)
+                if (!selectImageView.IsUploaded && IsReady)
                 {
                     SelectedImageList.Remove(selectImageView);
                     // Clearing Container also removes the loading indicator, which was added to
-                    // the same layout.
+                    // the same layout, so it is added back after the tiles.
                     Container.Children.Clear();
                     for (int i = 0; i < SelectedImageList.Count; i++)
                     {
@@ -538,6 +540,7 @@ namespace norroRex
                         double top = y * (Settings.SelectImageViewWidth + 5d);
                         Container.Children.Add(SelectedImageList[i].View, new Point(left, top));
                     }
+                    Container.Children.Add(AILoading, AILoadingLocation);
                 }
             }
         }
@@ -576,9 +579,10 @@ namespace norroRex
             {
                 IsReady = false;
                 AILoading.IsRunning = true;
-                // Total is taken before the loop, so the "n of Total" text counts only images that
-                // were not yet uploaded when Save or Retry was pressed.
-                Total = CountTotal();
+                // Total is taken before the loop: the images already sent plus those not yet
+                // uploaded when Save or Retry was pressed, as Sent counts on across retries.
+                Total = Sent + CountTotal();
+                Settings.Message = "";
                 try
                 {
                     // Saving with no new photos is blocked only when the first server setting is
@@ -620,8 +624,8 @@ namespace norroRex
                             string contentResult = Settings.GetJson(await myhttpResponse.Content.ReadAsStringAsync());
                             Settings.Message = "";
                             // A "false" reply is turned into an exception so the outer catch shows
-                            // Retry. The outer catch then replaces this message with the
-                            // connection message.
+                            // Retry. The outer catch keeps this message and shows the connection
+                            // message only when no other was set.
                             if (contentResult == "false")
                             {
                                 Settings.Message = "An error occured please try again later";
@@ -745,8 +749,8 @@ namespace norroRex
                 catch (Exception)
                 {
                     BTRetry.IsVisible = true;
-
-                    Settings.Message = "Please check your internet connection";
+                    if (Settings.Message == "")
+                        Settings.Message = "Please check your internet connection";
                 }
                 IsReady = true;
                 AILoading.IsRunning = false;
@@ -788,6 +792,7 @@ namespace norroRex
             // upload that has images.
             MainLayout.RowDefinitions[3].Height = 0;
             Container.Children.Clear();
+            Container.Children.Add(AILoading, AILoadingLocation);
             SelectedImageList.Clear();
         }
     }

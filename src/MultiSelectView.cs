@@ -40,7 +40,7 @@ namespace norroRex
 
             LBName = new CustomLabel()
             {
-                WidthRequest = (abLayout.WidthRequest) - (w + 5),
+                WidthRequest = (abLayout.WidthRequest) - (w + 15),
                 HeightRequest = Settings.CustomLabelheight,
                 TextColor = Color.Black,
                 FontAttributes = FontAttributes.Bold,
@@ -72,7 +72,7 @@ namespace norroRex
                 Aspect = Aspect.Fill,
                 Source = PassUn
             };
-            ImgSelected.SetBinding(CachedImage.SourceProperty, "ImgSelected");
+            ImgSelected.SetBinding(CachedImage.SourceProperty, "ImgSelected", BindingMode.TwoWay);
             // Right-aligned with a 5 margin, mirroring the 5 left margin of the name.
             x = (abLayout.WidthRequest) - (ImgSelected.WidthRequest) - 5;
             abLayout.Children.Add(ImgSelected, new Point(x, 5));

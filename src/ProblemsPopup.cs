@@ -54,6 +54,8 @@ namespace norroRex
         public List<SelectionItem> SelectedItems { get => selectedItems; set => selectedItems = value; }
          List<SelectionItem> selectionList;
         public List<MultiSelectViewItem> TechnicianViewItemList = new List<MultiSelectViewItem>();
+        // The tick of each SelectionList index, kept from the rows of every filter.
+        Dictionary<int, ImageSource> Ticks = new Dictionary<int, ImageSource>();
         public new string Tag = "";
         AbsoluteLayout Container;
         CachedImage ImgCancel;
@@ -193,16 +195,17 @@ namespace norroRex
         {
             
             SelectedItems = new List<SelectionItem>();
-            // A row counts as ticked when its image source is the Pass image; the name is read
-            // back from the second span of the row's formatted label.
-            for (int i = 0; i < Settings.MultiSelectViewList.Count; i++)
+            // An item counts as ticked when its tick, kept from the rows of every search text, is
+            // the Pass image.
+            foreach (MultiSelectViewItem item in TechnicianViewItemList) Ticks[item.Index] = item.ImgSelected;
+            for (int i = 0; i < SelectionList.Count; i++)
             {
-                if (Settings.MultiSelectViewList[i].ImgSelected.Source == MultiSelectView.Pass)
+                if (Ticks.TryGetValue(i, out ImageSource tick) && tick == MultiSelectView.Pass)
                 {
                     // The inner loop reuses i, so the outer index is saved in j and restored
                     // afterwards to continue the outer scan.
                     int j = i;
-                    string Key = Settings.MultiSelectViewList[i].LBName.FormattedText.Spans[1].Text.Trim();
+                    string Key = SelectionList[i].Name.Trim();
                     for (i = 0; i < SelectionList.Count; i++)
                     {
                         // Every SelectionList entry with the same trimmed name is added, so
@@ -257,9 +260,10 @@ namespace norroRex
         }
         private void GetSearchItems()
         {
+            foreach (MultiSelectViewItem item in TechnicianViewItemList) Ticks[item.Index] = item.ImgSelected;
             TechnicianViewItemList = new List<MultiSelectViewItem>();
             // Reset together with the item list; MultiSelectViewList is expected to hold the
-            // rendered rows of the current filter, which Save reads.
+            // rendered rows of the current filter, whose ticks are kept above.
             Settings.MultiSelectViewList = new List<MultiSelectView>();
             for (int i = 0; i < SelectionList.Count; i++)
             {
@@ -274,7 +278,7 @@ namespace norroRex
                     TechnicianViewItemList.Add(new MultiSelectViewItem
                     {
                         Name = FT,
-                        ImgSelected = SelectionList[i].Status != "" ? MultiSelectView.Pass : MultiSelectView.PassUn,
+                        ImgSelected = Ticks.TryGetValue(i, out ImageSource tick) ? tick : !string.IsNullOrEmpty(SelectionList[i].Status) ? MultiSelectView.Pass : MultiSelectView.PassUn,
                         Index = j,
                     });
                 }

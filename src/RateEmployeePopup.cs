@@ -264,7 +264,7 @@ namespace norroRex
                 Settings.Message = "Please rate the task";
             }
             // Reads the pad's PNG stream. A null stream is treated as no signature.
-            Stream stream = await SPVCustomerSignature.GetImageStreamAsync(SignatureImageFormat.Png);
+            using Stream stream = await SPVCustomerSignature.GetImageStreamAsync(SignatureImageFormat.Png);
             if (stream == null)
             {
                 goodData = false;

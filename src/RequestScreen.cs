@@ -1156,6 +1156,7 @@ namespace norroRex
                         // An empty current page pushed no cursor after itself. Its own start
                         // cursor (temp2) is put back, so the reload shows the last page that had
                         // rows.
+                        int shownCount = RequestList.Count;
                         if (RequestList.Count == 0)
                         {
                             TimeStack.Push(temp2);
@@ -1175,7 +1176,7 @@ namespace norroRex
                         {
                             // If the load fails or returns nothing, the popped cursors are
                             // restored in their original order, so the stack is left as it was.
-                            if (RequestList.Count != 0)
+                            if (shownCount != 0)
                             {
                                 TimeStack.Push(temp2);
                             }

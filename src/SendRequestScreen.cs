@@ -2605,10 +2605,9 @@ namespace norroRex
         {
             try
             {
-                // Stack.ToArray lists the top of the stack first, so index Count - 2 is the bottom
-                // of the stack rather than the page just below the top. With exactly two pages
-                // they coincide.
-                if (Settings.PageStack.ToArray()[Settings.PageStack.Count - 2] == Settings.requestScreen.MainLayout)
+                // Stack.ToArray lists the top of the stack first, so index 1 is the page just below
+                // the top.
+                if (Settings.PageStack.ToArray()[1] == Settings.requestScreen.MainLayout)
                 {
                     for (int i = 0; i < Settings.AppData.MaintenanceStatusList.Length; i++)
                     {
@@ -2739,13 +2738,15 @@ namespace norroRex
             LBAssets.FormattedText = Settings.SetFormattedText("Assets: ", assets, Color.Blue, Color.Black);
             EAvailabilityNote.Text = !string.IsNullOrWhiteSpace(r.AvailabilityNote) && r.AvailabilityNote != "" ? r.AvailabilityNote : "";
             // The format must match exactly, with the day as 1 or 2 digits and a 24-hour time. A
-            // value without a time part throws here.
-            DateTime availableFrom = DateTime.ParseExact(r.AvailableFrom, "d-MMM-yyyy HH:mm", System.Globalization.CultureInfo.CurrentCulture);
-            DateTime availableTo = DateTime.ParseExact(r.AvailabileTo, "d-MMM-yyyy HH:mm", null);
-            // Only the date of the start time is used. Both times are kept on that same day.
-            DPAvailability.Date = availableFrom;
-            TPAvailableFrom.Time = availableFrom.TimeOfDay;
-            TPAvailableTo.Time = availableTo.TimeOfDay;
+            // value without a time part leaves the pickers as ResetScreen set them.
+            if (DateTime.TryParseExact(r.AvailableFrom, "d-MMM-yyyy HH:mm", System.Globalization.CultureInfo.CurrentCulture, System.Globalization.DateTimeStyles.None, out DateTime availableFrom)
+                && DateTime.TryParseExact(r.AvailabileTo, "d-MMM-yyyy HH:mm", null, System.Globalization.DateTimeStyles.None, out DateTime availableTo))
+            {
+                // Only the date of the start time is used. Both times are kept on that same day.
+                DPAvailability.Date = availableFrom;
+                TPAvailableFrom.Time = availableFrom.TimeOfDay;
+                TPAvailableTo.Time = availableTo.TimeOfDay;
+            }
             EDescription.Text = r.Description;
             LBTop.Text = "Edit Request";
         }
@@ -2776,6 +2777,7 @@ namespace norroRex
             }
             else
             {
+                SelectedProperty = null;
                 LBProperty.Text = "Select Property";
                 LBProperty.TextColor = Color.Black;
                 LBUnitNo.Text = "Select Unit No";

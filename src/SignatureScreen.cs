@@ -187,7 +187,7 @@ namespace norroRex
 
             // The handler is async void and called from a tap command, so an exception thrown here
             // is not observed by the caller.
-            Stream imageStream = await SPVCustomerSignature.GetImageStreamAsync(SignatureImageFormat.Png);
+            using Stream imageStream = await SPVCustomerSignature.GetImageStreamAsync(SignatureImageFormat.Png);
 
             // A null stream is treated as an empty pad. The user is told to sign and stays on this
             // screen.

@@ -26,6 +26,8 @@ namespace norroRex
         public List<RequestTechnician> SelectionList { get { return selectionList; } set { selectionList = value; GetSearchItems(); } }
         System.Threading.Timer t;
         public List<MultiSelectViewItem> TechnicianViewItemList = new List<MultiSelectViewItem>();
+        // The tick of each SelectionList index, kept from the rows of every filter.
+        Dictionary<int, ImageSource> Ticks = new Dictionary<int, ImageSource>();
         public string Tag = "";
         public string ESearchPlaceHolder { get => eSearchPlaceHolder; set { eSearchPlaceHolder = value; ESearch.Placeholder = value; } }
         public List<RequestTechnician> SelectedItems { get => selectedItems; set => selectedItems = value; }
@@ -126,16 +128,16 @@ namespace norroRex
         async void BTContinue_ClickedAsync(object sender, EventArgs e)
         {
             SelectedItems = new List<RequestTechnician>();
-            for (int i = 0; i < Settings.MultiSelectViewList.Count; i++)
+            foreach (MultiSelectViewItem item in TechnicianViewItemList) Ticks[item.Index] = item.ImgSelected;
+            for (int i = 0; i < SelectionList.Count; i++)
             {
-                // Only rows whose tick image is the Pass source count as chosen; the rows are the
-                // views built from the current filter, so ticked technicians hidden by the search
-                // are not collected here.
-                if (Settings.MultiSelectViewList[i].ImgSelected.Source == MultiSelectView.Pass)
+                // Only technicians whose tick is the Pass source count as chosen, those ticked
+                // under an earlier search text included.
+                if (Ticks.TryGetValue(i, out ImageSource tick) && tick == MultiSelectView.Pass)
                 {
                     // Matching is by name text, so every technician whose trimmed name equals the
                     // ticked row's name is added, and duplicate names all get selected.
-                    string s = Settings.MultiSelectViewList[i].LBName.FormattedText.Spans[1].Text.Trim();
+                    string s = SelectionList[i].Name.Trim();
 
                     for (int p = 0; p < SelectionList.Count; p++)
                     {
@@ -181,6 +183,7 @@ namespace norroRex
         }
         void GetSearchItems()
         {
+            foreach (MultiSelectViewItem item in TechnicianViewItemList) Ticks[item.Index] = item.ImgSelected;
             TechnicianViewItemList = new List<MultiSelectViewItem>();
             // The shared view list is reset before the rebuild; views created by the new template
             // add themselves to it, so it matches the rows on screen.
@@ -193,9 +196,10 @@ namespace norroRex
                 {
                     int j = i;
                     FormattedString fStr = Settings.SetFormattedText("", SelectionList[i].Name, Color.Blue, Color.Black);
-                    // Any status other than "" shows ticked, a null status included, so a freshly
-                    // loaded technician with a null status shows ticked.
-                    TechnicianViewItemList.Add(new MultiSelectViewItem { Name = fStr, ImgSelected = SelectionList[i].Status != "" ? MultiSelectView.Pass : MultiSelectView.PassUn, Index = j });
+                    // A row keeps the tick it had under an earlier search text. Otherwise any status
+                    // other than "" or null shows ticked, so a freshly loaded technician with a
+                    // null status shows unticked, as Save reads it.
+                    TechnicianViewItemList.Add(new MultiSelectViewItem { Name = fStr, ImgSelected = Ticks.TryGetValue(i, out ImageSource tick) ? tick : !string.IsNullOrEmpty(SelectionList[i].Status) ? MultiSelectView.Pass : MultiSelectView.PassUn, Index = j });
                 }
             }
 

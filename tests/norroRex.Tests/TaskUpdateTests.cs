@@ -57,6 +57,8 @@ namespace norroRex.Tests
                 phone.Tap("Job No: 1005");
                 phone.Tap("Select technician");
                 phone.Tap("PassUn.png");
+                var filtered = phone.Type("Search", "Sami");
+                Assert.DoesNotContain("Ali Hassan", filtered);
                 phone.Tap("PassUn.png");
                 Assert.Contains("Assigned To: Ali Hassan;Sami Contractor;", phone.Tap("( Save )"));
                 phone.Tap("Select Status");
