@@ -408,6 +408,7 @@ namespace norroRex
             Scroll.ScrollToAsync(0, 0, false);
             // Polls every 100 ms until the item views have been collected in
             // Settings.AssetViewItems, then wires their tap handlers.
+            t?.Dispose();
             t = new System.Threading.Timer(TimerTick, new object(), 100, 100);
             // The container is refilled in drawing order: background, empty-state label, list,
             // then the indicator last so it appears on top.

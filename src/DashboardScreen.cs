@@ -204,8 +204,8 @@ namespace norroRex
             return spans;
         }
         /// <summary>
-        /// The menu bar, manager filter and scroll area sit in grid rows 0, 1 and 2. Row 1 has a
-        /// height of 0, so the filter only takes up space if it sizes itself beyond that row.
+        /// The menu bar, manager filter and scroll area sit in grid rows 0, 1 and 2. Row 1 starts at
+        /// a height of 0; ResetScreen gives it the filter's height for the roles that see it.
         /// </summary>
         public DashboardScreen(int w, int h, HomePage home)
         {
@@ -523,11 +523,13 @@ namespace norroRex
 
                 MainLayout.RowSpacing = 5;
                 FManagerSelection.IsVisible = false;
+                MainLayout.RowDefinitions[1].Height = 0;
             }
             else
             {
                 MainLayout.RowSpacing = 10;
                 FManagerSelection.IsVisible = true;
+                MainLayout.RowDefinitions[1].Height = SLManagerSelection.HeightRequest;
             }
             LBProblemType.FormattedText = Settings.SetFormattedText("Problem: ", "All", Color.Blue, Color.Black);
             LBTechnician.FormattedText = Settings.SetFormattedText("Technicain/Contractor: ", "All", Color.Blue, Color.Black);

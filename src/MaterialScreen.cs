@@ -409,6 +409,7 @@ namespace norroRex
             // empty-list label, the list, and the spinner on top.
             Container.Children.Clear();
             Container.Children.Add(ImgBackground, new Point(0, 0));
+            LBNoStrories.IsVisible = MaterialList.Count == 0;
             Container.Children.Add(LBNoStrories, new Point(5, 5));
             Container.Children.Add(LVMaterials, new Point(5, 0));
             Container.Children.Add(AILoading, AILoadingLocation);

@@ -208,11 +208,11 @@ namespace norroRex
         }
         async void LBLoadMoreClick()
         {
-            // LoadNotifications returns false without doing anything while another load is
-            // running. In that case the PREVIOUS row stays as it was.
-            bool IsSucess = await LoadNotifications();
             try
             {
+                // LoadNotifications returns false without doing anything while another load is
+                // running. In that case the PREVIOUS row stays as it was.
+                bool IsSucess = await LoadNotifications();
                 if (IsSucess)
                 {
                     // After any successful forward load an earlier page exists, so PREVIOUS is

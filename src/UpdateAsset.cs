@@ -365,13 +365,13 @@ namespace norroRex
 			try
 			{
 				await CrossMedia.Current.Initialize();
-				Plugin.Media.Abstractions.MediaFile mediaFile = await CrossMedia.Current.PickPhotoAsync();
+				using Plugin.Media.Abstractions.MediaFile mediaFile = await CrossMedia.Current.PickPhotoAsync();
 				if (mediaFile == null)
 				{
 					return;
 				}
 				var memoryStream = new MemoryStream();
-				mediaFile.GetStream().CopyTo(memoryStream);
+				using (var stream = mediaFile.GetStream()) stream.CopyTo(memoryStream);
 
 				var size = DependencyService.Get<IImageResource>().GetSize(mediaFile.Path);
 				MediaFile result = new MediaFile

@@ -262,9 +262,9 @@ namespace norroRex
             {
                 WH = Math.Round(Convert.ToDecimal((TPWorkingTo.Time.Subtract(TPWorkingFrom.Time)).TotalMinutes / Convert.ToDouble(60)), 2);
             }
-            // WH.ToString() uses the device culture, so the decimal separator in the sent value
-            // can be a comma.
-            LBWorkingHours.FormattedText = Settings.SetFormattedText("Working Hours: ", WH.ToString(), Color.Blue, Color.Black);
+            // The invariant culture keeps the decimal separator a point whatever the device culture,
+            // as the sent value is read back from this label.
+            LBWorkingHours.FormattedText = Settings.SetFormattedText("Working Hours: ", WH.ToString(System.Globalization.CultureInfo.InvariantCulture), Color.Blue, Color.Black);
         }
 
         private async void BTDelete_ClickedAsync(object sender, EventArgs e)
@@ -423,9 +423,8 @@ namespace norroRex
         }
 
         /// <summary>
-        /// There is no try/catch here. A network failure or a non-success status from
-        /// EnsureSuccessStatusCode throws to the click handler. The method returns true whatever
-        /// the outcome.
+        /// A network failure or a non-success status from EnsureSuccessStatusCode shows the
+        /// connection message. The method returns true whatever the outcome.
         /// </summary>
         private async Task<bool> ApproveWorkingHours(string Status)
         {
@@ -443,20 +442,27 @@ namespace norroRex
                  {
                             new KeyValuePair<string, string>("Content", json)
                         });
-            var response = await Settings.httpClient.PostAsync(new Uri(Settings.cash.WebServiceUrl + "/ApproveWH"), content);
-            response.EnsureSuccessStatusCode();
-            string returndata = Settings.GetJson(await response.Content.ReadAsStringAsync());
-            Settings.Message = "";
-            if (returndata != "false" && returndata != "duplicate")
+            try
             {
-                // The message reads "Approved successfully" or "Rejected successfully", built from
-                // the status string.
-                await home.DisplayAlert("Potential", Status + " successfully", "Ok");
-                if (await Settings.workingHoursScreen.LoadWorkingHourss())
-                    ImgBackClick();
+                var response = await Settings.httpClient.PostAsync(new Uri(Settings.cash.WebServiceUrl + "/ApproveWH"), content);
+                response.EnsureSuccessStatusCode();
+                string returndata = Settings.GetJson(await response.Content.ReadAsStringAsync());
+                Settings.Message = "";
+                if (returndata != "false" && returndata != "duplicate")
+                {
+                    // The message reads "Approved successfully" or "Rejected successfully", built from
+                    // the status string.
+                    await home.DisplayAlert("Potential", Status + " successfully", "Ok");
+                    if (await Settings.workingHoursScreen.LoadWorkingHourss())
+                        ImgBackClick();
+                }
+                else
+                    Settings.Message = "An error occured please try again later";
             }
-            else
-                Settings.Message = "An error occured please try again later";
+            catch (Exception)
+            {
+                Settings.Message = "Please check your internet connection";
+            }
             return true;
         }
 

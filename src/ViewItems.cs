@@ -276,9 +276,9 @@ namespace norroRex
             StackLayout SL = new StackLayout() { WidthRequest = w - 10, HeightRequest = Settings.ButtonHeight, BackgroundColor = Color.Transparent, Orientation = StackOrientation.Horizontal, IsVisible = true, HorizontalOptions = LayoutOptions.Center };
             RYes = new AsNum.XFControls.Radio() { Text = "Yes", IsSelected = true, TextAlignment = TextAlignment.Start, HorizontalOptions = LayoutOptions.CenterAndExpand, HeightRequest = Settings.CustomLabelheight, Margin=new Thickness(0,5,0,0) };
             SL.Children.Add(RYes);
-            RNo = new AsNum.XFControls.Radio() { Text = "No", IsSelected = true, TextAlignment = TextAlignment.Start, HorizontalOptions = LayoutOptions.CenterAndExpand, HeightRequest = Settings.CustomLabelheight, Margin = new Thickness(0, 5, 0, 0) };
+            RNo = new AsNum.XFControls.Radio() { Text = "No", IsSelected = false, TextAlignment = TextAlignment.Start, HorizontalOptions = LayoutOptions.CenterAndExpand, HeightRequest = Settings.CustomLabelheight, Margin = new Thickness(0, 5, 0, 0) };
             SL.Children.Add(RNo);
-            RNotApplicable = new AsNum.XFControls.Radio() { Text = "Not Applicable", IsSelected = true, TextAlignment = TextAlignment.Start, HorizontalOptions = LayoutOptions.CenterAndExpand, HeightRequest = Settings.CustomLabelheight , Margin = new Thickness(0, 5, 0, 0) };
+            RNotApplicable = new AsNum.XFControls.Radio() { Text = "Not Applicable", IsSelected = false, TextAlignment = TextAlignment.Start, HorizontalOptions = LayoutOptions.CenterAndExpand, HeightRequest = Settings.CustomLabelheight , Margin = new Thickness(0, 5, 0, 0) };
             SL.Children.Add(RNotApplicable);
             Children.Add(SL);
             // A one-unit-high label with a background colour serves as the separator line under

@@ -353,6 +353,7 @@ namespace norroRex
             // spinner) so that the spinner is drawn on top of everything else.
             Container.Children.Clear();
             Container.Children.Add(ImgBackground, new Point(0, 0));
+            LBNoStrories.IsVisible = WorkingHoursList.Count == 0;
             Container.Children.Add(LBNoStrories, new Point(5, 5));
             Container.Children.Add(LVWorkingHourss, new Point(5, 0));
             Container.Children.Add(AILoading, AILoadingLocation);

@@ -80,6 +80,9 @@ namespace norroRex.Tests
                     phone.Tap("Technician: tech");
                     Assert.Contains("Approved successfully", phone.Tap("Approve"));
                     Assert.Contains("Status: Approved", phone.Do("ok"));
+                    phone.Tap("Technician: tech");
+                    service.Dispose();
+                    Assert.Contains("toast: Please check your internet connection", phone.Tap("Reject"));
                 }
             }
         }
