@@ -168,10 +168,9 @@ namespace norroRex
             //Headoffice_expended_layout
             Headoffice_expended_layout = new AbsoluteLayout();
             Headoffice_expended_layout.BackgroundColor = Color.White;
-            // This sets Headoffice_layout, not Headoffice_expended_layout, so the header's
-            // requested height becomes tiny. Its grid row (0.07) is what keeps it visible.
-            Headoffice_layout.HeightRequest = h * 0.0001;
-            Headoffice_layout.WidthRequest = w;
+            // The expanded layout starts as collapsed as its grid row.
+            Headoffice_expended_layout.HeightRequest = h * 0.0001;
+            Headoffice_expended_layout.WidthRequest = w;
 
 
             mainimage3 = new CachedImage

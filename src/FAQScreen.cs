@@ -128,7 +128,7 @@ namespace norroRex
                 ForegroundColor = Color.Black,
                 FontAttributes = FontAttributes.Bold,
                 FontFamily = Settings.EnglishFontFamily,
-                Text = "Q2) Why Horizon?\n"
+                Text = "Q3) Why Horizon?\n"
             };
             Span Q3A = new Span
             {

@@ -292,8 +292,8 @@ namespace norroRex
 
         async Task LBUnitNoClickAsync()
         {
-            // SelectedProperty starts as an empty CustomerProperty, so CustomerUnitList must not
-            // be null here. The null branch below is reached only if it was set to null.
+            // SelectedProperty is null until a property is chosen, which the branch below asks
+            // for.
             if (SelectedProperty != null && SelectedProperty.CustomerUnitList.Count > 1)
             {
                 SelectionPopup popup = new SelectionPopup(w, h, home) { Tag = "UnitNo" };
@@ -339,8 +339,12 @@ namespace norroRex
                         }
                         else
                         {
+                            SelectedUnit = null;
                             LBUnitNo.TextColor = Settings.UnFocusColor;
                             LBUnitNo.Text = "Select Unit No";
+                            LBStartDate.Text = LBExpiryDate.Text = LBRent.Text = LBCustomerName.Text = LBMobileNumber.Text = LBLeaseNo.Text = LBPaidAmount.Text = LBVat.Text = LBAdditionalAmounts.Text = LBGrandTotalAmount.Text = "";
+                            LeaseReceiptList = new LeaseReceipt[0];
+                            AdditionalAmountList = new AdditionalAmount[0];
                         }
                         break;
                     case "UnitNo":
@@ -510,13 +514,15 @@ namespace norroRex
             decimal TotalAD = 0;
             for (int i = 0; i < LeaseReceiptList.Length; i++)
             {
-                // decimal.Parse uses the current culture and throws on an empty or non-numeric
-                // PaidAmount, unlike the "0"-prefixed parses below.
-                TotalReceipt += decimal.Parse(LeaseReceiptList[i].PaidAmount);
+                // TryParse uses the current culture, and an empty or non-numeric PaidAmount counts
+                // as zero.
+                decimal.TryParse(LeaseReceiptList[i].PaidAmount, out decimal paid);
+                TotalReceipt += paid;
             }
             for (int i = 0; i < AdditionalAmountList.Length; i++)
             {
-                TotalAD += decimal.Parse(AdditionalAmountList[i].Total);
+                decimal.TryParse(AdditionalAmountList[i].Total, out decimal total);
+                TotalAD += total;
             }
             FormattedString fsName = Settings.SetFormattedText("Total Paid: ", TotalReceipt.ToString("n2"), Color.Blue, Color.Black);
             LBPaidAmount.FormattedText = fsName;
@@ -586,6 +592,7 @@ namespace norroRex
             }
             else
             {
+                SelectedProperty = null;
                 LBProperty.Text = "Select Property";
                 LBProperty.TextColor = Settings.UnFocusColor;
                 LBUnitNo.Text = "Select Unit No";
@@ -593,10 +600,11 @@ namespace norroRex
             }
             // Setting Text replaces any earlier formatted value, so stale details from the
             // previous unit are blanked.
-            LBStartDate.Text = LBExpiryDate.Text = LBRent.Text= LBCustomerName.Text = LBMobileNumber.Text = LBLeaseNo.Text= LBPaidAmount.Text="";
-            // Assigning an empty array through the property runs StartSearch, which empties the
-            // receipts list view.
+            LBStartDate.Text = LBExpiryDate.Text = LBRent.Text= LBCustomerName.Text = LBMobileNumber.Text = LBLeaseNo.Text= LBPaidAmount.Text= LBVat.Text = LBAdditionalAmounts.Text = LBGrandTotalAmount.Text = "";
+            // Assigning empty arrays through the properties runs StartSearch and StartSearchAD,
+            // which empty the receipts and additional amounts list views.
             LeaseReceiptList = new LeaseReceipt[0];
+            AdditionalAmountList = new AdditionalAmount[0];
             // The reset only loads data on its own when the first branch above set a formatted
             // unit label, which clears Text. In the other branches the user must pick first.
             if(LBUnitNo.Text == null)

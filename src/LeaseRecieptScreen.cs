@@ -27,9 +27,8 @@ namespace norroRex
                 // not null; a null receipt throws here.
                 LBChequeDate.FormattedText = Settings.SetFormattedText("Cheque Date: ", value.ChequeDate, Color.Blue, Color.Black);
                 LBChequeNo.FormattedText = Settings.SetFormattedText("Cheque No: ", value.ChequeNo, Color.Blue, Color.Black);
-                // A ChequeStatus of "0" shows as an empty value. This label is captioned "Bank
-                // Name" although it reads ChequeStatus.
-                LBChequeStatus.FormattedText = Settings.SetFormattedText("Bank Name: ", value.ChequeStatus != "0" ? value.ChequeStatus : "", Color.Blue, Color.Black);
+                // A ChequeStatus of "0" shows as an empty value.
+                LBChequeStatus.FormattedText = Settings.SetFormattedText("Cheque Status: ", value.ChequeStatus != "0" ? value.ChequeStatus : "", Color.Blue, Color.Black);
                 LBPaidAmount.FormattedText = Settings.SetFormattedText("Paid Amount: ", value.PaidAmount, Color.Blue, Color.Black);
                 LBPaymentDescription.FormattedText = Settings.SetFormattedText("Description: ", value.PaymentDescription, Color.Blue, Color.Black);
                 LBPaymentType.FormattedText = Settings.SetFormattedText("Payment Type: ", value.PaymentType, Color.Blue, Color.Black);

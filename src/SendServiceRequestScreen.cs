@@ -512,7 +512,7 @@ namespace norroRex
                 if (IsValid && IsReady)
                 {
                     IsReady = false;
-                    AILoading.IsRunning = true;
+                    AILoading.IsVisible = AILoading.IsRunning = true;
                     try
                     {
                         // RequestType and ActivityType are read from span index 1 of each label's
@@ -552,7 +552,7 @@ namespace norroRex
                         if (json2 != "false")
                         {
                             IsReady = true;
-                            AILoading.IsRunning = false;
+                            AILoading.IsVisible = AILoading.IsRunning = false;
                             await home.DisplayAlert("Potential", "Your request has been sent successfully", "Ok");
                             // After the alert is dismissed, the screen is replaced by the main
                             // page's layout rather than popped from the page stack.
@@ -572,7 +572,7 @@ namespace norroRex
                     // This runs after success, rejection and exceptions alike, so the button and
                     // the spinner are always released.
                     IsReady = true;
-                    AILoading.IsRunning = false;
+                    AILoading.IsVisible = AILoading.IsRunning = false;
                 }
             }
         }
@@ -599,6 +599,7 @@ namespace norroRex
             }
             else
             {
+                SelectedProperty = null;
                 LBProperty.Text = "Select Property";
                 LBProperty.TextColor = Color.Black;
                 LBUnitNo.Text = "Select Unit No";

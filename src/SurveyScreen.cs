@@ -343,6 +343,8 @@ namespace norroRex
             }
             else
             {
+                SelectedProperty = null;
+                SelectedUnit = null;
                 LBProperty.Text = "Select Property";
                 LBProperty.TextColor = Settings.UnFocusColor;
 

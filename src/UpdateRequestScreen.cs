@@ -199,7 +199,7 @@ namespace norroRex
                     await home.DisplayAlert("No Camera", ":( No camera available.", "OK");
                     return;
                 }
-                var file = button == BTSelectPhoto ? await CrossMedia.Current.PickPhotoAsync() : await CrossMedia.Current.TakePhotoAsync(new Plugin.Media.Abstractions.StoreCameraMediaOptions
+                using var file = button == BTSelectPhoto ? await CrossMedia.Current.PickPhotoAsync() : await CrossMedia.Current.TakePhotoAsync(new Plugin.Media.Abstractions.StoreCameraMediaOptions
                 {
                     Directory = "Sample",
                     Name = "test.jpg",
@@ -209,7 +209,7 @@ namespace norroRex
                 // and StringImage stay as they were.
                 if (file == null) return;
                 MemoryStream ms1 = new MemoryStream();
-                file.GetStream().CopyTo(ms1);
+                using (var stream = file.GetStream()) stream.CopyTo(ms1);
                 AddPhoto(ms1, file.Path);
             }
             catch (Exception ex)
@@ -236,12 +236,12 @@ namespace norroRex
                 // before being handed to CompressImage. ToArray copies all the bytes no matter
                 // where the position is.
                 Source.Position = 0;
+                StringImage = Settings.CompressImage(Source);
                 byte[] bytes = Source.ToArray();
                 // The factory builds a new MemoryStream from the byte array each time, because the
                 // image source may read its stream more than once and a stream that has already
-                // been consumed would give no data.
+                // been consumed would give no data. It is shown only once StringImage holds it.
                 ImgID.Source = ImageSource.FromStream(() => new MemoryStream(bytes));
-                StringImage = Settings.CompressImage(Source);
             }
             catch (Exception ex)
             {

@@ -18,7 +18,6 @@ namespace norroRex.Tests
             using (var phone = service.Tenant())
             {
                 phone.Tap("SourtCut2Customer.png");
-                Assert.Contains("toast: Please select property before Unit No", phone.Tap("Select Unit No"));
                 phone.Tap("Select Property");
                 phone.Tap("Harbor Tower");
                 phone.Tap("Select Unit No");

@@ -21,6 +21,11 @@ namespace norroRex.Tests
                 Assert.Contains("Total Paid: 63,000.00", lease);
                 Assert.Contains("Lease Receipt No: R-502", lease);
                 Assert.Contains("Second instalment", phone.Tap("Lease Receipt No: R-502"));
+                phone.Do("back");
+                phone.Tap("Property: Harbor Tower");
+                var unpaid = phone.Tap("Palm Court");
+                Assert.Contains("Total Paid: 0.00", unpaid);
+                Assert.Contains("Lease Receipt No: R-701", unpaid);
             }
         }
 
