@@ -26,7 +26,7 @@ namespace norroRex
         AbsoluteLayout MenuBar;
 
         FFImageLoading.Forms.CachedImage ImgBack;
-        CustomLabel LBTop, LBFAQ;
+        CustomLabel LBTop, LBAbout;
 
         /// <summary>
         /// As in RulesScreen, this sets the host HomePage's background color, and h is stored but
@@ -99,7 +99,7 @@ namespace norroRex
 
             // The width of w - 40 matches the 20-unit horizontal padding on each side of the
             // container.
-            LBFAQ = new CustomLabel
+            LBAbout = new CustomLabel
             {
                 WidthRequest = w - 40,                
                 TextColor = Color.Black,
@@ -109,10 +109,10 @@ namespace norroRex
                 HorizontalTextAlignment = TextAlignment.Start,
                 VerticalTextAlignment = TextAlignment.Start
             };
-            Container.Children.Add(LBFAQ);
+            Container.Children.Add(LBAbout);
 
-            LBFAQ.HorizontalTextAlignment = TextAlignment.Start;
-            LBFAQ.FormattedText = new FormattedString
+            LBAbout.HorizontalTextAlignment = TextAlignment.Start;
+            LBAbout.FormattedText = new FormattedString
             {
                 Spans ={
                     new Span { Text = "About Harborview Properties\n", 

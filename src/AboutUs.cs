@@ -55,7 +55,7 @@ namespace norroRex
         }
         void InitializeComponents()
         {
-            double FontSiz = Settings.FontSize;
+            double fontSize = Settings.FontSize;
             // top bar
             int BarHeight = 23;
             // With BarHeight 23 the bar is 23 * 2 + 20 = 66 units high. LBTop uses the same
@@ -66,7 +66,7 @@ namespace norroRex
                 WidthRequest = w,
                 HeightRequest = BarHeight * 2 + 20,
                 TextColor = Color.White,
-                FontSize = FontSiz + 2,
+                FontSize = fontSize + 2,
                 Text = "",
                 FontAttributes = FontAttributes.Bold,
                 BackgroundColor = Settings.AppColor,
@@ -167,7 +167,7 @@ namespace norroRex
                 WidthRequest = w / 3,
                 HeightRequest = Settings.CustomLabelheight,
                 TextColor = Color.White,
-                FontSize = FontSiz - 2,
+                FontSize = fontSize - 2,
                 Text = "  www.facility-portal.example",
                 BackgroundColor = Settings.AppColor,
                 VerticalTextAlignment = TextAlignment.Center,
@@ -180,7 +180,7 @@ namespace norroRex
                 WidthRequest = w - (w / 3),
                 HeightRequest = BarHeight,
                 TextColor = Color.White,
-                FontSize = FontSiz - 2,
+                FontSize = fontSize - 2,
                 Text = "ePMS™ © 2018. All rights reserved  ",
                 BackgroundColor = Settings.AppColor,
                 VerticalTextAlignment = TextAlignment.Center,

@@ -335,7 +335,7 @@ namespace norroRex
         }
         private void ImgBackClick()
         {
-            ((Page)home).SendBackButtonPressed();
+            home.SendBackButtonPressed();
         }
 
         /// <summary>

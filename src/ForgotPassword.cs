@@ -93,9 +93,9 @@ namespace norroRex
             MenuBar.Children.Add(ImgBack, new Point(5, 5));
             Settings.Message = "";
             // Centers the block of controls vertically: for h = 600, a 43-high title bar and top =
-            // 45, TopSS = (600 - 43 - 180) / 2 = 188.5; clamped to 0 on short screens.
-            var TopSS = (h - LBTop.HeightRequest - top * 4) / 2;
-            TopSS = TopSS > 0 ? TopSS : 0;
+            // 45, y = (600 - 43 - 180) / 2 = 188.5; clamped to 0 on short screens.
+            var y = (h - LBTop.HeightRequest - top * 4) / 2;
+            y = y > 0 ? y : 0;
 
             RCustomer = new Radio
             {
@@ -107,14 +107,14 @@ namespace norroRex
                 HeightRequest = topMenu
             };
 
-            var RCustomerLocation = new Point(15, TopSS);
+            var RCustomerLocation = new Point(15, y);
             Container.Children.Add(RCustomer, RCustomerLocation);
 
             REmployee = new Radio { Text = "Employee", IsSelected = false, TextAlignment = Xamarin.Forms.TextAlignment.Start, VerticalOptions = Xamarin.Forms.LayoutOptions.Center,
                 WidthRequest = left / 2 , HeightRequest = topMenu
             };
 
-            var REmployeeLocation = new Point(15 + REmployee.WidthRequest, TopSS);
+            var REmployeeLocation = new Point(15 + REmployee.WidthRequest, y);
             Container.Children.Add(REmployee, REmployeeLocation);
             SetImagesForRadio();
 
@@ -134,8 +134,8 @@ namespace norroRex
             ECompany.IsVisible = false;
             // ECompany shares its row offset with EPhone's step of top; because it is invisible,
             // the phone entry appears one row below the radios.
-            TopSS = TopSS + topMenu;
-            var ECompanyLocation = new Point(10, TopSS);
+            y = y + topMenu;
+            var ECompanyLocation = new Point(10, y);
             Container.Children.Add(ECompany, ECompanyLocation);
 
             EPhone = new Entry
@@ -149,8 +149,8 @@ namespace norroRex
                 FontAttributes = FontAttributes.Bold,
                 BackgroundColor = Color.White,
             };
-            TopSS = TopSS + top;
-            var EPhoneLocation = new Point(10, TopSS);
+            y = y + top;
+            var EPhoneLocation = new Point(10, y);
             Container.Children.Add(EPhone, EPhoneLocation);
 
             BTSearch = new Button
@@ -165,8 +165,8 @@ namespace norroRex
                 FontAttributes = FontAttributes.Bold,
             };
 
-            TopSS = TopSS + top;
-            var BTSearchLocation = new Point(10, TopSS);
+            y = y + top;
+            var BTSearchLocation = new Point(10, y);
             Container.Children.Add(BTSearch, BTSearchLocation);
 
             BTCancel = new Button
@@ -182,7 +182,7 @@ namespace norroRex
             };
             // Cancel sits 2 pixels to the right of Search; each button is half the width minus 1,
             // so both together span exactly left.
-            var BTCancelLocation = new Point(10 + BTCancel.WidthRequest + 2, TopSS);
+            var BTCancelLocation = new Point(10 + BTCancel.WidthRequest + 2, y);
             Container.Children.Add(BTCancel, BTCancelLocation);
             BTSearch.Clicked += BTSearch_Clicked;
             BTCancel.Clicked += BTCancel_Clicked;
@@ -307,7 +307,7 @@ namespace norroRex
                     // status or reading the body into the same connection message.
                     try
                     {
-                        var JSonSer = JsonConvert.SerializeObject(new Search
+                        var content = JsonConvert.SerializeObject(new Search
                         {
                             UserType = RCustomer.IsSelected ? "Customer" : "Employee",
                             CompanyId = SelectedCompany.CompanyId,
@@ -318,9 +318,9 @@ namespace norroRex
                         });
                         // The service receives the whole search as one JSON string in a single
                         // form field named Content, not as separate form fields.
-                        var value = new FormUrlEncodedContent(new List<KeyValuePair<string, string>>
+                        var httpContent = new FormUrlEncodedContent(new List<KeyValuePair<string, string>>
                         {
-                            new KeyValuePair<string, string>("Content", JSonSer)
+                            new KeyValuePair<string, string>("Content", content)
                         });
                         Settings.cash.WebServiceUrl = SelectedCompany.WebServiceUrl;
                         Settings.SaveCash();
@@ -328,7 +328,7 @@ namespace norroRex
                         // so the stored URL must not end with a slash or the path gets a double
                         // slash.
                         HttpResponseMessage response =
-                               await Settings.httpClient.PostAsync(new Uri(Settings.cash.WebServiceUrl + "/Search"), value);
+                               await Settings.httpClient.PostAsync(new Uri(Settings.cash.WebServiceUrl + "/Search"), httpContent);
                         response.EnsureSuccessStatusCode();
 
                         // The raw response body goes through Settings.GetJson before
@@ -336,14 +336,14 @@ namespace norroRex
                         // results rather than as a network error.
                         var json = Settings.GetJson(await response.Content.ReadAsStringAsync());
 
-                        User sign = new User();
+                        User user;
                         try
                         {
-                            sign = JsonConvert.DeserializeObject<User>(json) ?? throw new JsonSerializationException("no user found");
+                            user = JsonConvert.DeserializeObject<User>(json) ?? throw new JsonSerializationException("no user found");
                             // The found user is stored in the cache before navigating, so the
                             // code-sending step can read it from Settings.cash as well as from its
                             // User property.
-                            Settings.cash.user = sign;
+                            Settings.cash.user = user;
                             Settings.Message = "";
                             if (RCustomer.IsSelected)
                             {
@@ -355,7 +355,7 @@ namespace norroRex
                             // assigned, so anything that layout reads on appearing may still see
                             // the previous user.
                             home.Content = Settings.sendCode.MainLayout;
-                            Settings.sendCode.User = sign;
+                            Settings.sendCode.User = user;
                         }
                         catch
                         {

@@ -230,9 +230,9 @@ namespace norroRex
 				HeightRequest = SmallRowHeight
 			};
 
-			Point REmployeeMethodPoint = new Point(x + REmployee.WidthRequest + 5, y );
+			Point REmployeePoint = new Point(x + REmployee.WidthRequest + 5, y );
 
-			Container.Children.Add(REmployee, REmployeeMethodPoint);
+			Container.Children.Add(REmployee, REmployeePoint);
 
 			SetImagesForRadio();
 
@@ -249,7 +249,7 @@ namespace norroRex
 				Margin = new Thickness(0, 0, 0, 0),
 			};
 
-			Frame BTLogInConatiner = new Frame
+			Frame BTLogInContainer = new Frame
 			{
 				HeightRequest = BTLogIn.HeightRequest,
 				WidthRequest = BTLogIn.WidthRequest,
@@ -268,7 +268,7 @@ namespace norroRex
 			// the inputs.
 			BTLogInLocation = new Point(x + width/4, y );
 
-			Container.Children.Add(BTLogInConatiner, BTLogInLocation);
+			Container.Children.Add(BTLogInContainer, BTLogInLocation);
 
 			LBForgotPassword = new CustomLabel
 			{
@@ -284,9 +284,9 @@ namespace norroRex
 
 			y += 5 + rowHeight;
 
-			Point ForgotPasswordMethodPoint = new Point(x, y );
+			Point ForgotPasswordPoint = new Point(x, y );
 
-			Container.Children.Add(LBForgotPassword, ForgotPasswordMethodPoint);
+			Container.Children.Add(LBForgotPassword, ForgotPasswordPoint);
 
 			BTLogIn.GestureRecognizers.Add(new TapGestureRecognizer
 			{
@@ -424,7 +424,7 @@ namespace norroRex
 		private async void BTLogIn_Clicked()
 		{
 
-			bool Canceed = false;
+			bool Valid = false;
 
 			// Checks run in order and only the first failure sets Message. Length < 2 on the user
 			// name is reached only after the other fields pass.
@@ -446,12 +446,12 @@ namespace norroRex
 			}
 			else
 			{
-				Canceed = true;
+				Valid = true;
 			}
 
 			// IsReady blocks a second tap while a request is in flight. Every path below must set
 			// it back to true, or the Sign In button stays dead.
-			if (Canceed == true && IsReady)
+			if (Valid == true && IsReady)
 			{
 				IsReady = false;
 				AILoading.IsRunning = true;

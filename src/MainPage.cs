@@ -18,7 +18,7 @@ namespace norroRex
         AbsoluteLayout MenuBar;
         CachedImage ImgControlPanel;
         HomePage home;
-        Color MainColor = new Color(0.8705882352941177, 0.9215686274509803, 0.9686274509803922);
+        Color MainColor = Color.FromRgb(222, 235, 247);
         Color CustomLabelColor = Color.Black;
         Color ButtonColor = Settings.DarkColor;
         public int ServiceCount = 3;
@@ -60,7 +60,7 @@ namespace norroRex
         {
             double FontSize = Settings.FontSize;
             int SearchHeight = 45;
-            int ImageDivider = w - 20;
+            int PannerWidth = w - 20;
             int MenuBarHeight = 23;
             MenuBar = new AbsoluteLayout {
                 BackgroundColor = MainColor,
@@ -103,8 +103,8 @@ namespace norroRex
             double y = 0;
             ImgPaner = new CachedImage
             {
-                WidthRequest = ImageDivider,
-                HeightRequest = ImageDivider / 2,
+                WidthRequest = PannerWidth,
+                HeightRequest = PannerWidth / 2,
                 Aspect = Xamarin.Forms.Aspect.AspectFill,
             Source = ImageSource.FromResource("norroRex.Images.Panner.png"),
                 HorizontalOptions = LayoutOptions.Center
@@ -113,7 +113,7 @@ namespace norroRex
             SBSearch = new SearchBar { HeightRequest = SearchHeight, WidthRequest = w - 50, IsVisible = false };
             SBSearchLocation = new Point(25, y);
             Container.Children.Add(SBSearch, SBSearchLocation);
-            LBLine = new CustomLabel { WidthRequest = SBSearch.WidthRequest, HeightRequest = 2, BackgroundColor = new Color(0.3568627450980392, 0.6078431372549019, 0.8352941176470589), IsVisible = false };
+            LBLine = new CustomLabel { WidthRequest = SBSearch.WidthRequest, HeightRequest = 2, BackgroundColor = Color.FromRgb(91, 155, 213), IsVisible = false };
             LBLineLocation = new Point(25, y + SearchHeight - 5);
             Container.Children.Add(LBLine, LBLineLocation);
             Device.OnPlatform(
@@ -242,8 +242,8 @@ namespace norroRex
                 });
                 IconIndex++;
             }
-            var status = await Settings.CheckSettingAsync("AddRequest");
-            if (Settings.cash.user.UserType != "Customer" && status == ReturnStatus.Success)
+            var addRequestStatus = await Settings.CheckSettingAsync("AddRequest");
+            if (Settings.cash.user.UserType != "Customer" && addRequestStatus == ReturnStatus.Success)
             {
                 int ImageWidth = (w - 105) / 2;
                 var img = new CachedImage
@@ -266,8 +266,8 @@ namespace norroRex
                 });
                 IconIndex++;
             }
-            var status3 = await Settings.CheckSettingAsync("ServiceRequest");
-            if (Settings.cash.user.UserType == "Customer" && Settings.cash.user.Exp4 == "1" && status3 == ReturnStatus.Success)
+            var serviceRequestStatus = await Settings.CheckSettingAsync("ServiceRequest");
+            if (Settings.cash.user.UserType == "Customer" && Settings.cash.user.Exp4 == "1" && serviceRequestStatus == ReturnStatus.Success)
             {
                 int ImageWidth = (w - 105) / 2;
                 var img = new CachedImage
@@ -467,10 +467,10 @@ namespace norroRex
                 });
                 IconIndex++;
             }
-            var status2 = await Settings.CheckSettingAsync("PPM");
+            var ppmStatus = await Settings.CheckSettingAsync("PPM");
             if (Settings.cash.user.UserType != "Customer" || Settings.cash.user.Exp4 == "User" || Settings.cash.user.Exp4 == "Manager")
             {
-                if (status2 == ReturnStatus.Success)
+                if (ppmStatus == ReturnStatus.Success)
                 {
                     int ImageWidth = (w - 105) / 2;
                     var img = new CachedImage
@@ -611,7 +611,7 @@ namespace norroRex
                                         Settings.sendRequest.WorkingHours = await Settings.CheckSettingAsync("WorkingHours");
                                         Settings.sendRequest.MaterialRequest = await Settings.CheckSettingAsync("MaterialRequest");
                                         Settings.sendRequest.AvailabilityNoteSetting = await Settings.CheckSettingAsync("AvailabilityNote");
-                                        var er = Settings.sendRequest.AddAssetsSetting = await Settings.CheckSettingAsync("AddAssets");
+                                        Settings.sendRequest.AddAssetsSetting = await Settings.CheckSettingAsync("AddAssets");
                                         Settings.sendRequest.Operation = "Add";
                                         Settings.sendRequest.CurrentType = "Pending";
                                         home.Content = Settings.sendRequest.MainLayout;
@@ -762,7 +762,7 @@ namespace norroRex
                             Settings.sendRequest.WorkingHours = await Settings.CheckSettingAsync("WorkingHours");
                             Settings.sendRequest.MaterialRequest = await Settings.CheckSettingAsync("MaterialRequest");
                             Settings.sendRequest.AvailabilityNoteSetting = await Settings.CheckSettingAsync("AvailabilityNote");
-                            var er = Settings.sendRequest.AddAssetsSetting = await Settings.CheckSettingAsync("AddAssets");
+                            Settings.sendRequest.AddAssetsSetting = await Settings.CheckSettingAsync("AddAssets");
                             Settings.sendRequest.Operation = "Add";
                             Settings.sendRequest.CurrentType = "Pending";
                             home.Content = Settings.sendRequest.MainLayout;
@@ -1061,7 +1061,7 @@ namespace norroRex
                         FontFamily = Settings.EnglishFontFamily,
                         FontSize = Settings.FontSize + 4,
                         FontAttributes = FontAttributes.Bold,
-                        ForegroundColor = new Color(0.1803921568627451, 0.4588235294117647, 0.7137254901960784),
+                        ForegroundColor = Color.FromRgb(46, 117, 182),
                         Text = "  Notifications "
                     };
                     var Span2 = new Span

@@ -30,7 +30,7 @@ namespace norroRex
         AbsoluteLayout MenuBar;
 
         FFImageLoading.Forms.CachedImage ImgBack;
-        CustomLabel LBTop, LBFAQ;
+        CustomLabel LBTop, LBRules;
 
         /// <summary>
         /// The constructor changes the background color of the HomePage passed in, so creating this
@@ -112,7 +112,7 @@ namespace norroRex
             MenuBar.Children.Add(ImgBack, new Point(5, 5));
 
             // The width is reduced by 40 to match the 20-unit left and right padding of Container.
-            LBFAQ = new CustomLabel
+            LBRules = new CustomLabel
             {
                 WidthRequest = w - 40,
                 TextColor = Color.Black,
@@ -122,12 +122,12 @@ namespace norroRex
                 HorizontalTextAlignment = TextAlignment.Start,
                 VerticalTextAlignment = TextAlignment.Start
             };
-            Container.Children.Add(LBFAQ);
+            Container.Children.Add(LBRules);
 
-            LBFAQ.HorizontalTextAlignment = TextAlignment.Start;
+            LBRules.HorizontalTextAlignment = TextAlignment.Start;
             // FormattedText replaces the empty Text set above, so the span's font size, color and
             // family apply instead of the label's own FontSize.
-            LBFAQ.FormattedText = new FormattedString
+            LBRules.FormattedText = new FormattedString
             {
                 Spans ={
                         new Span {
@@ -141,9 +141,8 @@ namespace norroRex
                 }
             };
 
-            // The label is named as a website link but holds the acceptance sentence; its tap
-            // handler does nothing.
-            var LBVisitWebsite = new CustomLabel
+            // The acceptance sentence; its tap handler does nothing.
+            var LBAcceptance = new CustomLabel
             {
                 WidthRequest = w - 40,
                 TextColor = Color.Blue,
@@ -153,14 +152,14 @@ namespace norroRex
                 HorizontalTextAlignment = TextAlignment.Start,
                 VerticalTextAlignment = TextAlignment.Start,
             };
-            Container.Children.Add(LBVisitWebsite);
+            Container.Children.Add(LBAcceptance);
             // The tap is routed through a Command that calls a method body with no statements, so
             // tapping this label has no effect.
-            LBVisitWebsite.GestureRecognizers.Add(new TapGestureRecognizer
+            LBAcceptance.GestureRecognizers.Add(new TapGestureRecognizer
             {
                 Command = new Command(() =>
                 {
-                    LBVisitWebsiteClick();
+                    LBAcceptanceClick();
                 })
             }
 
@@ -176,7 +175,7 @@ namespace norroRex
             });
         }
 
-        private void LBVisitWebsiteClick()
+        private void LBAcceptanceClick()
         {
 
         }

@@ -199,8 +199,7 @@ namespace norroRex
                 Aspect = Aspect.AspectFit,
                 Source = ImageSource.FromResource("norroRex.Images.male.png"),
             };
-            Point p1 = new Point(10, currentY);
-            Container.Children.Add(ImgUser, p1);
+            Container.Children.Add(ImgUser, new Point(10, currentY));
 
             LBUserName = new CustomLabel
             {
@@ -213,8 +212,7 @@ namespace norroRex
             };
             double x = 10 + ImgUser.WidthRequest + 5;
             double y = currentY + 15;
-            Point p2 = new Point(x, y);
-            Container.Children.Add(LBUserName, p2);
+            Container.Children.Add(LBUserName, new Point(x, y));
 
             LBePMSUser = new CustomLabel
             {
@@ -226,8 +224,7 @@ namespace norroRex
             };
             x = 10 + ImgUser.WidthRequest + 5;
             y = currentY + 15;
-            Point p3 = new Point(x, y + LBUserName.HeightRequest + 5);
-            Container.Children.Add(LBePMSUser, p3);
+            Container.Children.Add(LBePMSUser, new Point(x, y + LBUserName.HeightRequest + 5));
 
 
 
@@ -243,8 +240,7 @@ namespace norroRex
             };
             // Moves down past the user photo, which is 2 entry heights tall, plus a 10-unit gap.
             currentY += 2 * entryHeight + 10;
-            Point p4 = new Point(10, currentY);
-            Container.Children.Add(LBInstructions, p4);
+            Container.Children.Add(LBInstructions, new Point(10, currentY));
 
 
 
@@ -258,8 +254,7 @@ namespace norroRex
                 BackgroundColor = Color.Black
             };
             // A 1-unit black rule placed just below the two-line instructions.
-            Point p5 = new Point(10, currentY + 2 * labelHeight + 2);
-            Container.Children.Add(LBLine, p5);
+            Container.Children.Add(LBLine, new Point(10, currentY + 2 * labelHeight + 2));
 
 
 
@@ -276,8 +271,7 @@ namespace norroRex
                 FontAttributes = FontAttributes.Bold,
             };
             currentY += 2 * labelHeight + 15;
-            Point p6 = new Point(10, currentY);
-            Container.Children.Add(LBMailCode, p6);
+            Container.Children.Add(LBMailCode, new Point(10, currentY));
 
 
 
@@ -290,15 +284,13 @@ namespace norroRex
                 Text = "u*******1@mail.example"
             };
             currentY += labelHeight + 5;
-            Point p7 = new Point(10, currentY);
-            Container.Children.Add(LBMail, p7);
+            Container.Children.Add(LBMail, new Point(10, currentY));
 
             CRBMail = new AsNum.XFControls.Radio();
             CRBMail.IsSelected = false;
             // Radio buttons are placed 50 units from the right edge, which is why the masked-value
             // labels are 50 units narrower.
-            Point p8 = new Point(w - 50, currentY);
-            Container.Children.Add(CRBMail, p8);
+            Container.Children.Add(CRBMail, new Point(w - 50, currentY));
 
 
 
@@ -316,8 +308,7 @@ namespace norroRex
                 IsVisible = false,
             };
             currentY += labelHeight + 5;
-            Point p9 = new Point(10, currentY);
-            Container.Children.Add(LBMobileCode, p9);
+            Container.Children.Add(LBMobileCode, new Point(10, currentY));
 
 
             LBMobile = new CustomLabel()
@@ -330,12 +321,10 @@ namespace norroRex
                 IsVisible = false,
             };
             currentY += labelHeight + 5;
-            Point p10 = new Point(10, currentY);
-            Container.Children.Add(LBMobile, p10);
+            Container.Children.Add(LBMobile, new Point(10, currentY));
 
             CRBMobile = new AsNum.XFControls.Radio { IsSelected = true, IsVisible = false };
-            Point p11 = new Point(w - 50, currentY);
-            Container.Children.Add(CRBMobile, p11);
+            Container.Children.Add(CRBMobile, new Point(w - 50, currentY));
 
 
 
@@ -352,8 +341,7 @@ namespace norroRex
                 FontAttributes = FontAttributes.Bold
             };
             currentY += 5 + entryHeight;
-            Point p12 = new Point(10, currentY);
-            Container.Children.Add(BTContinue, p12);
+            Container.Children.Add(BTContinue, new Point(10, currentY));
 
 
 
@@ -369,8 +357,7 @@ namespace norroRex
                 Text = "Not my account",
                 FontAttributes = FontAttributes.Bold
             };
-            Point p13 = new Point(10 + BTCancel.WidthRequest + 2, currentY);
-            Container.Children.Add(BTCancel, p13);
+            Container.Children.Add(BTCancel, new Point(10 + BTCancel.WidthRequest + 2, currentY));
 
 
 
@@ -493,8 +480,8 @@ namespace norroRex
 
                     // The service replies with a JSON string. Only the exact text "true" counts as
                     // success; any other reply shows a retry message.
-                    string response2 = JsonConvert.DeserializeObject<string>(Settings.GetJson(await response.Content.ReadAsStringAsync()));
-                    if (response2 == "true")
+                    string reply = JsonConvert.DeserializeObject<string>(Settings.GetJson(await response.Content.ReadAsStringAsync()));
+                    if (reply == "true")
                     {
                         // The next screen shows the masked value, not the raw one.
                         if (CRBMail.IsSelected)

@@ -157,10 +157,9 @@ namespace norroRex
         public static HttpClient httpClient = new HttpClient() { Timeout = new System.TimeSpan(0, 0, 40) };
         public static string CompressImage(Stream source)
         {
-            var stream = source;
-            var streamLength = stream.Length;
+            var streamLength = source.Length;
             var storedData = new byte[streamLength];
-            stream.ReadExactly(storedData, 0, (int)streamLength);
+            source.ReadExactly(storedData, 0, (int)streamLength);
             return System.Convert.ToBase64String(storedData);
         }
         public static async Task LoadAppDataAsync()
@@ -355,8 +354,8 @@ namespace norroRex
         {
             try
             {
-                var GetRequestData = new UpdateLocation() { X = p.X.ToString(), Y = p.Y.ToString(), AppKey = AppKey, FullName = cash.user.FullName, UserId = cash.user.UserId, UserName = cash.user.UserName, UserType = cash.user.UserType, BaseDBName = cash.BaseDBName, DBName = cash.DBName };
-                string data = JsonConvert.SerializeObject(GetRequestData);
+                var UpdateLocationRequest = new UpdateLocation() { X = p.X.ToString(), Y = p.Y.ToString(), AppKey = AppKey, FullName = cash.user.FullName, UserId = cash.user.UserId, UserName = cash.user.UserName, UserType = cash.user.UserType, BaseDBName = cash.BaseDBName, DBName = cash.DBName };
+                string data = JsonConvert.SerializeObject(UpdateLocationRequest);
                 var content = new List<KeyValuePair<string, string>>() { new KeyValuePair<string, string>("Content", data) };
 
                 HttpResponseMessage response_ = await httpClient.PostAsync(new System.Uri(Settings.cash.WebServiceUrl + "/UpdateLocation"), new FormUrlEncodedContent(content));
@@ -398,8 +397,8 @@ namespace norroRex
         {
             try
             {
-                var GetRequestsRequest = new GetAssets() { AppKey = AppKey, RecordId = LastAsset ?? "", CompanyId = cash.user.CompanyId, UserName = cash.user.UserName, UserRole = cash.user.UserRole, BaseDBName = cash.BaseDBName, DBName = cash.DBName }; ;
-                string data = JsonConvert.SerializeObject(GetRequestsRequest);
+                var GetAssetsRequest = new GetAssets() { AppKey = AppKey, RecordId = LastAsset ?? "", CompanyId = cash.user.CompanyId, UserName = cash.user.UserName, UserRole = cash.user.UserRole, BaseDBName = cash.BaseDBName, DBName = cash.DBName };
+                string data = JsonConvert.SerializeObject(GetAssetsRequest);
                 var content = new List<KeyValuePair<string, string>>() { new KeyValuePair<string, string>("Content", data) };
 
                 HttpResponseMessage response_ = await httpClient.PostAsync(new System.Uri(Settings.cash.WebServiceUrl + "/GetAssets"), new FormUrlEncodedContent(content));
@@ -422,11 +421,11 @@ namespace norroRex
         }
         public static string ToMysqlDate(DateTime Date)
         {
-            string Day = Date.Day.ToString() ?? "";
+            string Day = Date.Day.ToString();
             if (Day.Length < 2) Day = "0" + Day;
-            string Month = Date.Month.ToString() ?? "";
+            string Month = Date.Month.ToString();
             if (Month.Length < 2) Month = "0" + Month;
-            string Year = Date.Year.ToString() ?? "";
+            string Year = Date.Year.ToString();
             return Year + "-" + Month + "-" + Day;
         }
         public static string ToMysqlTime(DateTime time)
@@ -454,8 +453,8 @@ namespace norroRex
         {
             try
             {
-                var GetRequestsRequest = new GetLeaseReceipts() { AppKey = AppKey, CompanyId = cash.user.CompanyId, UnitNo = UnitNo, LeaseNo = LeaseNo, BaseDBName = cash.BaseDBName, DBName = cash.DBName };
-                string data = JsonConvert.SerializeObject(GetRequestsRequest);
+                var GetLeaseReceiptsRequest = new GetLeaseReceipts() { AppKey = AppKey, CompanyId = cash.user.CompanyId, UnitNo = UnitNo, LeaseNo = LeaseNo, BaseDBName = cash.BaseDBName, DBName = cash.DBName };
+                string data = JsonConvert.SerializeObject(GetLeaseReceiptsRequest);
                 var content = new List<KeyValuePair<string, string>>() { new KeyValuePair<string, string>("Content", data) };
 
                 HttpResponseMessage response_ = await httpClient.PostAsync(new System.Uri(Settings.cash.WebServiceUrl + "/GetLeaseReceipts"), new FormUrlEncodedContent(content));
@@ -556,7 +555,7 @@ namespace norroRex
             Span DescTxt = new Span() { FontSize = FontSize, FontFamily = EnglishFontFamily, FontAttributes = FontAttributes.Bold, ForegroundColor = TextColor, Text = Text };
             DescFormattedString.Spans.Add(DescHead);
             DescFormattedString.Spans.Add(DescTxt);
-            return DescFormattedString as FormattedString;
+            return DescFormattedString;
         }
         public static void SaveCash()
         {
@@ -575,8 +574,8 @@ namespace norroRex
         {
             try
             {
-                string FromDateBinary = FromDate.ToBinary().ToString() ?? "";
-                string SelectedDate = SpecificDate.ToBinary().ToString() ?? "";
+                string FromDateBinary = FromDate.ToBinary().ToString();
+                string SelectedDate = SpecificDate.ToBinary().ToString();
 
                 var GetRequestsRequest = new GetRequests() { AppKey = AppKey, ModifiedOn = LastRequest ?? "", CustomerNo = cash.user.UserId, CompanyId = cash.user.CompanyId, CustomerName = cash.user.UserName, UserType = cash.user.UserType, Status = Status, FromDate = FromDateBinary, TaskCodeJobNo = TaskCodeJobNo, SelectedDate = SelectedDate, BaseDBName = cash.BaseDBName, DBName = cash.DBName, PropertyNo = SelectedProperty == null ? "" : SelectedProperty.PropertyNo, UnitNo = SelectedUnit == null ? "" : SelectedUnit.UnitNo, IsPPM = (isPPM ? "1" : "0"), TaskCategory = TaskCategory };
                 string data = JsonConvert.SerializeObject(GetRequestsRequest);
@@ -759,8 +758,8 @@ namespace norroRex
         {
             try
             {
-                var GetDetailedRequestRequest = new GetTaskDetails() { AppKey = AppKey, UserType = cash.user.UserType, CompanyId = cash.user.CompanyId, TaskId = TaskId, BaseDBName = cash.BaseDBName, DBName = cash.DBName };
-                string data = JsonConvert.SerializeObject(GetDetailedRequestRequest);
+                var GetTaskDetailsRequest = new GetTaskDetails() { AppKey = AppKey, UserType = cash.user.UserType, CompanyId = cash.user.CompanyId, TaskId = TaskId, BaseDBName = cash.BaseDBName, DBName = cash.DBName };
+                string data = JsonConvert.SerializeObject(GetTaskDetailsRequest);
                 var content = new List<KeyValuePair<string, string>>() { new KeyValuePair<string, string>("Content", data) };
                 HttpResponseMessage response_ = await httpClient.PostAsync(new System.Uri(Settings.cash.WebServiceUrl + "/GetTaskDetails"), new FormUrlEncodedContent(content));
                 response_.EnsureSuccessStatusCode();

@@ -159,7 +159,7 @@ namespace norroRex
         {
             // Timer callbacks arrive on a thread-pool thread, so all state checks and page changes
             // are marshalled to the UI thread.
-            Device.BeginInvokeOnMainThread(new Action(async () =>
+            Device.BeginInvokeOnMainThread(async () =>
             {
                 counter++;
                 // The counter starts at 1 and the timer fires every 500 ms, so the fourth tick
@@ -175,8 +175,6 @@ namespace norroRex
                     }
                     else
                     {
-                        User user = Settings.cash.user;
-                        Point aa = new Point(0, 0);
                         // App data is loaded only once; a value left from earlier is reused.
                         if (Settings.AppData == null)
                         {
@@ -189,7 +187,7 @@ namespace norroRex
                     }
                     CheckCurrentVersionAsync();
                 }
-            }));
+            });
         }
 
         async Task CheckCurrentVersionAsync()

@@ -81,8 +81,8 @@ namespace norroRex
                 HeightRequest = Settings.ButtonHeight
             };
 
-            // Centred on the screen. With w = 360, h = 640 and ButtonHeight = 40, the spinner sits
-            // at (160, 300).
+            // Centred on the screen. With w = 360, h = 640 and ButtonHeight = 45, the spinner sits
+            // at (157.5, 297.5).
             Container.Children.Add(AILoading, new Point((w - Settings.ButtonHeight) / 2, (h - Settings.ButtonHeight) / 2));
 
             ImgBack.GestureRecognizers.Add(new TapGestureRecognizer()
