@@ -94,14 +94,13 @@ namespace norroRex
         void InitializeComponents()
         {
             double FontSize = Settings.FontSize;
-            int ESearchHeightRequest = 45;
-            int w = this.w;
-            int LVSearchResultRowHeight = 23;
-            double StartLoc = 0;
+            int entryHeight = 45;
+            int cellHeight = 23;
+            double currentY = 0;
             ESearch = new Entry()
             {
                 WidthRequest = w,
-                HeightRequest = ESearchHeightRequest,
+                HeightRequest = entryHeight,
                 Placeholder = "Search",
                 Text = "",
                 HorizontalTextAlignment = Xamarin.Forms.TextAlignment.Start,
@@ -111,7 +110,7 @@ namespace norroRex
                 BackgroundColor = Color.White,
                 Margin = new Thickness(0, 0, 0, 0)
             };
-            Point ESearchLocation = new Point(0, StartLoc);
+            Point ESearchLocation = new Point(0, currentY);
             Container.Children.Add(ESearch, ESearchLocation);
 
             ImgCancel = new CachedImage()
@@ -121,19 +120,19 @@ namespace norroRex
                 Source = ImageSource.FromResource("norroRex.Images.delete.png"),
             };
             // Places the cancel image at the right end of the search box, at x = w - 30.
-            Container.Children.Add(ImgCancel, new Point(ESearch.WidthRequest - ImgCancel.WidthRequest, StartLoc));
+            Container.Children.Add(ImgCancel, new Point(ESearch.WidthRequest - ImgCancel.WidthRequest, currentY));
             LVSearchResult = new Xamarin.Forms.ListView()
             {
                 WidthRequest = w,
                 Margin = new Thickness(0, 0, 0, 0),
                 BackgroundColor = Color.White,
-                RowHeight = LVSearchResultRowHeight + 10,
+                RowHeight = cellHeight + 10,
                 HeightRequest = 200,
             };
             // These shared Settings values are written before ItemTemplate is assigned. The list's
             // own row height is 10 more than the value stored here, 33 against 23.
             Settings.width = w;
-            Settings.height = LVSearchResultRowHeight;
+            Settings.height = cellHeight;
 
 
             Settings.TechnicianViewWidth = w;
@@ -142,14 +141,14 @@ namespace norroRex
 
             // The list starts 2 above the bottom of the 45-high search box, at y 43, so the two
             // edges overlap with no gap.
-            StartLoc += ESearchHeightRequest - 2;
-            Point LVSearchResultLocation = new Point(0, StartLoc);
+            currentY += entryHeight - 2;
+            Point LVSearchResultLocation = new Point(0, currentY);
             Container.Children.Add(LVSearchResult, LVSearchResultLocation);
 
             ALSubmitButtons = new Xamarin.Forms.AbsoluteLayout()
             {
                 WidthRequest = w,
-                HeightRequest = ESearchHeightRequest,
+                HeightRequest = entryHeight,
                 BackgroundColor = Color.White,
                 HorizontalOptions = Xamarin.Forms.LayoutOptions.Center
             };
@@ -158,7 +157,7 @@ namespace norroRex
             BTCancel = new Xamarin.Forms.Button()
             {
                 WidthRequest = w / 2 - 2.5,
-                HeightRequest = ESearchHeightRequest,
+                HeightRequest = entryHeight,
                 TextColor = Color.White,
                 BackgroundColor = Settings.DarkColor,
                 FontSize = FontSize,
@@ -171,7 +170,7 @@ namespace norroRex
             BTContinue = new Xamarin.Forms.Button()
             {
                 WidthRequest = w / 2 - 2.5,
-                HeightRequest = ESearchHeightRequest,
+                HeightRequest = entryHeight,
                 TextColor = Color.White,
                 BackgroundColor = Settings.AppColor,
                 FontSize = FontSize,

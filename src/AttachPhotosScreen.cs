@@ -201,12 +201,12 @@ namespace norroRex
             double FontSize = Settings.FontSize;
             int RowHeight = 45;
             width = w - 20;
-            int h1 = 23;
-            MenuBar = new AbsoluteLayout { WidthRequest = w, HeightRequest = h1 + 20 };
+            int labelHeight = 23;
+            MenuBar = new AbsoluteLayout { WidthRequest = w, HeightRequest = labelHeight + 20 };
             LBTop = new CustomLabel
             {
                 WidthRequest = w,
-                HeightRequest = h1 + 20,
+                HeightRequest = labelHeight + 20,
                 TextColor = Color.White,
                 FontSize = FontSize + 2,
                 Text = "",
@@ -283,7 +283,7 @@ namespace norroRex
             LBStatus = new CustomLabel
             {
                 WidthRequest = width,
-                HeightRequest = h1,
+                HeightRequest = labelHeight,
                 Text = "",
                 TextColor = Color.Blue,
                 FontSize = FontSize,
@@ -293,7 +293,7 @@ namespace norroRex
             LBDetails = new CustomLabel
             {
                 WidthRequest = width,
-                HeightRequest = h1,
+                HeightRequest = labelHeight,
                 Text = "",
                 TextColor = Color.Black,
                 FontSize = FontSize,
@@ -335,8 +335,8 @@ namespace norroRex
                 Text = "Previous",
                 FontAttributes = FontAttributes.Bold
             };
-            Point pointSubmitButtons = new Point(10, 0);
-            ALSubmitButtons.Children.Add(BTCancel, pointSubmitButtons);
+            Point pointCancel = new Point(10, 0);
+            ALSubmitButtons.Children.Add(BTCancel, pointCancel);
 
             BTContinue = new CustomLabel
             {
@@ -351,8 +351,8 @@ namespace norroRex
                 Text = "Save",
                 FontAttributes = FontAttributes.Bold
             };
-            Point pointLogin = new Point(10 + BTCancel.WidthRequest + 5, 0);
-            ALSubmitButtons.Children.Add(BTContinue, pointLogin);
+            Point pointContinue = new Point(10 + BTCancel.WidthRequest + 5, 0);
+            ALSubmitButtons.Children.Add(BTContinue, pointContinue);
 
             Scroll.Scrolled += Scroll_Scrolled;
 
@@ -619,9 +619,9 @@ namespace norroRex
                                     DBName=Settings.cash.DBName
                                 }))
                             });
-                            var myhttpResponse = await Settings.httpClient.PostAsync(new Uri(Settings.cash.WebServiceUrl + "/UpdateRequest"), content);
-                            myhttpResponse.EnsureSuccessStatusCode();
-                            string contentResult = Settings.GetJson(await myhttpResponse.Content.ReadAsStringAsync());
+                            var response = await Settings.httpClient.PostAsync(new Uri(Settings.cash.WebServiceUrl + "/UpdateRequest"), content);
+                            response.EnsureSuccessStatusCode();
+                            string contentResult = Settings.GetJson(await response.Content.ReadAsStringAsync());
                             Settings.Message = "";
                             // A "false" reply is turned into an exception so the outer catch shows
                             // Retry. The outer catch keeps this message and shows the connection
@@ -662,18 +662,18 @@ namespace norroRex
                                 for (int i = 0; i < Parts; i++)
                                 {
                                     bool IsLast;
-                                    string NPic = "";
+                                    string ImagePart = "";
                                     try
                                     {
                                         // Substring with a fixed length throws when fewer than
                                         // 50000 characters remain, and the catch then takes the
                                         // shorter tail. Only the final slice ever reaches the
                                         // catch.
-                                        NPic = Pic.Substring(i * 50000, 50000);
+                                        ImagePart = Pic.Substring(i * 50000, 50000);
                                     }
                                     catch
                                     {
-                                        NPic = Pic.Substring(i * 50000);
+                                        ImagePart = Pic.Substring(i * 50000);
                                     }
                                     // The server is told which slice is the last through IsLast,
                                     // together with the slice index i, so the order of the calls
@@ -684,10 +684,10 @@ namespace norroRex
                                     // so it starts at 0% and never reaches 100% inside the loop.
                                     // The 100% text is written separately once every slice has
                                     // succeeded.
-                                    LBStatus.Text = ("Uploading photos sending " + (Sent + 1) + " of " + Total + "  " + (int)(((double)i / (double)Parts) * 100) + "% ");
+                                    LBStatus.Text = ("Uploading photos sending " + (Sent + 1) + " of " + Total + "  " + (int)(((double)i / Parts) * 100) + "% ");
                                     
 
-                                    if (!await Settings.UploadImagePartAsync(Request.RequestNo, Request.TaskRecordId, i, IsLast, NPic, Request.Status, PicType))
+                                    if (!await Settings.UploadImagePartAsync(Request.RequestNo, Request.TaskRecordId, i, IsLast, ImagePart, Request.Status, PicType))
                                     {
                                         Failed++;
                                         IsFailed = true;

@@ -53,10 +53,10 @@ namespace norroRex
         }
         public List<SelectionItem> SelectedItems { get => selectedItems; set => selectedItems = value; }
          List<SelectionItem> selectionList;
-        public List<MultiSelectViewItem> TechnicianViewItemList = new List<MultiSelectViewItem>();
+        public List<MultiSelectViewItem> ProblemViewItemList = new List<MultiSelectViewItem>();
         // The tick of each SelectionList index, kept from the rows of every filter.
         Dictionary<int, ImageSource> Ticks = new Dictionary<int, ImageSource>();
-        public new string Tag = "";
+        public string Tag = "";
         AbsoluteLayout Container;
         CachedImage ImgCancel;
         Entry ESearch;
@@ -95,67 +95,66 @@ namespace norroRex
 
         private void InitializeComponents()
         {
-            double Fz = Settings.FontSize;
-            int CellHeight = 45;
-            int Width = w;
-            int HeightLV = 23;
+            double font = Settings.FontSize;
+            int entryHeight = 45;
+            int cellHeight = 23;
            
-            double LocY = 0;
+            double currentY = 0;
             ESearch = new Entry
             {
-                WidthRequest = Width,
-                HeightRequest = CellHeight,
+                WidthRequest = w,
+                HeightRequest = entryHeight,
                 Placeholder = "Search",
                 Text = "",
 
                 HorizontalTextAlignment = TextAlignment.Start,
-                FontSize = Fz,
+                FontSize = font,
                 FontFamily = Settings.EnglishFontFamily,
                 BackgroundColor = Color.White,
                 Margin = new Thickness(0, 0, 0, 0),
             };
-            Container.Children.Add(ESearch, new Point(0, LocY));
+            Container.Children.Add(ESearch, new Point(0, currentY));
             ImgCancel = new CachedImage
             {
                 WidthRequest = 30,
                 HeightRequest = 30,
                 Source = ImageSource.FromResource("norroRex.Images.delete.png"),
             };
-            Container.Children.Add(ImgCancel, new Point(ESearch.WidthRequest - ImgCancel.WidthRequest, LocY));
+            Container.Children.Add(ImgCancel, new Point(ESearch.WidthRequest - ImgCancel.WidthRequest, currentY));
 
             LVSearchResult = new ListView
             {
-                WidthRequest = Width,
+                WidthRequest = w,
                 Margin = new Thickness(0, 0, 0, 0),
                 BackgroundColor = Color.White,
-                RowHeight = HeightLV + 10,
+                RowHeight = cellHeight + 10,
                 HeightRequest = 200,
             };
             // These shared Settings values appear to feed the MultiSelectView rows built from
             // ItemTemplate, so they are set before the template is assigned.
-            Settings.width = Width;
-            Settings.height = HeightLV;
-            Settings.TechnicianViewWidth = Width;
+            Settings.width = w;
+            Settings.height = cellHeight;
+            Settings.TechnicianViewWidth = w;
             Settings.TechnicianViewHeight = LVSearchResult.RowHeight;
             LVSearchResult.ItemTemplate = new DataTemplate(typeof(MultiSelectView));
             // Moves the list up by 2 so it overlaps the search entry's bottom edge.
-            LocY += CellHeight - 2;
-            Container.Children.Add(LVSearchResult, new Point(0, LocY));
+            currentY += entryHeight - 2;
+            Container.Children.Add(LVSearchResult, new Point(0, currentY));
          
             ALSubmitButtons = new AbsoluteLayout
             {
-                WidthRequest = Width,
-                HeightRequest = CellHeight,
+                WidthRequest = w,
+                HeightRequest = entryHeight,
                 BackgroundColor = Color.White,
                 HorizontalOptions = LayoutOptions.Center
             };
             BTCancel = new Button
             {
-                WidthRequest = (Width / 2.0) - 2.5,
-                HeightRequest = CellHeight,
+                WidthRequest = (w / 2.0) - 2.5,
+                HeightRequest = entryHeight,
                 TextColor = Color.White,
                 BackgroundColor = Settings.DarkColor,
-                FontSize = Fz,
+                FontSize = font,
                 Margin = new Thickness(0, 0, 0, 0),
                 Text = "Cancel" ,
                 FontAttributes = FontAttributes.Bold ,
@@ -163,17 +162,17 @@ namespace norroRex
             ALSubmitButtons.Children.Add(BTCancel, new Point(0, 0));
             BTContinue = new Button
             {
-                WidthRequest = (Width / 2.0) -2.5,
-                HeightRequest = CellHeight,
+                WidthRequest = (w / 2.0) -2.5,
+                HeightRequest = entryHeight,
                 TextColor = Color.White,
                 BackgroundColor = Settings.AppColor,
-                FontSize = Fz,
+                FontSize = font,
                 Margin = new Thickness(0, 0, 0, 0),
                 Text = "Save",
                 FontAttributes = FontAttributes.Bold ,
             };
             // The extra 5 leaves a gap between the buttons; each is half the width minus 2.5, so
-            // both fit exactly in Width.
+            // both fit exactly in w.
             ALSubmitButtons.Children.Add(BTContinue, new Point(BTCancel.WidthRequest + 5, 0));
             ImgCancel.GestureRecognizers.Add(new TapGestureRecognizer() { Command = new Command(() => ImgCancelClickAsync()) });
             LVSearchResult.ItemSelected += LVSearchResult_ItemSelected;
@@ -197,7 +196,7 @@ namespace norroRex
             SelectedItems = new List<SelectionItem>();
             // An item counts as ticked when its tick, kept from the rows of every search text, is
             // the Pass image.
-            foreach (MultiSelectViewItem item in TechnicianViewItemList) Ticks[item.Index] = item.ImgSelected;
+            foreach (MultiSelectViewItem item in ProblemViewItemList) Ticks[item.Index] = item.ImgSelected;
             for (int i = 0; i < SelectionList.Count; i++)
             {
                 if (Ticks.TryGetValue(i, out ImageSource tick) && tick == MultiSelectView.Pass)
@@ -260,8 +259,8 @@ namespace norroRex
         }
         private void GetSearchItems()
         {
-            foreach (MultiSelectViewItem item in TechnicianViewItemList) Ticks[item.Index] = item.ImgSelected;
-            TechnicianViewItemList = new List<MultiSelectViewItem>();
+            foreach (MultiSelectViewItem item in ProblemViewItemList) Ticks[item.Index] = item.ImgSelected;
+            ProblemViewItemList = new List<MultiSelectViewItem>();
             // Reset together with the item list; MultiSelectViewList is expected to hold the
             // rendered rows of the current filter, whose ticks are kept above.
             Settings.MultiSelectViewList = new List<MultiSelectView>();
@@ -275,7 +274,7 @@ namespace norroRex
                 {
                     int j = i;
                     var FT = Settings.SetFormattedText("", SelectionList[i].Name, Color.Blue, Color.Black);
-                    TechnicianViewItemList.Add(new MultiSelectViewItem
+                    ProblemViewItemList.Add(new MultiSelectViewItem
                     {
                         Name = FT,
                         ImgSelected = Ticks.TryGetValue(i, out ImageSource tick) ? tick : !string.IsNullOrEmpty(SelectionList[i].Status) ? MultiSelectView.Pass : MultiSelectView.PassUn,
@@ -283,7 +282,7 @@ namespace norroRex
                     });
                 }
             }
-            LVSearchResult.ItemsSource = TechnicianViewItemList;
+            LVSearchResult.ItemsSource = ProblemViewItemList;
         }
 
 

@@ -89,10 +89,9 @@ namespace norroRex
             int AbsoluteLayoutPaddingStart = 10;
             // Field width is the popup width less 10 of padding on each side. For example, w 400
             // gives 380.
-            int RatingBarWidthRequest = w - AbsoluteLayoutPaddingStart * 2;
+            int fieldWidth = w - AbsoluteLayoutPaddingStart * 2;
             int LBHeight = 23;
 
-            AbsoluteLayout Container = this.Container;
             MenuBar = new AbsoluteLayout()
             {
                 BackgroundColor = Settings.DarkColor,
@@ -123,7 +122,7 @@ namespace norroRex
             double StartLocation = 10;
             CustomLabel LBCustomerSignature = new CustomLabel
             {
-                WidthRequest = RatingBarWidthRequest,
+                WidthRequest = fieldWidth,
                 HeightRequest = LBHeight,
                 TextColor = CustomLabelColor,
                 FontSize = FontSize,
@@ -136,8 +135,8 @@ namespace norroRex
             // so it sticks out 5 on each side. For example, w 400 gives 390 by 390.
             SPVCustomerSignature = new SignaturePadView
             {
-                WidthRequest = RatingBarWidthRequest + AbsoluteLayoutPaddingStart,
-                HeightRequest = RatingBarWidthRequest + AbsoluteLayoutPaddingStart,
+                WidthRequest = fieldWidth + AbsoluteLayoutPaddingStart,
+                HeightRequest = fieldWidth + AbsoluteLayoutPaddingStart,
                 BackgroundColor = Color.White,
                 StrokeColor = Color.Black,
                 StrokeWidth = 3,
@@ -150,7 +149,7 @@ namespace norroRex
             
             LBRating = new CustomLabel
             {
-                WidthRequest = RatingBarWidthRequest,
+                WidthRequest = fieldWidth,
                 HeightRequest = LBHeight,
                 TextColor = CustomLabelColor,
                 FontSize = FontSize,
@@ -159,17 +158,17 @@ namespace norroRex
             // Each y position adds the height of the control above it plus the 10 gap. The order
             // of these additions must follow the order of the controls.
             StartLocation += SPVCustomerSignature.HeightRequest + AbsoluteLayoutPaddingStart;
-            Point LBProductsLocation = new Point(AbsoluteLayoutPaddingStart, StartLocation);
-            Container.Children.Add(LBRating, LBProductsLocation);
+            Point LBRatingLocation = new Point(AbsoluteLayoutPaddingStart, StartLocation);
+            Container.Children.Add(LBRating, LBRatingLocation);
 
-            RBRating = new RatingBar(RatingBarWidthRequest, HeightRequest);
+            RBRating = new RatingBar(fieldWidth, HeightRequest);
             StartLocation += LBHeight;
             Point ALRatingLocation = new Point(AbsoluteLayoutPaddingStart, StartLocation);
             Container.Children.Add(RBRating.ALRating, ALRatingLocation);
 
             LBReview = new CustomLabel
             {
-                WidthRequest = RatingBarWidthRequest,
+                WidthRequest = fieldWidth,
                 HeightRequest = LBHeight,
                 TextColor = CustomLabelColor,
                 FontSize = FontSize,
@@ -181,7 +180,7 @@ namespace norroRex
 
             EReview = new Editor
             {
-                WidthRequest = RatingBarWidthRequest,
+                WidthRequest = fieldWidth,
                 HeightRequest = LBHeight * 4,
                 TextColor = CustomLabelColor,
                 BackgroundColor = Color.White,
@@ -189,14 +188,14 @@ namespace norroRex
                 Text = "",
             };
             StartLocation += LBHeight + AbsoluteLayoutPaddingStart;
-            Point Location = new Point(AbsoluteLayoutPaddingStart, StartLocation);
-            Container.Children.Add(EReview, Location);
+            Point EReviewLocation = new Point(AbsoluteLayoutPaddingStart, StartLocation);
+            Container.Children.Add(EReview, EReviewLocation);
 
             // Each button is half the field width less 1. Cancel is placed 2 to the right of
             // Save's right edge, so the pair spans the field width exactly.
             BTSave = new Button()
             {
-                WidthRequest = RatingBarWidthRequest / 2.0 - 1,
+                WidthRequest = fieldWidth / 2.0 - 1,
                 HeightRequest = HeightRequest,
                 TextColor = Color.White,
                 BackgroundColor = Settings.AppColor,
@@ -210,7 +209,7 @@ namespace norroRex
 
             BTCancel = new Button()
             {
-                WidthRequest = RatingBarWidthRequest / 2.0 - 1,
+                WidthRequest = fieldWidth / 2.0 - 1,
                 HeightRequest = HeightRequest,
                 TextColor = Color.White,
                 BackgroundColor = CustomLabelColor,
@@ -279,7 +278,7 @@ namespace norroRex
                 try
                 {
                     Settings.Message = "";
-                    string ss = Settings.CompressImage(stream);
+                    string signature = Settings.CompressImage(stream);
                     RateEmployee rate = new RateEmployee()
                     {
                         CompanyId = Settings.cash.user.CompanyId,
@@ -290,27 +289,27 @@ namespace norroRex
                         AppKey = Settings.AppKey,
                         BaseDBName = Settings.cash.BaseDBName,
                         DBName = Settings.cash.DBName,
-                        Signature = ss,
+                        Signature = signature,
                         UserType = Settings.cash.user.UserType,
                         JobNo = Request.RequestNo,
                         Status = Request.Status
                     };
-                    string responseString = JsonConvert.SerializeObject(rate);
+                    string content = JsonConvert.SerializeObject(rate);
                     // The whole JSON body is sent as one form field named "Content".
                     var postData = new FormUrlEncodedContent(new[]
                     {
-                        new KeyValuePair<string,string>("Content",responseString)
+                        new KeyValuePair<string,string>("Content",content)
                     });
-                    HttpResponseMessage httpPost_String_Message = await Settings.httpClient.PostAsync(new Uri(Settings.cash.WebServiceUrl + "/RateEmployee"), postData);
+                    HttpResponseMessage response = await Settings.httpClient.PostAsync(new Uri(Settings.cash.WebServiceUrl + "/RateEmployee"), postData);
                     // A non-success status throws here and falls through to the connection message
                     // below.
-                    httpPost_String_Message.EnsureSuccessStatusCode();
-                    string result = await httpPost_String_Message.Content.ReadAsStringAsync();
-                    string y = Settings.GetJson(result);
+                    response.EnsureSuccessStatusCode();
+                    string result = await response.Content.ReadAsStringAsync();
+                    string json = Settings.GetJson(result);
                     // The reply is unwrapped by GetJson and then read as a JSON string. Only the
                     // exact text "true" counts as success.
-                    string x = JsonConvert.DeserializeObject<string>(y);
-                    if (x == "true")
+                    string reply = JsonConvert.DeserializeObject<string>(json);
+                    if (reply == "true")
                     {
                         await home.DisplayAlert("Potential", "Customer feedback was sent successfully", "Ok");
                         IsSaved = true;

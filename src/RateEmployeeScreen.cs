@@ -102,7 +102,7 @@ namespace norroRex
         private void InitializeComponents()
         {
             double FontSizeH3 = Settings.FontSize;
-            int BTheight = 45, Tempw = w - 20, LBTopHeight = 23;
+            int BTheight = 45, fieldWidth = w - 20, LBTopHeight = 23;
             MenuBar = new AbsoluteLayout()
             {
                 BackgroundColor = Settings.DarkColor,
@@ -145,7 +145,7 @@ namespace norroRex
 
             LBRating = new CustomLabel()
             {
-                WidthRequest = Tempw,
+                WidthRequest = fieldWidth,
                 HeightRequest = LBTopHeight,
                 TextColor = CustomLabelColor,
                 FontSize = FontSizeH3,
@@ -154,7 +154,7 @@ namespace norroRex
             Point pLBRating = new Point(10, y);
             Container.Children.Add(LBRating, pLBRating);
 
-            RBRating = new RatingBar(Tempw, BTheight);
+            RBRating = new RatingBar(fieldWidth, BTheight);
             y += LBTopHeight;
             Point pRBRating = new Point(10, y);
 
@@ -162,7 +162,7 @@ namespace norroRex
 
             LBReview = new CustomLabel()
             {
-                WidthRequest = Tempw,
+                WidthRequest = fieldWidth,
                 HeightRequest = Settings.CustomLabelheight * 2,
                 TextColor = CustomLabelColor,
                 FontSize = FontSizeH3,
@@ -174,7 +174,7 @@ namespace norroRex
 
             EReview = new Editor()
             {
-                WidthRequest = Tempw,
+                WidthRequest = fieldWidth,
                 HeightRequest = LBTopHeight * 4,
                 TextColor = CustomLabelColor,
                 BackgroundColor = Color.White,
@@ -188,7 +188,7 @@ namespace norroRex
 
             BTSave = new Button()
             {
-                WidthRequest = ((Tempw)) / 2d - 1,
+                WidthRequest = fieldWidth / 2d - 1,
                 HeightRequest = BTheight,
                 TextColor = Color.White,
                 BackgroundColor = Settings.AppColor,
@@ -202,7 +202,7 @@ namespace norroRex
 
             BTCancel = new Button()
             {
-                WidthRequest = ((Tempw)) / 2d - 1,
+                WidthRequest = fieldWidth / 2d - 1,
                 HeightRequest = BTheight,
                 TextColor = Color.White,
                 BackgroundColor = CustomLabelColor,
@@ -210,8 +210,8 @@ namespace norroRex
                 Text = "Cancel",
                 FontAttributes = FontAttributes.Bold
             };
-            // Each button is Tempw / 2 - 1 wide, so with the 2-unit gap the pair spans exactly
-            // Tempw. With w = 360: Tempw = 340, each button is 169, Cancel starts at 181 and ends
+            // Each button is fieldWidth / 2 - 1 wide, so with the 2-unit gap the pair spans exactly
+            // fieldWidth. With w = 360: fieldWidth = 340, each button is 169, Cancel starts at 181 and ends
             // at 350.
             BTCancelLocation = new Point(10 + (BTCancel.WidthRequest) + 2, y);
             Container.Children.Add(BTCancel, BTCancelLocation);
@@ -261,15 +261,15 @@ namespace norroRex
         }
         private async void BTSave_Clicked(object sender, EventArgs e)
         {
-            bool CanContiue = true;
+            bool CanContinue = true;
             // A rate of 0 counts as "not rated". It blocks saving only in rating mode, because a
             // reopen request carries no rating.
             if (RBRating.Rate == 0 && !ReopenTask)
             {
-                CanContiue = false;
+                CanContinue = false;
                 Settings.Message = "Please rate the Technician";
             }
-            if (CanContiue)
+            if (CanContinue)
             {
                 // IsReady stops a second tap from posting again while the first request is still
                 // awaited. It is set back only after the try/catch, so both outcomes release it.
@@ -283,7 +283,7 @@ namespace norroRex
                         Settings.Message = "";
                         // The two payload types share no base type here, so the result is held as
                         // object. The serializer writes the fields of whichever type was built.
-                        object l = ReopenTask ? (object)new TaskReopen()
+                        object payload = ReopenTask ? new TaskReopen()
                         {
                             CompanyId = Settings.cash.user.CompanyId,
                             CustomerNo = Settings.cash.user.UserId,
@@ -305,7 +305,7 @@ namespace norroRex
                             BaseDBName = Settings.cash.BaseDBName,
                             DBName = Settings.cash.DBName,
                         };
-                        var jsonObject = JsonConvert.SerializeObject(l);
+                        var jsonObject = JsonConvert.SerializeObject(payload);
                         // The JSON travels as a single form field named "Content", not as a JSON
                         // request body.
                         var content = new System.Net.Http.FormUrlEncodedContent(new[]
@@ -314,16 +314,16 @@ namespace norroRex
                                     });
                         // The endpoint name is chosen by the same flag as the payload type, so the
                         // two always match.
-                        var result = await Settings.httpClient.PostAsync(new Uri(Settings.cash.WebServiceUrl + "/"+(ReopenTask? "TaskReopen" : "RateEmployee")), content);
+                        var response = await Settings.httpClient.PostAsync(new Uri(Settings.cash.WebServiceUrl + "/"+(ReopenTask? "TaskReopen" : "RateEmployee")), content);
                         // A non-success status throws here and ends in the catch below, which
                         // shows the connection message.
-                        result.EnsureSuccessStatusCode();
+                        response.EnsureSuccessStatusCode();
                         // The body is unwrapped by Settings.GetJson and then read as a JSON
                         // string. Only the exact text "true" counts as success; any other value
                         // shows the generic error.
-                        var input = JsonConvert.DeserializeObject<string>(Settings.GetJson(await result.Content.ReadAsStringAsync()));
+                        var reply = JsonConvert.DeserializeObject<string>(Settings.GetJson(await response.Content.ReadAsStringAsync()));
 
-                        if (input == "true")
+                        if (reply == "true")
                         {
                             await home.DisplayAlert("Potential", "Your feedback was sent successfully", "Ok");
                             home.Content = Settings.mainPage.MainLayout;

@@ -419,7 +419,7 @@ namespace norroRex
 
 
             
-            double i1 = 0;
+            double y = 0;
             SLSearch = new StackLayout
             {
                 WidthRequest = w,
@@ -550,7 +550,7 @@ namespace norroRex
                 HorizontalTextAlignment=TextAlignment.Start
             };
 
-            ALSearch.Children.Add(LBFrom, new Point(5, i1));
+            ALSearch.Children.Add(LBFrom, new Point(5, y));
 
             DPFrom = new CustomDatePicker
             {
@@ -560,7 +560,7 @@ namespace norroRex
                 TextColor = Settings.AppColor,
                 BackgroundColor = Color.White,  
             };
-            ALSearch.Children.Add(DPFrom, new Point(5 + LBFrom.WidthRequest + 5, i1));
+            ALSearch.Children.Add(DPFrom, new Point(5 + LBFrom.WidthRequest + 5, y));
 
             LBTo = new CustomLabel
             {
@@ -573,8 +573,8 @@ namespace norroRex
                 VerticalTextAlignment = TextAlignment.Center,
                 HorizontalTextAlignment = TextAlignment.Start
             };
-            i1 += Settings.ButtonHeight;
-            ALSearch.Children.Add(LBTo, new Point(5, i1));
+            y += Settings.ButtonHeight;
+            ALSearch.Children.Add(LBTo, new Point(5, y));
 
             DPTo = new CustomDatePicker
             {
@@ -584,7 +584,7 @@ namespace norroRex
                 TextColor = Settings.AppColor,
                 BackgroundColor = Color.White,                
             };
-            ALSearch.Children.Add(DPTo, new Point(5 + LBFrom.WidthRequest + 5, i1));
+            ALSearch.Children.Add(DPTo, new Point(5 + LBFrom.WidthRequest + 5, y));
             
             EDocNum = new Entry
             {
@@ -596,8 +596,8 @@ namespace norroRex
                 BackgroundColor = Color.White,
                 Placeholder="Task Code or Job No or Request",
             };
-            i1 += Settings.ButtonHeight;
-            ALSearch.Children.Add(EDocNum, new Point(5, i1));
+            y += Settings.ButtonHeight;
+            ALSearch.Children.Add(EDocNum, new Point(5, y));
 
             BTSearch = new Button
             {
@@ -608,7 +608,7 @@ namespace norroRex
                 FontSize = font,
                 BackgroundColor = Settings.AppColor                                
             };
-            ALSearch.Children.Add(BTSearch, new Point(5 + EDocNum.WidthRequest + 5, i1));
+            ALSearch.Children.Add(BTSearch, new Point(5 + EDocNum.WidthRequest + 5, y));
             SLSearch.Children.Add(ALSearch);
             SLSearch.IsClippedToBounds= true;
             
@@ -722,7 +722,7 @@ namespace norroRex
                 FontAttributes = FontAttributes.Bold
             };
 
-            i1 = 0;
+            y = 0;
 
 
             LBNoStrories = new CustomLabel
@@ -738,7 +738,7 @@ namespace norroRex
             };
             Container.Children.Add(LBNoStrories, new Point(5, 5));
 
-            i1 = 0;
+            y = 0;
             // Height left under the title and tabs, plus 30 for the spacing between them.
             ImgBackgroundHeight = h - ( LBTop.HeightRequest + BTInProcess.HeightRequest + 30);
             ImgBackground = new CachedImage
@@ -765,7 +765,7 @@ namespace norroRex
             LVRequests.ItemTemplate = new DataTemplate(typeof(RequestView));
             
 
-            Container.Children.Add(LVRequests, new Point(5, i1));
+            Container.Children.Add(LVRequests, new Point(5, y));
             ImgBack.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => ImgBackClick()) });
             ImgScheduler.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => ImgSchedulerClick()) });
             LBShowAll.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => ImgSchedulerClick()) });
@@ -821,7 +821,7 @@ namespace norroRex
                         }
                         selectionPopup.SelectionList = s;
                         await home.Navigation.PushPopupAsync(selectionPopup);
-                        selectionPopup.Disappearing += SelectionPopup_DisappearingAsync; ;
+                        selectionPopup.Disappearing += SelectionPopup_DisappearingAsync;
                     }
                 }
             }
@@ -841,7 +841,7 @@ namespace norroRex
                 }
                 selectionPopup.SelectionList = s;
                 await home.Navigation.PushPopupAsync(selectionPopup);
-                selectionPopup.Disappearing += SelectionPopup_DisappearingAsync; ;
+                selectionPopup.Disappearing += SelectionPopup_DisappearingAsync;
             }
         }
         /// <summary>
@@ -861,7 +861,7 @@ namespace norroRex
                     }
                     selectionPopup.SelectionList = s;
                     await home.Navigation.PushPopupAsync(selectionPopup);
-                    selectionPopup.Disappearing += SelectionPopup_DisappearingAsync; ;
+                    selectionPopup.Disappearing += SelectionPopup_DisappearingAsync;
                 }
             }else
             {
@@ -1375,7 +1375,7 @@ namespace norroRex
             }
 
             Container.Children.Remove(LVRequests);
-            double i1 = 0;
+            double y = 0;
             LVRequests = new ListView
             {
                 WidthRequest = width + 10,
@@ -1387,9 +1387,9 @@ namespace norroRex
             Settings.RequestViewHeight = LVRequests.RowHeight;
             LVRequests.Margin = new Thickness(0, 0, 0, 0);
             LVRequests.ItemTemplate = new DataTemplate(typeof(RequestView));
-            Container.Children.Add(LVRequests, new Point(5, i1));
+            Container.Children.Add(LVRequests, new Point(5, y));
             LVRequests.ItemTapped += LVRequests_ItemTappedAsync;
-            LVRequests.ItemSelected += LVRequests_ItemSelected; ;
+            LVRequests.ItemSelected += LVRequests_ItemSelected;
             RedrawAILoading();
             LVRequests.ItemsSource = RequestViewItemList;
             AILoading.TranslationY = 0;
@@ -1426,7 +1426,7 @@ namespace norroRex
                 IsReady = false;
                 AILoading.IsRunning = true;
                 ReturnStatus TaskReopenStatus = await Settings.CheckSettingAsync("TaskReopen");
-                ReturnStatus SQanQR = await Settings.CheckSettingAsync("ScanQR");
+                ReturnStatus ScanQRStatus = await Settings.CheckSettingAsync("ScanQR");
                 TaskDetails TaskDetails = await Settings.GetTaskDetailsAsync(request.TaskRecordId);
                 ReturnStatus AddAssetsSetting = await Settings.CheckSettingAsync("AddAssets");
                 if (Settings.AppData == null)
@@ -1447,7 +1447,7 @@ namespace norroRex
                     Settings.sendRequest.MaterialRequest = await Settings.CheckSettingAsync("MaterialRequest");
                     Settings.sendRequest.AvailabilityNoteSetting = await Settings.CheckSettingAsync("AvailabilityNote");
                     Settings.sendRequest.AddAssetsSetting = AddAssetsSetting;
-                    Settings.sendRequest.ScanQRSetting = SQanQR;
+                    Settings.sendRequest.ScanQRSetting = ScanQRStatus;
                     Settings.sendRequest.TaskReopenSetting = TaskReopenStatus;
                     Settings.sendRequest.TaskDetails = TaskDetails;
                     Settings.sendRequest.Request = request;
@@ -1644,12 +1644,12 @@ namespace norroRex
                         LBDaysList[i].BackgroundColor = new Color(1, 1, 0.2);
                         if (i == j)
                         {
-                            LBDaysList[i].BackgroundColor = new Color(0.9019607843137255, 1, 1);
+                            LBDaysList[i].BackgroundColor = Color.FromRgb(230, 255, 255);
                         }
                     }
                     else
                     {
-                        LBDaysList[i].BackgroundColor = i == j ? new Color(0.9019607843137255, 1, 1) : Color.White;
+                        LBDaysList[i].BackgroundColor = i == j ? Color.FromRgb(230, 255, 255) : Color.White;
                     }
                     // Span 1 holds "\n" plus the day of the month, as set up in
                     // InitializeComponents.

@@ -166,7 +166,7 @@ namespace norroRex
         {
             if (Settings.cash.user.UserType == "Employee")
             {
-                string query = "saddr=Your location&daddr=" + Uri.EscapeDataString((LBRequestNo).Tag ?? "");
+                string query = "saddr=Your location&daddr=" + Uri.EscapeDataString(LBRequestNo.Tag ?? "");
                 // The first action runs only on iOS, where it turns the space in "Your location"
                 // into a plus so the query is valid in a URI.
                 Device.OnPlatform(

@@ -29,7 +29,7 @@ namespace norroRex
 
         List<SelectionViewItem> SearchList;
 
-        SelectionViewItem[] temp;
+        SelectionViewItem[] allItems;
 
 		/// <summary>
 		/// Assigning a new list rebuilds the rows at once, so it needs LVSearchResult to exist
@@ -88,8 +88,7 @@ namespace norroRex
 
 
 			ESearch = new Entry { WidthRequest = entryWidth, HeightRequest = entryHeight, Placeholder = "Search", HorizontalTextAlignment = TextAlignment.Start, FontSize = font, FontFamily = Settings.EnglishFontFamily, BackgroundColor = Color.White, Margin = new Thickness(0) };
-			Point p = new Point(0, currentY);
-			Container.Children.Add(ESearch, p);
+			Container.Children.Add(ESearch, new Point(0, currentY));
 
 
 
@@ -106,13 +105,12 @@ namespace norroRex
 			// The list starts 2 units above the bottom of the entry so the two overlap slightly
 			// and no gap shows.
 			currentY += entryHeight - 2;
-			Point p3 = new Point(0, currentY);
-			Container.Children.Add(LVSearchResult, p3);
+			Container.Children.Add(LVSearchResult, new Point(0, currentY));
 
 			GetSearchItems();
 
 			ImgCancel.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => ImgCancelClickAsync()) });
-			LVSearchResult.ItemTapped += LVSearchResult_ItemTappedAsync; ; ;
+			LVSearchResult.ItemTapped += LVSearchResult_ItemTappedAsync;
 			ESearch.TextChanged += ESearch_TextChanged;
 		}
 
@@ -132,7 +130,7 @@ namespace norroRex
 		}
 
 		/// <summary>
-		/// Each row keeps its original index. temp holds a separate snapshot of all rows, and
+		/// Each row keeps its original index. allItems holds a separate snapshot of all rows, and
 		/// StartSearch always filters from that snapshot rather than from the list currently on
 		/// screen.
 		/// </summary>
@@ -145,8 +143,8 @@ namespace norroRex
 				// against them.
 				SearchList.Add(new SelectionViewItem { Text = "  " + SelectionList[i], Index = i });
 			}
-			temp = new SelectionViewItem[SearchList.Count];
-			SearchList.CopyTo(temp);
+			allItems = new SelectionViewItem[SearchList.Count];
+			SearchList.CopyTo(allItems);
 			LVSearchResult.ItemsSource = SearchList;
         }
 
@@ -158,12 +156,12 @@ namespace norroRex
         void StartSearch()
         {
             List<SelectionViewItem> SearchedList = new List<SelectionViewItem>();
-            for (int i = 0; i < temp.Length; i++)
+            for (int i = 0; i < allItems.Length; i++)
             {
                 // The match is case-insensitive and can occur anywhere in the text. An empty
                 // search text matches every row.
-                if (temp[i].Text.ToUpper().Contains(ESearch.Text.ToUpper()))
-                    SearchedList.Add(temp[i]);
+                if (allItems[i].Text.ToUpper().Contains(ESearch.Text.ToUpper()))
+                    SearchedList.Add(allItems[i]);
             }
             LVSearchResult.ItemsSource = SearchedList;
         }

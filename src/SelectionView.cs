@@ -22,7 +22,7 @@ namespace norroRex
                 WidthRequest = Settings.width,
                 HeightRequest = Settings.height,
                 BackgroundColor = Color.White,
-                TextColor = new Color(0.4117647058823529, 0.4117647058823529, 0.4117647058823529),
+                TextColor = Color.FromRgb(105, 105, 105),
                 FontAttributes = FontAttributes.Bold,
                 FontSize = Settings.FontSize,
             };

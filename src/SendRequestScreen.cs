@@ -1522,12 +1522,12 @@ namespace norroRex
                     var json = JsonConvert.SerializeObject(getMoreDetails);
                     // The service takes a form field named "Content" that carries the JSON body.
                     // All calls on this screen use this shape.
-                    var FEC = new FormUrlEncodedContent(new[]
+                    var httpContent = new FormUrlEncodedContent(new[]
                     {
                         new KeyValuePair<string, string>("Content", json)
                     });
 
-                    HttpResponseMessage response = await Settings.httpClient.PostAsync(new Uri(Settings.cash.WebServiceUrl + "/GetMoreDetails"), FEC);
+                    HttpResponseMessage response = await Settings.httpClient.PostAsync(new Uri(Settings.cash.WebServiceUrl + "/GetMoreDetails"), httpContent);
                     response.EnsureSuccessStatusCode();
                     string result = Settings.GetJson(await response.Content.ReadAsStringAsync());
                     // Settings.GetJson returns the literal "false" when the server reports
@@ -1579,8 +1579,7 @@ namespace norroRex
                 string id = request.Technicians[i].Id;
                 for (int j = 0; j < listSI.Count; j++)
                 {
-                    string tempID = listSI[j].Id;
-                    if (id == tempID)
+                    if (id == listSI[j].Id)
                     {
                         // Moves the match to the front. After the insert the old entry has shifted
                         // one place to j + 1, and that entry is removed.
@@ -1720,7 +1719,6 @@ namespace norroRex
         async void BTScanQRClick()
         {
             var scanner = new ZXing.Mobile.MobileBarcodeScanner();
-            var options = new ZXing.Mobile.MobileBarcodeScanningOptions();
 
             var result = await scanner.Scan();
             if (result != null && IsReady)
@@ -1740,17 +1738,17 @@ namespace norroRex
                     };
 
                     var json = JsonConvert.SerializeObject(getAsset);
-                    var FEC = new FormUrlEncodedContent(new[]
+                    var httpContent = new FormUrlEncodedContent(new[]
                     {
                         new KeyValuePair<string, string>("Content", json)
                     });
 
-                    HttpResponseMessage response = await Settings.httpClient.PostAsync(new Uri(Settings.cash.WebServiceUrl + "/GetAsset"), FEC);
+                    HttpResponseMessage response = await Settings.httpClient.PostAsync(new Uri(Settings.cash.WebServiceUrl + "/GetAsset"), httpContent);
                     response.EnsureSuccessStatusCode();
-                    string result2 = Settings.GetJson(await response.Content.ReadAsStringAsync());
-                    if (result2 != "false")
+                    string reply = Settings.GetJson(await response.Content.ReadAsStringAsync());
+                    if (reply != "false")
                     {
-                        Asset asset = JsonConvert.DeserializeObject<Asset>(result2);
+                        Asset asset = JsonConvert.DeserializeObject<Asset>(reply);
 
                         // Spans are built in the same order as in the Request setter, [caption,
                         // number, caption, name], so spans 1 and 3 can be read back on submit.
@@ -1899,22 +1897,22 @@ namespace norroRex
                     case "Property":
                         FormattedString fs1 = Settings.SetFormattedText("Property: ", SelectionPopup.SelectedItem, Color.Blue, Color.Black);
                         LBProperty.FormattedText = fs1;
-                        int index11 = SelectionPopup.SelectedIndex;
+                        int propertyIndex = SelectionPopup.SelectedIndex;
                         // SelectedIndex lines up with CustomerPropertyList because the picker
                         // items were built from that list in order.
-                        SelectedProperty = Settings.CustomerData.CustomerPropertyList[index11];
+                        SelectedProperty = Settings.CustomerData.CustomerPropertyList[propertyIndex];
                         // A property with a single unit fills in the unit at once. Otherwise the
                         // unit goes back to its placeholder and must be picked.
-                        if (Settings.CustomerData.CustomerPropertyList[index11].CustomerUnitList.Count == 1)
+                        if (Settings.CustomerData.CustomerPropertyList[propertyIndex].CustomerUnitList.Count == 1)
                         {
                             FormattedString fsUnit = Settings.SetFormattedText("UnitNo: ", SelectedProperty.CustomerUnitList[0].UnitNo, Color.Blue, Color.Black);
                             LBUnitNo.FormattedText = fsUnit;
                             SelectedUnit = SelectedProperty.CustomerUnitList[0];
                             if (Settings.cash.user.UserType != "Customer" || Settings.cash.user.Exp4 != "1" && Settings.cash.user.Exp4 != "0")
                             {
-                                if (!string.IsNullOrEmpty(Settings.CustomerData.CustomerPropertyList[index11].CustomerUnitList[0].UnitStatus))
+                                if (!string.IsNullOrEmpty(Settings.CustomerData.CustomerPropertyList[propertyIndex].CustomerUnitList[0].UnitStatus))
                                 {
-                                    LBUnitStatus.FormattedText = Settings.SetFormattedText("Unit Status: ", Settings.CustomerData.CustomerPropertyList[index11].CustomerUnitList[0].UnitStatus, Color.Blue, Color.Black);
+                                    LBUnitStatus.FormattedText = Settings.SetFormattedText("Unit Status: ", Settings.CustomerData.CustomerPropertyList[propertyIndex].CustomerUnitList[0].UnitStatus, Color.Blue, Color.Black);
                                     LBUnitStatus.IsVisible = true;
                                 }
                                 else
@@ -2073,8 +2071,7 @@ namespace norroRex
                         string id = SelectedProblems[i].Name;
                         for (int j = 0; j < listSI.Count; j++)
                         {
-                            string tempID = listSI[j].Name;
-                            if (id == tempID)
+                            if (id == listSI[j].Name)
                             {
                                 listSI.Insert(0, SelectedProblems[i]);
                                 listSI.RemoveAt(j + 1);
@@ -2132,8 +2129,7 @@ namespace norroRex
                     string id = SelectedAssets[i].Id;
                     for (int j = 0; j < listSI.Count; j++)
                     {
-                        string tempID = listSI[j].Id;
-                        if (id == tempID)
+                        if (id == listSI[j].Id)
                         {
                             listSI.Insert(0, SelectedAssets[i]);
                             listSI.RemoveAt(j + 1);
@@ -2244,13 +2240,13 @@ namespace norroRex
                             BaseDBName = Settings.cash.BaseDBName,
                             DBName = Settings.cash.DBName
                         });
-                        var FEC = new FormUrlEncodedContent(new[]
+                        var httpContent = new FormUrlEncodedContent(new[]
                         {
                             new KeyValuePair<string, string>("Content", json)
                         });
                         try
                         {
-                            HttpResponseMessage response = await Settings.httpClient.PostAsync(new Uri(Settings.cash.WebServiceUrl + "/CancelRequest"), FEC);
+                            HttpResponseMessage response = await Settings.httpClient.PostAsync(new Uri(Settings.cash.WebServiceUrl + "/CancelRequest"), httpContent);
                             response.EnsureSuccessStatusCode();
                             string result = Settings.GetJson(await response.Content.ReadAsStringAsync());
                             Settings.Message = "";
@@ -2430,11 +2426,11 @@ namespace norroRex
                         {
                             json = JsonConvert.SerializeObject(SENDREQUEST);
                         }
-                        var FEC = new FormUrlEncodedContent(new[]
+                        var httpContent = new FormUrlEncodedContent(new[]
                         {
                         new KeyValuePair<string, string>("Content", json)
                     });
-                        HttpResponseMessage response = await Settings.httpClient.PostAsync(new Uri(Settings.cash.WebServiceUrl + (LBTop.Text == "Send Request" ? "/SendRequest" : "/EditRequest")), FEC);
+                        HttpResponseMessage response = await Settings.httpClient.PostAsync(new Uri(Settings.cash.WebServiceUrl + (LBTop.Text == "Send Request" ? "/SendRequest" : "/EditRequest")), httpContent);
                         response.EnsureSuccessStatusCode();
                         string result = Settings.GetJson(await response.Content.ReadAsStringAsync());
                         Settings.Message = "";
@@ -2519,12 +2515,12 @@ namespace norroRex
                 // Technicians must be on site when "AllowRemoteAccess" is False. Other staff must
                 // be on site when the setting is not True and their AllowRemoteModification is
                 // "false".
-                ReturnStatus CheckTechniciansWorkingHours = await Settings.CheckSettingAsync("AllowRemoteAccess");
-                if (CheckTechniciansWorkingHours == ReturnStatus.False && Settings.cash.user.UserRole == "Technician")
+                ReturnStatus AllowRemoteAccess = await Settings.CheckSettingAsync("AllowRemoteAccess");
+                if (AllowRemoteAccess == ReturnStatus.False && Settings.cash.user.UserRole == "Technician")
                 {
                     ValidData = await CheckDistanceAsync(ValidData);
                 }
-                else if (CheckTechniciansWorkingHours != ReturnStatus.True && Settings.cash.user.AllowRemoteModification == "false")
+                else if (AllowRemoteAccess != ReturnStatus.True && Settings.cash.user.AllowRemoteModification == "false")
                 {
                     ValidData = await CheckDistanceAsync(ValidData);
                 }

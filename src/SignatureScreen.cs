@@ -64,7 +64,7 @@ namespace norroRex
                 BackgroundColor = Settings.MainColor,
             };
 
-            // The title row matches the label height: (20+3)+20 = 43.
+            // The title row matches the label height: 23 + 20 = 43.
             MainLayout.RowDefinitions.Add(new RowDefinition { Height = LBTop.HeightRequest });
             // The second row takes the remaining height for the scrolling content.
             MainLayout.RowDefinitions.Add(new RowDefinition { });
@@ -86,7 +86,7 @@ namespace norroRex
             double FontSize = Settings.FontSize;
             int ButtonHeight = 45;
             width = w - 20;
-            int MenuBarheight = 20 + 3;
+            int MenuBarheight = 23;
 
             MenuBar = new AbsoluteLayout
             {
@@ -151,8 +151,8 @@ namespace norroRex
             Container.Children.Add(BTCancel, BTCancelPoint);
 
             BTContinue = new CustomLabel { WidthRequest = (width + 10) / 2 - 2.5, HeightRequest = ButtonHeight - 5, TextColor = Color.White,BackgroundColor=Settings.AppColor, FontSize = FontSize, Margin = new Thickness(0, 0, 0, 0), VerticalTextAlignment = TextAlignment.Center, HorizontalTextAlignment = TextAlignment.Center, Text = "Save", FontAttributes = FontAttributes.Bold };
-            Point BTExitPoint = new Point(5 + BTCancel.WidthRequest + 5, ControlHeight);
-            Container.Children.Add(BTContinue, BTExitPoint);
+            Point BTContinuePoint = new Point(5 + BTCancel.WidthRequest + 5, ControlHeight);
+            Container.Children.Add(BTContinue, BTContinuePoint);
 
 
             BTContinue.GestureRecognizers.Add(new TapGestureRecognizer

@@ -58,30 +58,28 @@ namespace norroRex
         private void InitializeComponents()
         {
             double fontsize = Settings.FontSize;
-            int heightRequest = 45;
-            int w1 = w;
-            int h = 23;
-            double _absUp = 0;
+            int entryHeight = 45;
+            int cellHeight = 23;
+            double currentY = 0;
 
-            ESearch = new Entry { WidthRequest = w1, HeightRequest = heightRequest, Placeholder = "Search", Text = "", HorizontalTextAlignment = TextAlignment.Start, FontSize = fontsize, FontFamily = Settings.EnglishFontFamily, BackgroundColor = Color.White, Margin = new Thickness(0, 0, 0, 0) };
+            ESearch = new Entry { WidthRequest = w, HeightRequest = entryHeight, Placeholder = "Search", Text = "", HorizontalTextAlignment = TextAlignment.Start, FontSize = fontsize, FontFamily = Settings.EnglishFontFamily, BackgroundColor = Color.White, Margin = new Thickness(0, 0, 0, 0) };
 
-            var gridPoint = new Xamarin.Forms.Point(0, _absUp);
-            Container.Children.Add(ESearch, gridPoint);
+            Container.Children.Add(ESearch, new Xamarin.Forms.Point(0, currentY));
 
             ImgCancel = new CachedImage { WidthRequest = 30, HeightRequest = 30, Margin = new Thickness(0, 0, 0, 0), Source = ImageSource.FromResource("norroRex.Images.delete.png") };
 
 
-            // The cancel icon sits over the right end of the search box: with w1 = 300 it is
+            // The cancel icon sits over the right end of the search box: with w = 300 it is
             // placed at x = 270.
-            Container.Children.Add(ImgCancel, new Xamarin.Forms.Point(ESearch.WidthRequest - ImgCancel.WidthRequest, _absUp));
+            Container.Children.Add(ImgCancel, new Xamarin.Forms.Point(ESearch.WidthRequest - ImgCancel.WidthRequest, currentY));
 
 
 
-            LVSearchResult = new ListView { WidthRequest = w1, Margin = new Thickness(0, 0, 0, 0), BackgroundColor = Color.White, RowHeight = h + 10, HeightRequest = 200 };
+            LVSearchResult = new ListView { WidthRequest = w, Margin = new Thickness(0, 0, 0, 0), BackgroundColor = Color.White, RowHeight = cellHeight + 10, HeightRequest = 200 };
 
-            Settings.width = w1;
-            Settings.height = h;
-            Settings.TechnicianViewWidth = w1;
+            Settings.width = w;
+            Settings.height = cellHeight;
+            Settings.TechnicianViewWidth = w;
             // MultiSelectView rows size themselves from these shared settings, so they must be set
             // before the template creates any row.
             Settings.TechnicianViewHeight = LVSearchResult.RowHeight;
@@ -89,16 +87,15 @@ namespace norroRex
 
             // The list starts 2 units above the bottom of the 45-high search box (y = 43), so the
             // two overlap and show no gap.
-            _absUp = _absUp + heightRequest - 2;
+            currentY = currentY + entryHeight - 2;
 
-            var gridPoint1 = new Xamarin.Forms.Point(0, _absUp);
-            Container.Children.Add(LVSearchResult, gridPoint1);
+            Container.Children.Add(LVSearchResult, new Xamarin.Forms.Point(0, currentY));
 
-            ALSubmitButtons = new AbsoluteLayout { WidthRequest = w1, HeightRequest = heightRequest, BackgroundColor = Color.White, HorizontalOptions = LayoutOptions.Center };
-            BTCancel = new Button { WidthRequest = w1 / 2d - 2.5, HeightRequest = heightRequest, TextColor = Color.White, BackgroundColor = Settings.DarkColor, FontSize = fontsize, Margin = new Thickness(0, 0, 0, 0), Text = "Cancel", FontAttributes = FontAttributes.Bold };
+            ALSubmitButtons = new AbsoluteLayout { WidthRequest = w, HeightRequest = entryHeight, BackgroundColor = Color.White, HorizontalOptions = LayoutOptions.Center };
+            BTCancel = new Button { WidthRequest = w / 2d - 2.5, HeightRequest = entryHeight, TextColor = Color.White, BackgroundColor = Settings.DarkColor, FontSize = fontsize, Margin = new Thickness(0, 0, 0, 0), Text = "Cancel", FontAttributes = FontAttributes.Bold };
             ALSubmitButtons.Children.Add(BTCancel, new Xamarin.Forms.Point(0, 0));
-            BTContinue = new Button { WidthRequest = w1 / 2d - 2.5, HeightRequest = heightRequest, TextColor = Color.White, BackgroundColor = Settings.AppColor, FontSize = fontsize, Margin = new Thickness(0, 0, 0, 0), Text = "Save", FontAttributes = FontAttributes.Bold };
-            // The two buttons each take half the width less 2.5, leaving a 5-unit gap: with w1 =
+            BTContinue = new Button { WidthRequest = w / 2d - 2.5, HeightRequest = entryHeight, TextColor = Color.White, BackgroundColor = Settings.AppColor, FontSize = fontsize, Margin = new Thickness(0, 0, 0, 0), Text = "Save", FontAttributes = FontAttributes.Bold };
+            // The two buttons each take half the width less 2.5, leaving a 5-unit gap: with w =
             // 300 they are 147.5 wide and Save starts at 152.5.
             ALSubmitButtons.Children.Add(BTContinue, new Xamarin.Forms.Point((BTCancel.WidthRequest + 5), 0));
 

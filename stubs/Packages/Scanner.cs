@@ -4,10 +4,6 @@ using ZXing;
 
 namespace ZXing.Mobile
 {
-    public class MobileBarcodeScanningOptions
-    {
-    }
-
     public class MobileBarcodeScanner
     {
         // The code the device's camera is pointed at; null when none.
