@@ -86,7 +86,7 @@ namespace norroRex
         }
         void InitializeComponents()
         {
-            double fontSize = 13;
+            double fontSize = Settings.FontSize;
             ButtonHeight = 45;
             width = w - 20;
             CustomLabelheight = 23;
@@ -281,10 +281,10 @@ namespace norroRex
         /// </summary>
         async void LBLoadMoreClick()
         {
-            var bo = await LoadAssets();
+            var loaded = await LoadAssets();
             try
             {
-                if (bo)
+                if (loaded)
                 {
                     MainLayout.RowDefinitions[2].Height = LBPrevious.HeightRequest;
                 }
@@ -311,8 +311,8 @@ namespace norroRex
                     {
                         RecordIdStack.Push(temp2);
                     }
-                    var bo = await LoadAssets();
-                    if (AssetList.Length != 0 && bo)
+                    var loaded = await LoadAssets();
+                    if (AssetList.Length != 0 && loaded)
                     {
                         // Two entries or fewer means the page just loaded is the first one, so
                         // PREVIOUS is hidden.
@@ -368,21 +368,19 @@ namespace norroRex
             AssetViewItemList = new List<AssetViewItem>();
             for (int i = 0; i < AssetList.Length; i++)
             {
-                var s = SBSearch.Text.ToUpper();
-                var s1 = AssetList[i].AssetName.ToUpper();
-                if ((AssetList[i].AssetNo.ToUpper().Contains(s) || s1.Contains(s)))
+                var searchText = SBSearch.Text.ToUpper();
+                var assetName = AssetList[i].AssetName.ToUpper();
+                if ((AssetList[i].AssetNo.ToUpper().Contains(searchText) || assetName.Contains(searchText)))
                 {
                     // Index is the position in the unfiltered AssetList, not in the filtered list.
                     // Edit and delete use it to find the record.
                     int index = i;
-                    FormattedString temp1 = Settings.SetFormattedText("Asset No: ", AssetList[i].AssetNo, Color.Blue, Color.Black);
-                    FormattedString temp2 = Settings.SetFormattedText("Asset Name: ", AssetList[i].AssetName, Color.Blue, Color.Black);
                     AssetViewItemList.Add(
                         new AssetViewItem() {
                             ImgEdit = ImgSourceEdit,
                             ImgDelete = ImgSourceDelete,
-                            AssetNo = temp1,
-                            AssetName = temp2,
+                            AssetNo = Settings.SetFormattedText("Asset No: ", AssetList[i].AssetNo, Color.Blue, Color.Black),
+                            AssetName = Settings.SetFormattedText("Asset Name: ", AssetList[i].AssetName, Color.Blue, Color.Black),
                             Index = index
                         });
                 }
@@ -460,7 +458,7 @@ namespace norroRex
                     AILoading.IsRunning = true;
                     try
                     {
-                        var post = JsonConvert.SerializeObject(new DeleteAsset
+                        var content = JsonConvert.SerializeObject(new DeleteAsset
                         {
                             RecordId = AssetList[index].RecordId,
                             AppKey = Settings.AppKey,
@@ -470,18 +468,18 @@ namespace norroRex
                         });
                         var formContent = new FormUrlEncodedContent(new[]
                         {
-                            new KeyValuePair<string, string>("Content", post)
+                            new KeyValuePair<string, string>("Content", content)
                         });
                         // The web service takes the JSON as a form field named "Content". A
                         // non-success status throws and is reported as a connection problem.
-                        var postresponse = await Settings.httpClient.PostAsync(new Uri(Settings.cash.WebServiceUrl + "/DeleteAsset"), formContent);
-                        postresponse.EnsureSuccessStatusCode();
-                        var deleteJson = Settings.GetJson(await postresponse.Content.ReadAsStringAsync());
-                        var postresults = JsonConvert.DeserializeObject<string>(deleteJson);
+                        var response = await Settings.httpClient.PostAsync(new Uri(Settings.cash.WebServiceUrl + "/DeleteAsset"), formContent);
+                        response.EnsureSuccessStatusCode();
+                        var deleteJson = Settings.GetJson(await response.Content.ReadAsStringAsync());
+                        var reply = JsonConvert.DeserializeObject<string>(deleteJson);
                         Settings.Message = "";
                         // The service answers with the JSON string "true" on success. Any other
                         // value shows a generic error.
-                        if (postresults == "true")
+                        if (reply == "true")
                         {
                             // Removing the entry shifts the later indexes down by one. Assigning
                             // AssetList rebuilds the view, so the tap handlers get fresh indexes.
@@ -546,7 +544,7 @@ namespace norroRex
         {
             if (IsReady)
             {
-            var i = RecordIdStack.Peek();
+            var cursor = RecordIdStack.Peek();
             Settings.Message = "";
             IsReady = false;
             AILoading.IsRunning = true;
@@ -554,7 +552,7 @@ namespace norroRex
             AssetDetails[] result = new AssetDetails[0];
             // A null result means the request failed, while an empty array means there are no
             // assets past this cursor.
-            result = await Settings.GetLastAssetsAsync(IsCurrent ? "Current" : i);
+            result = await Settings.GetLastAssetsAsync(IsCurrent ? "Current" : cursor);
             if (result != null)
             {
                 // Goes through the screen instance held in Settings, and the setter rebuilds the

@@ -79,7 +79,7 @@ namespace norroRex
 
         void InitializeComponents()
         {
-            double FontSiz = 13;
+            double fontSize = Settings.FontSize;
             width = w - 20;
             // top bar
             CustomLabelheight = 23;
@@ -89,7 +89,7 @@ namespace norroRex
                 WidthRequest = w,
                 HeightRequest = CustomLabelheight + 20,
                 TextColor = Color.White,
-                FontSize = FontSiz + 2,
+                FontSize = fontSize + 2,
                 Text = "Check List",
                 BackgroundColor = Settings.AppColor,
                 HorizontalTextAlignment = TextAlignment.Center,
@@ -133,7 +133,7 @@ namespace norroRex
                 TextColor = Color.White,
                 FontAttributes = FontAttributes.Bold,
                 BackgroundColor = Settings.AppColor,
-                FontSize = FontSiz,
+                FontSize = fontSize,
                 Text = "Save"
             };
             ALButtons.Children.Add(BTSave, new Point(10, 0));
@@ -145,7 +145,7 @@ namespace norroRex
                 TextColor = Color.White,
                 BackgroundColor = CustomLabelColor,
                 FontAttributes = FontAttributes.Bold,
-                FontSize = FontSiz,
+                FontSize = fontSize,
                 Text = "Cancel"
             };
             ALButtons.Children.Add(BTCancel, new Point( 10 + BTCancel.WidthRequest + 2, 0));
@@ -207,11 +207,10 @@ namespace norroRex
                     // A non-success status throws, so it is reported through the catch as a
                     // connection problem rather than a save error.
                     response.EnsureSuccessStatusCode();
-                    var htmlResponse = Settings.GetJson(await response.Content.ReadAsStringAsync());
-                    User cash = new User();
+                    var json = Settings.GetJson(await response.Content.ReadAsStringAsync());
                     // Only the literal "true" counts as success. Any other body is reported as a
                     // generic error, and the screen stays open.
-                    if (htmlResponse == "true")
+                    if (json == "true")
                     {
                         await home.DisplayAlert("Potential", "Data was saved successfully", "Ok");
                         home.SendBackButtonPressed();
@@ -291,17 +290,17 @@ namespace norroRex
                                    });
                     var response = await Settings.httpClient.PostAsync(new Uri(Settings.cash.WebServiceUrl + "/GetCheckList"), formContent);
                     response.EnsureSuccessStatusCode();
-                    var htmlResponse = Settings.GetJson(await response.Content.ReadAsStringAsync());
+                    var json = Settings.GetJson(await response.Content.ReadAsStringAsync());
                     // The service signals failure with the literal body "false". Anything else is
                     // treated as a JSON array of items.
-                    if (htmlResponse == "false")
+                    if (json == "false")
                     {
                         Settings.Message = "An error occurred please try again later";
                         IsReady = true;
                         AILoading.IsRunning = AILoading.IsVisible = false;
                         return false;
                     }
-                    List<CheckListItem> items = JsonConvert.DeserializeObject<List<CheckListItem>>(htmlResponse);
+                    List<CheckListItem> items = JsonConvert.DeserializeObject<List<CheckListItem>>(json);
                     // Assigns through the shared Settings.checkListScreen instance rather than
                     // this one, so the views are rebuilt on whichever screen Settings holds.
                     Settings.checkListScreen.CheckListItems = items;

@@ -67,7 +67,7 @@ namespace norroRex
             {
                 dashboard = value;
                 // Any user type other than "Customer" is labelled as Tasks.
-                string UserRole = Settings.cash.user.UserType == "Customer" ? "Requests" : "Tasks";
+                string RequestsOrTasks = Settings.cash.user.UserType == "Customer" ? "Requests" : "Tasks";
 
 
                 // The loop runs over the five views, not the returned list. A TaskSummaryList with
@@ -90,10 +90,10 @@ namespace norroRex
                     // reports a connection error.
                     float total = float.Parse(value.TaskSummaryList[i].Canceled) + float.Parse(value.TaskSummaryList[i].Pending) +
                             float.Parse(value.TaskSummaryList[i].InProcess) + float.Parse(value.TaskSummaryList[i].Completed);
-                    var TotalSpan = GetSpans(new Color(0.5725490196078431, 0.6470588235294118, 0.5176470588235295), "Total: " + total);
-                    var PendingSpan = GetSpans(new Color(1.0, 0.8784313725490196, 0.4), "Pending: " + value.TaskSummaryList[i].Pending);
-                    var InProcessSpan = GetSpans(new Color(0.30196078431372547, 0.7647058823529411, 1.0), "In Process: " + value.TaskSummaryList[i].InProcess);
-                    var CompletedSpan = GetSpans(new Color(0.1803921568627451, 0.7215686274509804, 0.1803921568627451), "Completed: " + value.TaskSummaryList[i].Completed);
+                    var TotalSpan = GetSpans(Color.FromRgb(146, 165, 132), "Total: " + total);
+                    var PendingSpan = GetSpans(Color.FromRgb(255, 224, 102), "Pending: " + value.TaskSummaryList[i].Pending);
+                    var InProcessSpan = GetSpans(Color.FromRgb(77, 195, 255), "In Process: " + value.TaskSummaryList[i].InProcess);
+                    var CompletedSpan = GetSpans(Color.FromRgb(46, 184, 46), "Completed: " + value.TaskSummaryList[i].Completed);
                     var CanceledSpan = GetSpans(new Color(0.8, 0.0, 0.0), "Canceled: " + value.TaskSummaryList[i].Canceled);
 
                     FormattedString formattedString = new FormattedString();
@@ -153,19 +153,19 @@ namespace norroRex
                     switch (i)
                     {
                         case 0:
-                            RequestSummaryViewList[i].LBHead.Text = "Current Month " + UserRole;
+                            RequestSummaryViewList[i].LBHead.Text = "Current Month " + RequestsOrTasks;
                             break;
                         case 1:
-                            RequestSummaryViewList[i].LBHead.Text = "Last Month " + UserRole;
+                            RequestSummaryViewList[i].LBHead.Text = "Last Month " + RequestsOrTasks;
                             break;
                         case 2:
-                            RequestSummaryViewList[i].LBHead.Text = "Last 6 Month " + UserRole;
+                            RequestSummaryViewList[i].LBHead.Text = "Last 6 Month " + RequestsOrTasks;
                             break;
                         case 3:
-                            RequestSummaryViewList[i].LBHead.Text = "Last 12 Month " + UserRole;
+                            RequestSummaryViewList[i].LBHead.Text = "Last 12 Month " + RequestsOrTasks;
                             break;
                         case 4:
-                            RequestSummaryViewList[i].LBHead.Text = "All Your " + UserRole;
+                            RequestSummaryViewList[i].LBHead.Text = "All Your " + RequestsOrTasks;
                             break;
                         default:
                             break;
@@ -495,8 +495,7 @@ namespace norroRex
                             break;
 
                         default:
-                            var val = JsonConvert.DeserializeObject<Dashboard>(returnedJson);
-                            Dashboard = val;
+                            Dashboard = JsonConvert.DeserializeObject<Dashboard>(returnedJson);
                             IsReady = true;
                             AILoading.IsRunning = false;
                             return true;

@@ -107,7 +107,7 @@ namespace norroRex
         void InitializeComponents()
         {
             
-            double font = 13;
+            double font = Settings.FontSize;
             ButtonHeight = 45;
             width = w - 20;
             CustomLabelheight = 23;
@@ -136,7 +136,7 @@ namespace norroRex
             // 43 - 10 = 33 square, placed at (5,5), so it is centred in the 43-high header.
             ImgBack.WidthRequest = ImgBack.HeightRequest = LBTop.HeightRequest - 10;
             MenuBar.Children.Add(ImgBack, new Point(5, 5));
-            double i = 0;
+            double y = 0;
 
 
             ALSearch = new AbsoluteLayout
@@ -171,7 +171,7 @@ namespace norroRex
             };
             var point = new Point(w - (BTReferesh.WidthRequest + 5), 0);
             ALSearch.Children.Add(BTReferesh, point);
-            i = 0;
+            y = 0;
 
             LBNoStrories = new CustomLabel()
             {
@@ -184,7 +184,7 @@ namespace norroRex
                 IsVisible = false,
             };
             Container.Children.Add(LBNoStrories, new Point(5, 5));
-            i = 0;
+            y = 0;
             ImgBackground = new FFImageLoading.Forms.CachedImage()
             {
                 Source = ImageSource.FromResource("norroRex.Images.Controlbackground.png"),
@@ -206,7 +206,7 @@ namespace norroRex
             Settings.EmployeesLocationViewHeight = LVEmployeesLocations.RowHeight;
             LVEmployeesLocations.Margin = new Thickness(0, 0, 0, 0);
             LVEmployeesLocations.ItemTemplate = new DataTemplate(typeof(EmployeesLocationView));
-            Container.Children.Add(LVEmployeesLocations, new Point(5, i));
+            Container.Children.Add(LVEmployeesLocations, new Point(5, y));
 
 
             SBSearch.TextChanged += SBSearch_TextChanged;
@@ -313,8 +313,8 @@ namespace norroRex
             EmployeesLocationViewItemList = new List<EmployeesLocationViewItem>();
             for (int i = 0; i < EmployeesLocationList.Length; i++)
             {
-                string queryString = (SBSearch.Text ?? "").ToUpper();
-                if (EmployeesLocationList[i].FullName.ToUpper().Contains(queryString))
+                string searchText = (SBSearch.Text ?? "").ToUpper();
+                if (EmployeesLocationList[i].FullName.ToUpper().Contains(searchText))
                 {
                     // Keeps the position in the full array, so a tap on a filtered row still finds
                     // the right employee.
@@ -329,7 +329,7 @@ namespace norroRex
 
 
             Container.Children.Remove(LVEmployeesLocations);
-            double i1 = 0;
+            double y = 0;
 
             // The ListView is made anew on each search. Rows here are 2 * 23 + 10 = 56 high, not
             // the 102 of the first list.
@@ -346,7 +346,7 @@ namespace norroRex
             Settings.EmployeesLocationViewHeight = LVEmployeesLocations.RowHeight;
             LVEmployeesLocations.Margin = new Thickness(0, 0, 0, 0);
             LVEmployeesLocations.ItemTemplate = new DataTemplate(typeof(EmployeesLocationView));
-            Container.Children.Add(LVEmployeesLocations, new Point(5, i1));
+            Container.Children.Add(LVEmployeesLocations, new Point(5, y));
 
             LVEmployeesLocations.ItemTapped += LVEmployeesLocations_ItemTapped;
             LVEmployeesLocations.ItemSelected += LVEmployeesLocations_ItemSelected;

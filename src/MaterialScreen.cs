@@ -113,7 +113,7 @@ namespace norroRex
 
         void InitializeComponents()
         {
-            double FontSize = 13;
+            double FontSize = Settings.FontSize;
             ButtonHeight = 45;
             // The list is width + 10 = w - 10 wide and placed at x = 5, leaving 5 on each side.
             // For w = 400 that is 390 wide.

@@ -78,17 +78,17 @@ namespace norroRex
         }
         void InitializeComponents()
         {
-            double FSize = Settings.FontSize;
-            int LBHeight = 45;
+            double fontSize = Settings.FontSize;
+            int buttonHeight = 45;
             width = w - 20;
-            int Height = 23;
-            MenuBar = new AbsoluteLayout { WidthRequest = w, HeightRequest = Height + 20 };
+            int labelHeight = 23;
+            MenuBar = new AbsoluteLayout { WidthRequest = w, HeightRequest = labelHeight + 20 };
             LBTop = new CustomLabel
             {
                 WidthRequest = w,
-                HeightRequest = Height + 20,
+                HeightRequest = labelHeight + 20,
                 TextColor = Color.White,
-                FontSize = FSize + 2,
+                FontSize = fontSize + 2,
                 Text = "NOTIFICATIONS",
                 BackgroundColor = Settings.AppColor,
                 HorizontalTextAlignment = TextAlignment.Center,
@@ -108,9 +108,9 @@ namespace norroRex
             LBPrevious = new CustomLabel
             {
                 WidthRequest = w,
-                HeightRequest = LBHeight - 10,
+                HeightRequest = buttonHeight - 10,
                 BackgroundColor = Settings.AppColor,
-                FontSize = FSize,
+                FontSize = fontSize,
                 Text = "PREVIOUS",
                 TextColor = Color.White,
                 VerticalTextAlignment = TextAlignment.Center,
@@ -120,21 +120,21 @@ namespace norroRex
             LBLoadMore = new CustomLabel
             {
                 WidthRequest = w,
-                HeightRequest = LBHeight - 10,
+                HeightRequest = buttonHeight - 10,
                 BackgroundColor = Settings.AppColor,
-                FontSize = FSize,
+                FontSize = fontSize,
                 Text = "LOAD MORE",
                 TextColor = Color.White,
                 VerticalTextAlignment = TextAlignment.Center,
                 HorizontalTextAlignment = TextAlignment.Center,
                 FontAttributes = FontAttributes.Bold
             };
-            double t = 0;
+            double y = 0;
             LBNoStrories = new CustomLabel
             {
                 WidthRequest = w,
-                HeightRequest = LBHeight - 10,
-                FontSize = FSize,
+                HeightRequest = buttonHeight - 10,
+                FontSize = fontSize,
                 Text = "There is no notifications yet.",
                 TextColor = Color.Black,
                 VerticalTextAlignment = TextAlignment.Center,
@@ -162,7 +162,7 @@ namespace norroRex
             };
             Settings.NotificationViewWidth = width;
             LVnotifications.Margin = new Thickness(0, 0, 0, 0);
-            LVnotificationsLocation = new Point((10), t);
+            LVnotificationsLocation = new Point(10, y);
             Container.Children.Add(LVnotifications, LVnotificationsLocation);
 
             #region TabGestures
@@ -285,15 +285,15 @@ namespace norroRex
         void StartSearch()
         {
             Container.Children.Remove(LVnotifications);
-            double t = 0;
+            double y = 0;
             LVnotifications = new StackLayout
             {
-                WidthRequest = width + (10),
+                WidthRequest = width + 10,
                 BackgroundColor = Color.Transparent
             };
-            Settings.RequestViewWidth = width + (10);
+            Settings.RequestViewWidth = width + 10;
             LVnotifications.Margin = new Thickness(0, 0, 0, 0);
-            Container.Children.Add(LVnotifications, new Point(5, t));
+            Container.Children.Add(LVnotifications, new Point(5, y));
             RedrawAILoading();
             for (int i = 0; i < notifications.Length; i++)
             {
@@ -338,12 +338,9 @@ namespace norroRex
                 AILoading.IsRunning = true;
                 // These three settings are read before the task loads, and the rest are read only
                 // once the task and app data are present.
-                var checkRes = await Settings.CheckSettingAsync("TaskReopen");
-                ReturnStatus TaskReopenStatus = checkRes;
-                checkRes = await Settings.CheckSettingAsync("ScanQR");
-                ReturnStatus SQanQR = checkRes;
-                checkRes = await Settings.CheckSettingAsync("AddAssets");
-                ReturnStatus AddAssetsSetting = checkRes;
+                ReturnStatus TaskReopenStatus = await Settings.CheckSettingAsync("TaskReopen");
+                ReturnStatus ScanQRStatus = await Settings.CheckSettingAsync("ScanQR");
+                ReturnStatus AddAssetsSetting = await Settings.CheckSettingAsync("AddAssets");
                 DetailedRequest detailedRequest = await Settings.GetDetailedRequestAsync(Notifications[index].TaskRecordId);
                 if (Settings.AppData == null)
                 {
@@ -361,16 +358,12 @@ namespace norroRex
                 // loaded. Otherwise a connection message is set instead.
                 if (detailedRequest != null && Settings.AppData != null && Settings.CustomerData != null)
                 {
-                    checkRes = await Settings.CheckSettingAsync("OutOfScope");
-                    Settings.sendRequest.OutOfScope = checkRes;
+                    Settings.sendRequest.OutOfScope = await Settings.CheckSettingAsync("OutOfScope");
                     Settings.sendRequest.TaskDetails = detailedRequest.TaskDetails;
-                    checkRes = await Settings.CheckSettingAsync("WorkingHours");
-                    Settings.sendRequest.WorkingHours = checkRes;
-                    checkRes = await Settings.CheckSettingAsync("MaterialRequest");
-                    Settings.sendRequest.MaterialRequest = checkRes;
-                    checkRes = await Settings.CheckSettingAsync("AvailabilityNote");
-                    Settings.sendRequest.AvailabilityNoteSetting = checkRes;
-                    Settings.sendRequest.ScanQRSetting = SQanQR;
+                    Settings.sendRequest.WorkingHours = await Settings.CheckSettingAsync("WorkingHours");
+                    Settings.sendRequest.MaterialRequest = await Settings.CheckSettingAsync("MaterialRequest");
+                    Settings.sendRequest.AvailabilityNoteSetting = await Settings.CheckSettingAsync("AvailabilityNote");
+                    Settings.sendRequest.ScanQRSetting = ScanQRStatus;
                     Settings.sendRequest.AddAssetsSetting = AddAssetsSetting;
                     Settings.sendRequest.TaskReopenSetting = TaskReopenStatus;
                     Settings.sendRequest.TaskDetails = detailedRequest.TaskDetails;
@@ -409,7 +402,7 @@ namespace norroRex
                 }
                 // The server takes the timestamp as DateTime.ToBinary text. CreatedOn comes back
                 // in the same form and is read with FromBinary.
-                notifications = await Settings.GetLastNotificationsAsync(IsCurrent ? "Current" : date.ToBinary().ToString() ?? "");
+                notifications = await Settings.GetLastNotificationsAsync(IsCurrent ? "Current" : date.ToBinary().ToString());
                 if (notifications != null)
                 {
                     // This goes through the shared instance's setter, which rebuilds the list. It

@@ -96,7 +96,7 @@ namespace norroRex
         {
             double FontSize = Settings.FontSize;
             int RowHeight = 45;
-            width = (int)(w - 20);
+            width = w - 20;
 
             int HeaderRowHeight = 23;
 
@@ -188,7 +188,7 @@ namespace norroRex
                 Padding = new Thickness(0, 0, 0, 0),
                 BackgroundColor = Color.Transparent,
             };
-            Settings.NotificationViewWidth = (int)(width);
+            Settings.NotificationViewWidth = width;
 
             LVnotifications.Margin = new Thickness(0, 0, 0, 0);
             LVnotificationsLocation = new Point(10, OtherHeight);
@@ -322,8 +322,8 @@ namespace norroRex
         /// </summary>
         public void SetImgBackgroundHeight()
         {
-            var AvaliableRow = MainLayout.RowDefinitions[1].Height.Value + MainLayout.RowDefinitions[3].Height.Value;
-            var NewHeight = ImgBackgroundHeight - (AvaliableRow);
+            var barsHeight = MainLayout.RowDefinitions[1].Height.Value + MainLayout.RowDefinitions[3].Height.Value;
+            var NewHeight = ImgBackgroundHeight - barsHeight;
             ImgBackground.HeightRequest = NewHeight;
         }
 
@@ -344,10 +344,10 @@ namespace norroRex
 
             LVnotifications = new StackLayout()
             {
-                WidthRequest = (int)(width + 10),
+                WidthRequest = width + 10,
                 BackgroundColor = Color.Transparent,
             };
-            Settings.RequestViewWidth = (int)(width + 10);
+            Settings.RequestViewWidth = width + 10;
 
             LVnotifications.Margin = new Thickness(0, 0, 0, 0);
             Container.Children.Add(LVnotifications, new Point(5, OtherHeight));
@@ -356,8 +356,8 @@ namespace norroRex
             {
                 // CreatedOn must parse as a long, or long.Parse throws and the list is left half
                 // built.
-                var DateTime = System.DateTime.FromBinary(long.Parse(notifications[i].CreatedOn));
-                string Time = DateTime.ToString("d-MMM-yyyy HH:mm");
+                var createdOn = DateTime.FromBinary(long.Parse(notifications[i].CreatedOn));
+                string Time = createdOn.ToString("d-MMM-yyyy HH:mm");
                 string Content = notifications[i].Content;
 
                 NotificationView MainView = new NotificationView();
@@ -405,9 +405,9 @@ namespace norroRex
                 IsReady = false;
                 AILoading.IsRunning = true;
                 var TaskReopenStatus = await Settings.CheckSettingAsync("TaskReopen");
-                var SQanQR = await Settings.CheckSettingAsync("ScanQR");
+                var ScanQRStatus = await Settings.CheckSettingAsync("ScanQR");
                 var AddAssetsSetting = await Settings.CheckSettingAsync("AddAssets");
-                DetailedRequest Request = await Settings.GetDetailedRequestAsync(Notifications[index].TaskRecordId);
+                DetailedRequest detailedRequest = await Settings.GetDetailedRequestAsync(Notifications[index].TaskRecordId);
                 if (Settings.AppData == null)
                 {
                     await Settings.LoadAppDataAsync();
@@ -420,23 +420,23 @@ namespace norroRex
                 IsReady = true;
                 // All three are needed to open the request screen. If any is null after loading,
                 // it is treated as a connection failure.
-                if (Request != null && Settings.AppData != null && Settings.CustomerData != null)
+                if (detailedRequest != null && Settings.AppData != null && Settings.CustomerData != null)
                 {
-                    Settings.sendRequest.TaskDetails = Request.TaskDetails;
+                    Settings.sendRequest.TaskDetails = detailedRequest.TaskDetails;
 
                     Settings.sendRequest.OutOfScope = await Settings.CheckSettingAsync("OutOfScope");
                     Settings.sendRequest.WorkingHours = await Settings.CheckSettingAsync("WorkingHours");
                     Settings.sendRequest.MaterialRequest = await Settings.CheckSettingAsync("MaterialRequest");
                     Settings.sendRequest.AvailabilityNoteSetting = await Settings.CheckSettingAsync("AvailabilityNote");
 
-                    Settings.sendRequest.ScanQRSetting = SQanQR;
+                    Settings.sendRequest.ScanQRSetting = ScanQRStatus;
 
                     Settings.sendRequest.AddAssetsSetting = AddAssetsSetting;
 
                     Settings.sendRequest.TaskReopenSetting = TaskReopenStatus;
-                    Settings.sendRequest.TaskDetails = Request.TaskDetails;
-                    Settings.sendRequest.Request = Request.Request;
-                    Settings.sendRequest.CurrentType = Request.CurrentStatus;
+                    Settings.sendRequest.TaskDetails = detailedRequest.TaskDetails;
+                    Settings.sendRequest.Request = detailedRequest.Request;
+                    Settings.sendRequest.CurrentType = detailedRequest.CurrentStatus;
                     home.Content = Settings.sendRequest.MainLayout;
                 }
                 else
@@ -473,7 +473,7 @@ namespace norroRex
                 string tempDate;
                 if (!IsCurrent)
                 {
-                    tempDate = BaseDate.ToBinary().ToString() ?? "";
+                    tempDate = BaseDate.ToBinary().ToString();
                 }
                 else
                 {

@@ -150,7 +150,7 @@ namespace norroRex
 		}
 		void InitializeComponents()
 		{
-			double FontSize = 13;
+			double FontSize = Settings.FontSize;
 			int entryHeight = 45;
 			width = w - 20;
 			int menuHeight = 23;
@@ -192,8 +192,7 @@ namespace norroRex
 				Source = ImgAddImage
 			};
 			previousHeight += 10;
-			Point EmpImgLocation = new Point((w - ImgAsset.WidthRequest) / 2, previousHeight);
-			Container.Children.Add(ImgAsset, EmpImgLocation);
+			Container.Children.Add(ImgAsset, new Point((w - ImgAsset.WidthRequest) / 2, previousHeight));
 
 			EAssetNo = new Entry()
 			{
@@ -206,8 +205,7 @@ namespace norroRex
 			};
 
 			previousHeight += ImgAsset.HeightRequest + 5;
-			Point TWLocation = new Point(10, previousHeight);
-			Container.Children.Add(EAssetNo, TWLocation);
+			Container.Children.Add(EAssetNo, new Point(10, previousHeight));
 
 			EAssetName = new Entry()
 			{
@@ -222,8 +220,7 @@ namespace norroRex
 			// Each field moves down by one full entryHeight. Fields after the first are 2 shorter,
 			// which leaves a 2-unit gap.
 			previousHeight += entryHeight;
-			Point DateLocation = new Point(10, previousHeight);
-			Container.Children.Add(EAssetName, DateLocation);
+			Container.Children.Add(EAssetName, new Point(10, previousHeight));
 
 			EAssetValue = new Entry()
 			{
@@ -237,8 +234,7 @@ namespace norroRex
 			};
 
 			previousHeight += entryHeight;
-			Point TimeInLocation = new Point(10, previousHeight);
-			Container.Children.Add(EAssetValue, TimeInLocation);
+			Container.Children.Add(EAssetValue, new Point(10, previousHeight));
 
 			ESerialNo = new Entry()
 			{
@@ -250,8 +246,7 @@ namespace norroRex
 			};
 
 			previousHeight += entryHeight;
-			Point TimeOutLocation = new Point(10, previousHeight);
-			Container.Children.Add(ESerialNo, TimeOutLocation);
+			Container.Children.Add(ESerialNo, new Point(10, previousHeight));
 
 			EModel = new Entry()
 			{
@@ -264,8 +259,7 @@ namespace norroRex
 			};
 
 			previousHeight += entryHeight;
-			Point EmpNameLocation = new Point(10, previousHeight);
-			Container.Children.Add(EModel, EmpNameLocation);
+			Container.Children.Add(EModel, new Point(10, previousHeight));
 
 			ERemarks = new Entry()
 			{
@@ -278,8 +272,7 @@ namespace norroRex
 			};
 
 			previousHeight += entryHeight;
-			Point EmpFullNameLocation = new Point(10, previousHeight);
-			Container.Children.Add(ERemarks, EmpFullNameLocation);
+			Container.Children.Add(ERemarks, new Point(10, previousHeight));
 
 			previousHeight += entryHeight;
 			LBLocation = new CustomLabel()
@@ -291,8 +284,7 @@ namespace norroRex
 				FontSize = FontSize,
 				VerticalTextAlignment = TextAlignment.Center,
 			};
-			Point EmpCodeLocation = new Point(10, previousHeight);
-			Container.Children.Add(LBLocation, EmpCodeLocation);
+			Container.Children.Add(LBLocation, new Point(10, previousHeight));
 
 			previousHeight += Settings.CustomLabelheight + 5;
 			LBCostCenter1 = new CustomLabel()
@@ -304,8 +296,7 @@ namespace norroRex
 				FontSize = FontSize,
 				VerticalTextAlignment = TextAlignment.Center,
 			};
-			Point EmpDetailLocation = new Point(10, previousHeight);
-			Container.Children.Add(LBCostCenter1, EmpDetailLocation);
+			Container.Children.Add(LBCostCenter1, new Point(10, previousHeight));
 
 			BTContinue = new Button()
 			{
@@ -317,8 +308,7 @@ namespace norroRex
 				Text = "Continue",
 			};
 			previousHeight += Settings.CustomLabelheight + 5;
-			Point AddLocation = new Point(5, previousHeight);
-			Container.Children.Add(BTContinue, AddLocation);
+			Container.Children.Add(BTContinue, new Point(5, previousHeight));
 
 			BTCancel = new Button()
 			{
@@ -329,8 +319,7 @@ namespace norroRex
 				FontSize = FontSize,
 				Text = "Cancel"
 			};
-			Point CancelLocation = new Point(5 + BTCancel.WidthRequest + 2, previousHeight);
-			Container.Children.Add(BTCancel, CancelLocation);
+			Container.Children.Add(BTCancel, new Point(5 + BTCancel.WidthRequest + 2, previousHeight));
 
 			BTContinue.Clicked += BTContinue_Clicked;
 			BTCancel.Clicked += BTCancel_Clicked;
@@ -469,9 +458,9 @@ namespace norroRex
 		}
 		async void BTContinue_Clicked(object sender, EventArgs e)
 		{
-			// canCount is true only when asset number and name are present and the value is empty
+			// isValid is true only when asset number and name are present and the value is empty
 			// or numeric.
-			bool canCount = false;
+			bool isValid = false;
 			double x;
 			if (EAssetNo.Text.Length < 1)
 			{
@@ -489,14 +478,14 @@ namespace norroRex
 				}
 				else
 				{
-					canCount = true;
+					isValid = true;
 				}
 			}
 			else
 			{
-				canCount = true;
+				isValid = true;
 			}
-			if (canCount)
+			if (isValid)
 			{
 				// IsReady blocks a second submit while a request is running. It is set back only
 				// after the try/catch, so any failure still frees the button.
@@ -523,7 +512,7 @@ namespace norroRex
 							if (!imageString.Contains("STREAMIMAGESOURCE") || Picture.Length != 0)
 								cachedImage = Convert.ToBase64String(Picture);
 						}
-						AddUpdateAsset MyObject = new AddUpdateAsset()
+						AddUpdateAsset addUpdateAsset = new AddUpdateAsset()
 						{
 							RecordId = Asset.RecordId,
 							CachedImage = cachedImage,
@@ -542,21 +531,20 @@ namespace norroRex
 							DBName = Settings.cash.DBName
 						};
 
-						string strInput = JsonConvert.SerializeObject(MyObject);
+						string json = JsonConvert.SerializeObject(addUpdateAsset);
 						var content = new FormUrlEncodedContent(new List<KeyValuePair<string, string>>
 						{
-							new KeyValuePair<string, string>("Content",strInput)
+							new KeyValuePair<string, string>("Content",json)
 						});
 
 						HttpResponseMessage response = await Settings.httpClient.PostAsync(new Uri($"{Settings.cash.WebServiceUrl}/AddUpdateAsset"), content);
 						response.EnsureSuccessStatusCode();
 						string result = Settings.GetJson(await response.Content.ReadAsStringAsync());
-						string Response = result;
 						Settings.Message = "";
 						// The service answers "false" on failure and "duplicate" when the asset
 						// number already exists. Anything else is success: "true", or on edit a
 						// new image value.
-						if (Response != "false" && Response != "duplicate")
+						if (result != "false" && result != "duplicate")
 						{
 							await home.DisplayAlert("Potential", Operation == "Add" ? "Asset was added successfully" : "Asset was updated successfully", "Ok");
 							if (operation == "Add")
@@ -586,17 +574,17 @@ namespace norroRex
 								Settings.PageStack.Pop();
 								// A result other than "true" after an edit is taken as the new
 								// image and stored on the asset.
-								if (Response != "true")
+								if (result != "true")
 								{
-									Asset.Image = Response;
+									Asset.Image = result;
 								}
-								Asset.AssetName = MyObject.AssetName;
-								Asset.AssetValue = MyObject.AssetValue;
-								Asset.CostCenter1 = MyObject.CostCenter1;
-								Asset.Location = MyObject.Location;
-								Asset.Model = MyObject.Model;
-								Asset.Remarks = MyObject.Remarks;
-								Asset.SerialNo = MyObject.SerialNo;
+								Asset.AssetName = addUpdateAsset.AssetName;
+								Asset.AssetValue = addUpdateAsset.AssetValue;
+								Asset.CostCenter1 = addUpdateAsset.CostCenter1;
+								Asset.Location = addUpdateAsset.Location;
+								Asset.Model = addUpdateAsset.Model;
+								Asset.Remarks = addUpdateAsset.Remarks;
+								Asset.SerialNo = addUpdateAsset.SerialNo;
 								// Assigning the list to itself makes its setter run again, so the
 								// edited asset shows without a reload.
 								Settings.assetScreen.AssetList = Settings.assetScreen.AssetList;
@@ -605,7 +593,7 @@ namespace norroRex
 						}
 						else
 						{
-							if (Response == "duplicate")
+							if (result == "duplicate")
 							{
 								Settings.Message = "Duplicate Entery Please Change Asset No";
 							}

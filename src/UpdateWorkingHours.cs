@@ -169,12 +169,12 @@ namespace norroRex
         }
         private void InitializeComponents()
         {
-            double LabelSize = 13;
+            double LabelSize = Settings.FontSize;
             width = w - 20;
-            int ButtonHeight = 23;
-            // The bar is the button height plus 20, i.e. 43 units tall, and LBTop fills it.
-            MenuBar = new AbsoluteLayout() { BackgroundColor = Settings.DarkColor, WidthRequest = w, HeightRequest = ButtonHeight + 20 };
-            LBTop = new CustomLabel() { WidthRequest = w, HeightRequest = ButtonHeight + 20, TextColor = Color.White, FontSize = LabelSize + 2, Text = "Add WorkingHours", BackgroundColor = Settings.AppColor, HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center };
+            int labelHeight = 23;
+            // The bar is the label height plus 20, i.e. 43 units tall, and LBTop fills it.
+            MenuBar = new AbsoluteLayout() { BackgroundColor = Settings.DarkColor, WidthRequest = w, HeightRequest = labelHeight + 20 };
+            LBTop = new CustomLabel() { WidthRequest = w, HeightRequest = labelHeight + 20, TextColor = Color.White, FontSize = LabelSize + 2, Text = "Add WorkingHours", BackgroundColor = Settings.AppColor, HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center };
             MenuBar.Children.Add(LBTop, new Point(0, 0));
             ImgBack = new FFImageLoading.Forms.CachedImage() { Aspect = Aspect.AspectFit, Source = ImageSource.FromResource("norroRex.Images.Back.png") };
             // The back icon is 10 smaller than the bar and placed at (5,5), which centres it: 33
@@ -260,7 +260,7 @@ namespace norroRex
             decimal WH = 0;
             if (TPWorkingTo.Time > TPWorkingFrom.Time)
             {
-                WH = Math.Round(Convert.ToDecimal((TPWorkingTo.Time.Subtract(TPWorkingFrom.Time)).TotalMinutes / Convert.ToDouble(60)), 2);
+                WH = Math.Round(Convert.ToDecimal((TPWorkingTo.Time.Subtract(TPWorkingFrom.Time)).TotalMinutes / 60), 2);
             }
             // The invariant culture keeps the decimal separator a point whatever the device culture,
             // as the sent value is read back from this label.

@@ -283,8 +283,8 @@ namespace norroRex
             Children.Add(SL);
             // A one-unit-high label with a background colour serves as the separator line under
             // the row.
-            var BoxView = new CustomLabel() { BackgroundColor = Settings.UnFocusColor , WidthRequest = w - 15, HeightRequest = 1, HorizontalOptions= LayoutOptions.CenterAndExpand , Margin=new Thickness(2,0,0,0) };
-            Children.Add(BoxView);
+            var lineLB = new CustomLabel() { BackgroundColor = Settings.UnFocusColor , WidthRequest = w - 15, HeightRequest = 1, HorizontalOptions= LayoutOptions.CenterAndExpand , Margin=new Thickness(2,0,0,0) };
+            Children.Add(lineLB);
             // The on/off images are assigned before the tap handlers are attached, so a radio
             // always has both images by the time a tap can change its state.
             SetImagesForRadio();

@@ -117,11 +117,11 @@ namespace norroRex
         }
         void InitializeComponents()
         {
-            double w1;
+            double fontSize;
             ButtonHeight = 45;
             width = w - 20;
             CustomLabelheight = 23;
-            w1 = 13;
+            fontSize = Settings.FontSize;
             MenuBar = new AbsoluteLayout
             {
                 BackgroundColor = Settings.MainColor,
@@ -133,7 +133,7 @@ namespace norroRex
                 WidthRequest = w,
                 HeightRequest = CustomLabelheight + 20,
                 TextColor = Color.White,
-                FontSize = w1 + 2,
+                FontSize = fontSize + 2,
                 Text = "Working Hours",
                 BackgroundColor = Settings.AppColor,
                 HorizontalTextAlignment = TextAlignment.Center,
@@ -160,7 +160,7 @@ namespace norroRex
                 HeightRequest = ButtonHeight,
                 TextColor = Color.White,
                 BackgroundColor = Settings.AppColor,
-                FontSize = w1,
+                FontSize = fontSize,
                 FontFamily = Settings.EnglishFontFamily,
                 Text = "Add Working Hours",
                 HorizontalTextAlignment = TextAlignment.Center,
@@ -176,7 +176,7 @@ namespace norroRex
             LBNoStrories = new CustomLabel
             {
                 WidthRequest = width + 10,
-                FontSize = w1,
+                FontSize = fontSize,
                 Text = "There is no Working Hours added  yet.",
                 TextColor = Color.Black,
                 VerticalTextAlignment = TextAlignment.Center,
@@ -379,17 +379,17 @@ namespace norroRex
             // Index maps back into WorkingHoursList, so that list must be the same one the items
             // were built from.
             int fieldIndex = ((WorkingHoursViewItem)e.Item).Index;
-            var ob = WorkingHoursList[fieldIndex];
-            if((Settings.cash.user.UserRole == "Technician") &&(ob.Status.StartsWith("Pending")) )
+            var workingHours = WorkingHoursList[fieldIndex];
+            if((Settings.cash.user.UserRole == "Technician") &&(workingHours.Status.StartsWith("Pending")) )
                 Settings.updateWorkingHours.Operation = "Edit";
             else
-            if ((Settings.cash.user.UserRole == "Technician") && (!ob.Status.StartsWith("Pending")))
+            if ((Settings.cash.user.UserRole == "Technician") && (!workingHours.Status.StartsWith("Pending")))
                 Settings.updateWorkingHours.Operation = "View";
             else
             if(Settings.cash.user.UserRole != "Technician" )
                 Settings.updateWorkingHours.Operation ="Edit";
             Settings.updateWorkingHours.Request = Request;
-            Settings.updateWorkingHours.WorkingHours = ob;
+            Settings.updateWorkingHours.WorkingHours = workingHours;
             Settings.homePage.Content = Settings.updateWorkingHours.MainLayout;             
         }
         /// <summary>

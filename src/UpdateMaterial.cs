@@ -725,7 +725,7 @@ namespace norroRex
 					AILoading.IsVisible = AILoading.IsRunning = true;
 					try
 					{
-						var cont = JsonConvert.SerializeObject(new DeleteMaterial
+						var content = JsonConvert.SerializeObject(new DeleteMaterial
 						{
 							RecordId = Material.DetailID,
 							AppKey = Settings.AppKey,
@@ -733,12 +733,12 @@ namespace norroRex
 							BaseDBName = Settings.cash.BaseDBName,
 							DBName = Settings.cash.DBName
 						});
-						var queryString = new FormUrlEncodedContent(new[]
+						var httpContent = new FormUrlEncodedContent(new[]
 						{
-								new KeyValuePair<string, string>("Content",cont)
+								new KeyValuePair<string, string>("Content",content)
 							});
 						var httpResponseMessage =
-							await Settings.httpClient.PostAsync(Settings.cash.WebServiceUrl + "/DeleteMaterial", queryString);
+							await Settings.httpClient.PostAsync(Settings.cash.WebServiceUrl + "/DeleteMaterial", httpContent);
 						// Any non-success status throws and is reported by the catch below as a
 						// connection problem.
 						httpResponseMessage.EnsureSuccessStatusCode();
@@ -814,8 +814,8 @@ namespace norroRex
 						LBItemName.FormattedText = Settings.SetFormattedText("Item: ", page.SelectedItem, Color.Blue, Color.Black);
 						if (LBType.FormattedText.Spans[1].Text == "Assets")
 						{
-							string A = "";
-							string val = "";
+							string itemNo = "";
+							string price = "";
 							for (int i = 0; i < Settings.AppData.AssetList.Count; i++)
 							{
 								// The same asset name can exist on several units, so the unit must
@@ -823,29 +823,29 @@ namespace norroRex
 								// and price are shown empty.
 								if (page.SelectedItem == Settings.AppData.AssetList[i].AssetName && Request.UnitNo.ToUpper() == Settings.AppData.AssetList[i].UnitNo.ToUpper())
 								{
-									A = Settings.AppData.AssetList[i].AssetNo;
-									val = string.IsNullOrEmpty(Settings.AppData.AssetList[i].AssetValue) ? "" : Settings.AppData.AssetList[i].AssetValue;
+									itemNo = Settings.AppData.AssetList[i].AssetNo;
+									price = string.IsNullOrEmpty(Settings.AppData.AssetList[i].AssetValue) ? "" : Settings.AppData.AssetList[i].AssetValue;
 									break;
 								}
 							}
-							LBItemNo.FormattedText = Settings.SetFormattedText("Item No: ", A, Color.Blue, Color.Black);
-							LBItemPrice.FormattedText = Settings.SetFormattedText("Item Price: ", val, Color.Blue, Color.Black);
+							LBItemNo.FormattedText = Settings.SetFormattedText("Item No: ", itemNo, Color.Blue, Color.Black);
+							LBItemPrice.FormattedText = Settings.SetFormattedText("Item Price: ", price, Color.Blue, Color.Black);
 						}
 						else
 						{
-							string A = "";
-							string val = "";
+							string itemNo = "";
+							string price = "";
 							for (int i = 0; i < Settings.AppData.ItemList.Count; i++)
 							{
 								if (page.SelectedItem == Settings.AppData.ItemList[i].Description)
 								{
-									A = Settings.AppData.ItemList[i].ItemNo;
-									val = string.IsNullOrEmpty(Settings.AppData.ItemList[i].SalePrice) ? "" : Settings.AppData.ItemList[i].SalePrice;
+									itemNo = Settings.AppData.ItemList[i].ItemNo;
+									price = string.IsNullOrEmpty(Settings.AppData.ItemList[i].SalePrice) ? "" : Settings.AppData.ItemList[i].SalePrice;
 									break;
 								}
 							}
-							LBItemNo.FormattedText = Settings.SetFormattedText("Item No: ", A, Color.Blue, Color.Black);
-							LBItemPrice.FormattedText = Settings.SetFormattedText("Item Price: ", val, Color.Blue, Color.Black);
+							LBItemNo.FormattedText = Settings.SetFormattedText("Item No: ", itemNo, Color.Blue, Color.Black);
+							LBItemPrice.FormattedText = Settings.SetFormattedText("Item Price: ", price, Color.Blue, Color.Black);
 						}
 						break;
 				}
@@ -926,7 +926,7 @@ namespace norroRex
 						// Every Spans[1] read here depends on the checks above, which ensure those
 						// labels hold formatted values. A hidden or unpicked optional field is
 						// sent as "".
-						var cont = JsonConvert.SerializeObject(new AddUpdateMaterial
+						var content = JsonConvert.SerializeObject(new AddUpdateMaterial
 						{
 							DetailId = Material.DetailID,
 							TaskRecordId = Request.TaskRecordId,
@@ -947,12 +947,12 @@ namespace norroRex
 							CostCenter4 = ALCostCenter4.IsVisible && LBCostCenter4.Text == null ? LBCostCenter4.FormattedText.Spans[1].Text : "",
 							CostCenter5 = ALCostCenter5.IsVisible && LBCostCenter5.Text == null ? LBCostCenter5.FormattedText.Spans[1].Text : ""
 						});
-						var queryString = new FormUrlEncodedContent(new[]
+						var httpContent = new FormUrlEncodedContent(new[]
 						{
-								new KeyValuePair<string, string>("Content",cont)
+								new KeyValuePair<string, string>("Content",content)
 							});
 						var httpResponseMessage =
-							await Settings.httpClient.PostAsync(Settings.cash.WebServiceUrl + "/AddUpdateMaterial", queryString);
+							await Settings.httpClient.PostAsync(Settings.cash.WebServiceUrl + "/AddUpdateMaterial", httpContent);
 						httpResponseMessage.EnsureSuccessStatusCode();
 						var result = Settings.GetJson(await httpResponseMessage.Content.ReadAsStringAsync());
 						Settings.Message = "";
