@@ -56,22 +56,22 @@ namespace norroRex
         }
         void InitializeComponents()
         {
-            double FSize = Settings.FontSize;
+            double fontSize = Settings.FontSize;
             int rowHeight = 45;
-            int w2 = w - 20;
-            int HeightBar = 23;
+            int fieldWidth = w - 20;
+            int labelHeight = 23;
             MenuBar = new AbsoluteLayout()
             {
                 WidthRequest = w,
-                HeightRequest = HeightBar + 20
+                HeightRequest = labelHeight + 20
             };
 
             LBTop = new CustomLabel()
             {
                 WidthRequest = w,
-                HeightRequest = HeightBar + 20,
+                HeightRequest = labelHeight + 20,
                 TextColor = Color.White,
-                FontSize = FSize + 2,
+                FontSize = fontSize + 2,
                 Text = "ACCOUNT SETTINGS",
                 FontAttributes = FontAttributes.Bold,
                 BackgroundColor = Settings.AppColor,
@@ -93,24 +93,23 @@ namespace norroRex
 
             EUserName = new Entry()
             {
-                WidthRequest = w2,
+                WidthRequest = fieldWidth,
                 HeightRequest = rowHeight,
                 TextColor = CustomLabelColor,
-                FontSize = FSize,
+                FontSize = fontSize,
                 Text = "",
                 IsEnabled = false,
                 Placeholder = "First Name",
                 BackgroundColor = Color.White
             };
 
-            var pt3 = new Point(10, TextTop);
-            Container.Children.Add(EUserName, pt3);
+            Container.Children.Add(EUserName, new Point(10, TextTop));
             EPhone = new Entry()
             {
-                WidthRequest = w2,
+                WidthRequest = fieldWidth,
                 HeightRequest = rowHeight,
                 TextColor = CustomLabelColor,
-                FontSize = FSize,
+                FontSize = fontSize,
                 Text = "",
                 Placeholder = "Mobile Number",
                 Keyboard = Keyboard.Telephone,
@@ -123,10 +122,10 @@ namespace norroRex
             Container.Children.Add(EPhone, pt);
             EEmail = new Entry()
             {
-                WidthRequest = w2,
+                WidthRequest = fieldWidth,
                 HeightRequest = rowHeight,
                 TextColor = CustomLabelColor,
-                FontSize = FSize,
+                FontSize = fontSize,
                 Text = "",
                 Placeholder = "Email address",
                 Keyboard = Keyboard.Email,
@@ -138,10 +137,10 @@ namespace norroRex
             Container.Children.Add(EEmail, pt);
             EPassword = new Entry()
             {
-                WidthRequest = w2,
+                WidthRequest = fieldWidth,
                 HeightRequest = rowHeight,
                 TextColor = CustomLabelColor,
-                FontSize = FSize,
+                FontSize = fontSize,
                 Text = "",
                 IsPassword = true,
                 Placeholder = "Type your password",
@@ -153,10 +152,10 @@ namespace norroRex
             Container.Children.Add(EPassword, pt);
             ERepeatPassword = new Entry()
             {
-                WidthRequest = w2,
+                WidthRequest = fieldWidth,
                 HeightRequest = rowHeight,
                 TextColor = CustomLabelColor,
-                FontSize = FSize,
+                FontSize = fontSize,
                 Text = "",
                 IsPassword = true,
                 Placeholder = "Re-type your password",
@@ -170,12 +169,12 @@ namespace norroRex
             // Save and cancel buttons
             BTSave = new Button()
             {
-                WidthRequest = w2 / 2.0 - 1,
+                WidthRequest = fieldWidth / 2.0 - 1,
                 HeightRequest = rowHeight,
                 TextColor = Color.White,
                 FontAttributes = FontAttributes.Bold,
                 BackgroundColor = Settings.AppColor,
-                FontSize = FSize,
+                FontSize = fontSize,
                 Text = "Save",
             };
             TextTop = TextTop + rowHeight + 5;
@@ -184,12 +183,12 @@ namespace norroRex
             
             BTCancel = new Button()
             {
-                WidthRequest = w2 / 2.0 - 1,
+                WidthRequest = fieldWidth / 2.0 - 1,
                 HeightRequest = rowHeight,
                 TextColor = Color.White,
                 BackgroundColor = CustomLabelColor,
                 FontAttributes = FontAttributes.Bold,
-                FontSize = FSize,
+                FontSize = fontSize,
                 Text = "Cancel",
             };
             BTCancelLocation = new Point(10 + BTCancel.WidthRequest + 2, TextTop);
@@ -197,12 +196,12 @@ namespace norroRex
 
             BTUpdateRequest = new Button()
             {
-                WidthRequest = w2,
+                WidthRequest = fieldWidth,
                 HeightRequest = rowHeight,
                 TextColor = Color.White,
                 FontAttributes = FontAttributes.Bold,
                 BackgroundColor = Settings.AppColor,
-                FontSize = FSize,
+                FontSize = fontSize,
                 Text = "Request to update my details"
             };
 
@@ -300,15 +299,14 @@ namespace norroRex
                         DBName = Settings.cash.DBName
                     };
 
-                    string json0 = JsonConvert.SerializeObject(modifyaccount);
+                    string json = JsonConvert.SerializeObject(modifyaccount);
                     FormUrlEncodedContent formContent = new FormUrlEncodedContent(new[]
                     {
-                        new KeyValuePair<string, string>("Content", json0)
+                        new KeyValuePair<string, string>("Content", json)
                     });
                     HttpResponseMessage httpResponse = await Settings.httpClient.PostAsync(new Uri(Settings.cash.WebServiceUrl + "/ModifyAccount"), formContent);
                     httpResponse.EnsureSuccessStatusCode();
                     string dataString = Settings.GetJson(await httpResponse.Content.ReadAsStringAsync());
-                    User user = new User();
                     switch (dataString)
                     {
                         case "false": break;

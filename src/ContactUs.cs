@@ -112,8 +112,8 @@ namespace norroRex
 
             EMessage = new Editor() {WidthRequest = cwidth,HeightRequest = Settings.ButtonHeight * 3, TextColor = Color.Black, FontSize = Settings.FontSize, Text = "", BackgroundColor = Color.White };
             cTop += Settings.CustomLabelheight;
-            Point ABILocation = new Point(10, cTop);
-            Container.Children.Add(EMessage, ABILocation);
+            Point EMessageLocation = new Point(10, cTop);
+            Container.Children.Add(EMessage, EMessageLocation);
 
             // Two half-width buttons with a 2-unit gap: each is cwidth / 2 - 1, so both together
             // exactly fill cwidth.
@@ -231,12 +231,12 @@ namespace norroRex
                     // The JSON is sent as a single form field named "Content", not as a JSON
                     // request body.
                     var content = new FormUrlEncodedContent(new[] { new KeyValuePair<string, string>("Content", jsonObj) });
-                    var result = await Settings.httpClient.PostAsync(new Uri(Settings.cash.WebServiceUrl + "/SendContactUs"), content);
+                    var response = await Settings.httpClient.PostAsync(new Uri(Settings.cash.WebServiceUrl + "/SendContactUs"), content);
                     // Throws on a non-success HTTP status, so server errors end up in the catch
                     // and show the same connectivity message as network failures.
-                    result.EnsureSuccessStatusCode();
+                    response.EnsureSuccessStatusCode();
 
-                    var jsonStr = await result.Content.ReadAsStringAsync();
+                    var jsonStr = await response.Content.ReadAsStringAsync();
                     jsonStr = Settings.GetJson(jsonStr);
                     // Only the exact unwrapped string "true" counts as success. Any other reply is
                     // ignored silently, leaving the form as it was with no message.

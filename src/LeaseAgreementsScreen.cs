@@ -438,23 +438,23 @@ namespace norroRex
         }
         public async Task<bool> LoadLeaseAgreements()
         {
-            bool IsvalidQ = true;
+            bool IsValid = true;
             // Setting FormattedText on a Xamarin.Forms label clears its Text, so a non-null Text
             // means the label still shows its plain "Select ..." prompt and nothing has been
             // picked yet.
             if (LBProperty.Text != null)
             {
-                IsvalidQ = false;
+                IsValid = false;
                 Settings.Message = "Please select Property";
             }
             else if (LBUnitNo.Text != null)
             {
-                IsvalidQ = false;
+                IsValid = false;
                 Settings.Message = "Please select Unit No";
             }
             // IsReady stays false while a request is in flight, so a second tap or selection
             // during loading returns false without starting another request.
-            if (IsReady & IsvalidQ)
+            if (IsReady & IsValid)
             {
                 Settings.Message = "";
                 IsReady = false;
@@ -464,14 +464,14 @@ namespace norroRex
 
                 // A null result is taken as a failed request. Both outcomes below set IsReady back
                 // to true and stop the indicator, so the screen can load again.
-                LeaseAgreementDetails WOA = await Settings.GetLeaseReceiptsAsync(strUnitNo, strContractReference);
-                if (WOA != null)
+                LeaseAgreementDetails leaseDetails = await Settings.GetLeaseReceiptsAsync(strUnitNo, strContractReference);
+                if (leaseDetails != null)
                 {
                     // Assigning through the properties rebuilds both list sources through
                     // StartSearch and StartSearchAD. These must come before
                     // CalculateTotalPaidAmount, which reads both arrays.
-                    LeaseReceiptList = WOA.LeaseReceipts;
-                    AdditionalAmountList = WOA.AdditionalAmounts;
+                    LeaseReceiptList = leaseDetails.LeaseReceipts;
+                    AdditionalAmountList = leaseDetails.AdditionalAmounts;
                     CalculateTotalPaidAmount();
                     if (LeaseReceiptList.Length == 0)
                     {

@@ -96,40 +96,40 @@ namespace norroRex
             ImgBack.WidthRequest = ImgBack.HeightRequest = LBTop.HeightRequest - 10;
             MenuBar.Children.Add(ImgBack, new Point(5, 5));
 
-            // i is the running top offset of each row inside ALDetails.
-            double i = 0;
+            // y is the running top offset of each row inside ALDetails.
+            double y = 0;
             // Holds eight rows of Settings.CustomLabelheight + 5 each, plus 10 for the frame
             // border. For example, if that height were 23: 28 * 8 = 224, plus 10 = 234. This uses
             // Settings.CustomLabelheight, not the CustomLabelheight field set above.
             SLDetails = new StackLayout { WidthRequest = w, HeightRequest = (Settings.CustomLabelheight + 5) * 8 + 10, VerticalOptions = LayoutOptions.Center, HorizontalOptions = LayoutOptions.Center };
             ALDetails = new AbsoluteLayout { WidthRequest = w - 20, HeightRequest = (Settings.CustomLabelheight + 5) * 8};
             LBReceiptNo = new CustomLabel { WidthRequest = width - 10, HeightRequest = Settings.CustomLabelheight + 5, Text = "", TextColor = Settings.UnFocusColor, FontSize = fontSize, BackgroundColor = Color.White, VerticalTextAlignment = TextAlignment.Center };
-            ALDetails.Children.Add(LBReceiptNo, new Point(5, i));
+            ALDetails.Children.Add(LBReceiptNo, new Point(5, y));
             LBReceiptDate = new CustomLabel { WidthRequest = width - 10, HeightRequest = Settings.CustomLabelheight + 5, Text = "", TextColor = Settings.UnFocusColor, FontSize = fontSize, BackgroundColor = Color.White, VerticalTextAlignment = TextAlignment.Center };
             // Each row starts one row height below the previous one. The order here sets the
             // display order and is independent of the order in the LeaseReceipt setter.
-            i += Settings.CustomLabelheight + 5;
-            ALDetails.Children.Add(LBReceiptDate, new Point(5, i));
+            y += Settings.CustomLabelheight + 5;
+            ALDetails.Children.Add(LBReceiptDate, new Point(5, y));
             LBPaymentDescription = new CustomLabel {  WidthRequest = width - 10, HeightRequest = Settings.CustomLabelheight+5, Text = "", TextColor = Settings.UnFocusColor, FontSize = fontSize, BackgroundColor = Color.White, VerticalTextAlignment = TextAlignment.Center };
-            i += Settings.CustomLabelheight + 5;
-            ALDetails.Children.Add(LBPaymentDescription, new Point(5, i));
+            y += Settings.CustomLabelheight + 5;
+            ALDetails.Children.Add(LBPaymentDescription, new Point(5, y));
             LBPaymentType = new CustomLabel {  WidthRequest = width - 10, HeightRequest = Settings.CustomLabelheight+5, Text = "", TextColor = Settings.UnFocusColor, FontSize = fontSize, BackgroundColor = Color.White, VerticalTextAlignment = TextAlignment.Center };
-            i += Settings.CustomLabelheight + 5;
-            ALDetails.Children.Add(LBPaymentType, new Point(5, i));
+            y += Settings.CustomLabelheight + 5;
+            ALDetails.Children.Add(LBPaymentType, new Point(5, y));
             // The placeholder texts remain until LeaseReceipt is assigned, which overwrites them
             // through FormattedText.
             LBChequeNo = new CustomLabel {  WidthRequest = width - 10, HeightRequest = Settings.CustomLabelheight + 5, Text = " Select ChequeNo", TextColor = Settings.UnFocusColor, FontSize = fontSize, BackgroundColor = Color.White, VerticalTextAlignment = TextAlignment.Center };
-            i += Settings.CustomLabelheight + 5;
-            ALDetails.Children.Add(LBChequeNo, new Point(5, i));
+            y += Settings.CustomLabelheight + 5;
+            ALDetails.Children.Add(LBChequeNo, new Point(5, y));
             LBChequeDate = new CustomLabel {  WidthRequest = width - 10, HeightRequest = Settings.CustomLabelheight+5, Text = " Select ChequeDate", TextColor = Settings.UnFocusColor, FontSize = fontSize, BackgroundColor = Color.White, VerticalTextAlignment = TextAlignment.Center };
-            i += Settings.CustomLabelheight + 5;
-            ALDetails.Children.Add(LBChequeDate, new Point(5, i));
+            y += Settings.CustomLabelheight + 5;
+            ALDetails.Children.Add(LBChequeDate, new Point(5, y));
             LBChequeStatus = new CustomLabel { WidthRequest = width - 10, HeightRequest = Settings.CustomLabelheight + 5, Text = " Select ChequeStatus", TextColor = Settings.UnFocusColor, FontSize = fontSize, BackgroundColor = Color.White, VerticalTextAlignment = TextAlignment.Center};
-            i += Settings.CustomLabelheight + 5;
-            ALDetails.Children.Add(LBChequeStatus, new Point(5, i));
+            y += Settings.CustomLabelheight + 5;
+            ALDetails.Children.Add(LBChequeStatus, new Point(5, y));
             LBPaidAmount = new CustomLabel {  WidthRequest = width - 10, HeightRequest = Settings.CustomLabelheight + 5, Text = " Select PaidAmount", TextColor = Settings.UnFocusColor, FontSize = fontSize, BackgroundColor = Color.White, VerticalTextAlignment = TextAlignment.Center };
-            i += Settings.CustomLabelheight + 5;
-            ALDetails.Children.Add(LBPaidAmount, new Point(5, i));
+            y += Settings.CustomLabelheight + 5;
+            ALDetails.Children.Add(LBPaidAmount, new Point(5, y));
             // The frame is 10 taller than ALDetails to match the extra 10 reserved in SLDetails.
             // Zero padding lets the labels sit at their absolute positions.
             FDetails = new Frame { Padding = new Thickness(0, 0, 0, 0), WidthRequest = w - 10, HeightRequest = ALDetails.HeightRequest + 10, OutlineColor = Color.Blue, HasShadow = true, VerticalOptions = LayoutOptions.Center, HorizontalOptions = LayoutOptions.Center, Content = ALDetails };

@@ -66,7 +66,7 @@ namespace norroRex
             double FontSize = Settings.FontSize;
             int ALHeight = 45;
             // The 20 units taken off match the 10-unit padding of SLDetails on each side.
-            width = (int)w - 20;
+            width = w - 20;
             int TopHeight = 23;
             MenuBar = new AbsoluteLayout()
             {
@@ -538,18 +538,18 @@ namespace norroRex
 
                         // The serialized request goes to the service as a single form-encoded
                         // field named "Content", not as a JSON body.
-                        var c= new FormUrlEncodedContent(new[]
+                        var httpContent = new FormUrlEncodedContent(new[]
                             {
                                 new KeyValuePair<string, string>("Content", json)
                             });
 
-                        HttpResponseMessage response = await Settings.httpClient.PostAsync(new Uri(Settings.cash.WebServiceUrl + "/SendServiceRequest"),c );
+                        HttpResponseMessage response = await Settings.httpClient.PostAsync(new Uri(Settings.cash.WebServiceUrl + "/SendServiceRequest"), httpContent);
                         response.EnsureSuccessStatusCode();
-                        var json2 = Settings.GetJson(await response.Content.ReadAsStringAsync());
+                        var reply = Settings.GetJson(await response.Content.ReadAsStringAsync());
                         Settings.Message = "";
                         // Only the exact reply "false" counts as a rejection. Any other value
                         // returned by GetJson is taken as success.
-                        if (json2 != "false")
+                        if (reply != "false")
                         {
                             IsReady = true;
                             AILoading.IsVisible = AILoading.IsRunning = false;

@@ -72,64 +72,58 @@ namespace norroRex
             var btnh = 45;
             var BoxWidth = w - 20;
 
-            var IconSize = 23;
-            MenuBar = new AbsoluteLayout { WidthRequest = w, HeightRequest = IconSize + 20 };
-            LBTop = new CustomLabel { WidthRequest = w, HeightRequest = IconSize + 20, TextColor = Color.White, FontSize = FontSize + 2, Text = "Update Details Request", FontAttributes = FontAttributes.Bold, BackgroundColor = Settings.AppColor, HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center };
+            var labelHeight = 23;
+            MenuBar = new AbsoluteLayout { WidthRequest = w, HeightRequest = labelHeight + 20 };
+            LBTop = new CustomLabel { WidthRequest = w, HeightRequest = labelHeight + 20, TextColor = Color.White, FontSize = FontSize + 2, Text = "Update Details Request", FontAttributes = FontAttributes.Bold, BackgroundColor = Settings.AppColor, HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center };
             MenuBar.Children.Add(LBTop, new Point(0, 0));
             ImgBack = new CachedImage { Aspect = Aspect.Fill, Source = ImageSource.FromResource("norroRex.Images.Back.png") };
             ImgBack.WidthRequest = ImgBack.HeightRequest = LBTop.HeightRequest - 10;
             MenuBar.Children.Add(ImgBack, new Point(5, 5));
             // Centring would use the space left after the menu bar and seven rows of btnh plus 5;
             // with h 700, a menu bar of 43 and btnh 45, that is (700 - 43 - 320) / 2 = 168.5.
-            var y2 = (h - LBTop.HeightRequest - (7 * btnh + 5)) / 2;
+            var y = (h - LBTop.HeightRequest - (7 * btnh + 5)) / 2;
             // The centred offset worked out above is replaced at once, so the form always starts
             // 10 units from the top.
-            y2 = y2 > 20 ? y2 : 20;y2 = 10;
+            y = y > 20 ? y : 20;y = 10;
             LBInstruction = new CustomLabel { WidthRequest = BoxWidth, HeightRequest = Settings.CustomLabelheight, FontFamily = Settings.EnglishFontFamily, FontSize = Settings.FontSize, TextColor = Color.Black, Text = "Please attach your ID or Passport picture" };
-            Container.Children.Add(LBInstruction, new Point(10, y2));
+            Container.Children.Add(LBInstruction, new Point(10, y));
             BTTakePhoto = new CustomLabel { WidthRequest = BoxWidth / 2 - 2.5, HeightRequest = btnh - 5, TextColor = Color.White, BackgroundColor = Settings.DarkColor, FontSize = FontSize, Margin = new Thickness(0, 0, 0, 0), FontAttributes = FontAttributes.Bold, VerticalTextAlignment = TextAlignment.Center, HorizontalTextAlignment = TextAlignment.Center, Text = "Take Photo" };
-            y2 += Settings.CustomLabelheight + 5;
-            Container.Children.Add(BTTakePhoto, new Point(10, y2));
+            y += Settings.CustomLabelheight + 5;
+            Container.Children.Add(BTTakePhoto, new Point(10, y));
             BTSelectPhoto = new CustomLabel { WidthRequest = BoxWidth / 2 - 2.5, HeightRequest = btnh - 5, TextColor = Color.White, BackgroundColor = Settings.AppColor, FontSize = FontSize, Margin = new Thickness(0, 0, 0, 0), VerticalTextAlignment = TextAlignment.Center, HorizontalTextAlignment = TextAlignment.Center, Text = "Select Photo", FontAttributes = FontAttributes.Bold };
-            Container.Children.Add(BTSelectPhoto, new Point(10 + BTSelectPhoto.WidthRequest + 5, y2));
+            Container.Children.Add(BTSelectPhoto, new Point(10 + BTSelectPhoto.WidthRequest + 5, y));
             ImgID = new CachedImage { WidthRequest = w / 3, HeightRequest = w / 3, Aspect = Aspect.Fill, Source = ImgAddImage };
-            y2 += Settings.ButtonHeight;
-            var point1 = new Point((w - ImgID.WidthRequest) / 2, y2);
-            Container.Children.Add(ImgID, point1);
+            y += Settings.ButtonHeight;
+            Container.Children.Add(ImgID, new Point((w - ImgID.WidthRequest) / 2, y));
             EUserName = new Entry { WidthRequest = BoxWidth, HeightRequest = btnh, TextColor = CustomLabelColor, FontSize = FontSize, Text = "", Placeholder = "First Name", BackgroundColor = Color.White };
-            y2 += ImgID.HeightRequest + 15;
-            var point2 = new Point(10, y2);
-            Container.Children.Add(EUserName, point2);
+            y += ImgID.HeightRequest + 15;
+            Container.Children.Add(EUserName, new Point(10, y));
             EPhone = new Entry { WidthRequest = BoxWidth, HeightRequest = btnh, TextColor = CustomLabelColor, FontSize = FontSize, Text = "", Placeholder = "Mobile Number", Keyboard = Keyboard.Telephone, BackgroundColor = Color.White };
-            y2 += btnh;
-            var point3 = new Point(10, y2);
-            Container.Children.Add(EPhone, point3);
+            y += btnh;
+            Container.Children.Add(EPhone, new Point(10, y));
             EEmail = new Entry { WidthRequest = BoxWidth, HeightRequest = btnh, TextColor = CustomLabelColor, FontSize = FontSize, Text = "", Placeholder = "Email address", Keyboard = Keyboard.Email, BackgroundColor = Color.White };
-            y2 += btnh;
-            var point4 = new Point(10, y2);
-            Container.Children.Add(EEmail, point4);
+            y += btnh;
+            Container.Children.Add(EEmail, new Point(10, y));
             EAddress = new Entry { WidthRequest = BoxWidth, HeightRequest = btnh, TextColor = CustomLabelColor, FontSize = FontSize, Text = "", Placeholder = "Address", BackgroundColor = Color.White };
-            y2 += btnh;
-            var point55 = new Point(10, y2);
-            Container.Children.Add(EAddress, point55);
+            y += btnh;
+            Container.Children.Add(EAddress, new Point(10, y));
             ERemarks = new Entry { WidthRequest = BoxWidth, HeightRequest = btnh, TextColor = CustomLabelColor, FontSize = FontSize, Text = "", Placeholder = "Remarks", BackgroundColor = Color.White };
-            y2 += btnh;
-            var point5 = new Point(10, y2);
-            Container.Children.Add(ERemarks, point5);
+            y += btnh;
+            Container.Children.Add(ERemarks, new Point(10, y));
             BTSave = new Button { WidthRequest = BoxWidth / 2 - 1, HeightRequest = btnh, TextColor = Color.White, FontAttributes = FontAttributes.Bold, BackgroundColor = Settings.AppColor, FontSize = FontSize, Text = "Send" };
-            y2 += btnh + 5;
-            BTSaveLocation = new Point(10, y2);
+            y += btnh + 5;
+            BTSaveLocation = new Point(10, y);
             Container.Children.Add(BTSave, BTSaveLocation);
             BTCancel = new Button { WidthRequest = BoxWidth / 2 - 1, HeightRequest = btnh, TextColor = Color.White, BackgroundColor = CustomLabelColor, FontAttributes = FontAttributes.Bold, FontSize = FontSize, Text = "Cancel" };
-            BTCancelLocation = new Point(10 + BTCancel.WidthRequest + 2, y2);
+            BTCancelLocation = new Point(10 + BTCancel.WidthRequest + 2, y);
             Container.Children.Add(BTCancel, BTCancelLocation);
 
             ALUploadStatus = new AbsoluteLayout { WidthRequest = BoxWidth, VerticalOptions = LayoutOptions.Center, HorizontalOptions = LayoutOptions.Center, HeightRequest = 2 * Settings.CustomLabelheight, IsVisible = false };
-            y2 += Settings.ButtonHeight + 5;
-            Container.Children.Add(ALUploadStatus, new Point(10, y2));
-            LBStatus = new CustomLabel { WidthRequest = BoxWidth, HeightRequest = IconSize, Text = "", TextColor = Color.Blue, FontSize = FontSize, VerticalTextAlignment = TextAlignment.Center };
+            y += Settings.ButtonHeight + 5;
+            Container.Children.Add(ALUploadStatus, new Point(10, y));
+            LBStatus = new CustomLabel { WidthRequest = BoxWidth, HeightRequest = labelHeight, Text = "", TextColor = Color.Blue, FontSize = FontSize, VerticalTextAlignment = TextAlignment.Center };
             ALUploadStatus.Children.Add(LBStatus, new Point(0, 0));
-            LBDetails = new CustomLabel { WidthRequest = BoxWidth, HeightRequest = IconSize, Text = "", TextColor = Color.Black, FontSize = FontSize, VerticalTextAlignment = TextAlignment.Center };
+            LBDetails = new CustomLabel { WidthRequest = BoxWidth, HeightRequest = labelHeight, Text = "", TextColor = Color.Black, FontSize = FontSize, VerticalTextAlignment = TextAlignment.Center };
             ALUploadStatus.Children.Add(LBDetails, new Point(0, Settings.CustomLabelheight));
             BTRetry = new CustomLabel { WidthRequest = 3 * Settings.CustomLabelheight + 2, HeightRequest = Settings.CustomLabelheight * 2, TextColor = Color.White, BackgroundColor = Settings.AppColor, FontSize = FontSize, Margin = new Thickness(0, 0, 0, 0), VerticalTextAlignment = TextAlignment.Center, HorizontalTextAlignment = TextAlignment.Center, FontAttributes = FontAttributes.Bold, Text = "Retry" };
             // Retry is aligned to the right edge of the status panel, on top of the status text,
@@ -353,16 +347,16 @@ namespace norroRex
                             // the first part is in flight and never reaches 100 inside the loop;
                             // the 100% text is set only after every part succeeds.
                             LBStatus.Text = "Uploading photos sending " + (Sent + 1).ToString() + " of " + Total.ToString() + "  " + ((int)(i / (double)Parts * 100)).ToString() + "% ";
-                            var N = new SendUpdateRequest { AppKey = Settings.AppKey, UserId = Settings.cash.user.UserId, UserName = EUserName.Text, ContactNo = EPhone.Text, Email = EEmail.Text, UserType = Settings.cash.user.UserType, Address = EAddress.Text, Remarks = ERemarks.Text, ImagePart = ImagePart, IsLastPart = IsLastPart ? "true" : "false", ImagePartIndex = i.ToString(), BaseDBName = Settings.cash.BaseDBName, DBName = Settings.cash.DBName, };
+                            var requestPart = new SendUpdateRequest { AppKey = Settings.AppKey, UserId = Settings.cash.user.UserId, UserName = EUserName.Text, ContactNo = EPhone.Text, Email = EEmail.Text, UserType = Settings.cash.user.UserType, Address = EAddress.Text, Remarks = ERemarks.Text, ImagePart = ImagePart, IsLastPart = IsLastPart ? "true" : "false", ImagePartIndex = i.ToString(), BaseDBName = Settings.cash.BaseDBName, DBName = Settings.cash.DBName, };
                             if (!IsLastPart)
                             {
                                 // Only the last part carries the contact fields; earlier parts
                                 // blank them, so the receiving side has to take those values from
                                 // the part flagged as last, and the parts must arrive in index
                                 // order.
-                                N.Email = N.Remarks =N.Address = N.ContactNo = "";
+                                requestPart.Email = requestPart.Remarks =requestPart.Address = requestPart.ContactNo = "";
                             }
-                            bool success = await Settings.UploadImagePartAsync(N);
+                            bool success = await Settings.UploadImagePartAsync(requestPart);
                             // The first failed part stops the loop, so later parts are never sent;
                             // a retry starts again from part 0 rather than resuming.
                             if (!success) { Failed++; IsFailed = true; break; }
