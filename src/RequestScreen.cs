@@ -880,16 +880,14 @@ namespace norroRex
                 switch (popup.Tag)
                 {
                     case "Property":
-                        FormattedString s = Settings.SetFormattedText("Property: ", popup.SelectedItem, Color.Blue, Color.Black);
-                        LBProperty.FormattedText = s;
+                        LBProperty.FormattedText = Settings.SetFormattedText("Property: ", popup.SelectedItem, Color.Blue, Color.Black);
                         int j = popup.SelectedIndex;
                         SelectedProperty = Settings.CustomerData.CustomerPropertyList[j];
                         // A property with a single unit selects that unit at once, so the unit
                         // popup is never needed for it.
                         if(Settings.CustomerData.CustomerPropertyList[j].CustomerUnitList.Count == 1)
                         {
-                            FormattedString s1 = Settings.SetFormattedText("UnitNo: ", SelectedProperty.CustomerUnitList[0].UnitNo, Color.Blue, Color.Black);
-                            LBUnitNo.FormattedText = s1;
+                            LBUnitNo.FormattedText = Settings.SetFormattedText("UnitNo: ", SelectedProperty.CustomerUnitList[0].UnitNo, Color.Blue, Color.Black);
                             SelectedUnit = SelectedProperty.CustomerUnitList[0];
                         }else
                         {
@@ -899,13 +897,11 @@ namespace norroRex
                         }
                         break;
                     case "UnitNo":
-                        FormattedString s2 = Settings.SetFormattedText("UnitNo: ", popup.SelectedItem, Color.Blue, Color.Black);
-                        LBUnitNo.FormattedText = s2;
+                        LBUnitNo.FormattedText = Settings.SetFormattedText("UnitNo: ", popup.SelectedItem, Color.Blue, Color.Black);
                         SelectedUnit = SelectedProperty.CustomerUnitList[popup.SelectedIndex];
                         break;
                     case "TaskCategory":
-                        FormattedString s3 = Settings.SetFormattedText("Task Category: ", popup.SelectedItem, Color.Blue, Color.Black);
-                        LBTaskCategory.FormattedText = s3;
+                        LBTaskCategory.FormattedText = Settings.SetFormattedText("Task Category: ", popup.SelectedItem, Color.Blue, Color.Black);
                         break;
                 }
             }
@@ -1683,8 +1679,7 @@ namespace norroRex
                 s = Settings.SetFormattedText("Property: ", Settings.CustomerData.CustomerPropertyList[0].PropertyName, Color.Blue, Color.Black);
                 LBProperty.FormattedText = s;
                 SelectedProperty = Settings.CustomerData.CustomerPropertyList[0];
-                FormattedString s1 = Settings.SetFormattedText("Unit No: ", Settings.CustomerData.CustomerPropertyList[0].CustomerUnitList[0].UnitNo, Color.Blue, Color.Black);
-                LBUnitNo.FormattedText = s1;
+                LBUnitNo.FormattedText = Settings.SetFormattedText("Unit No: ", Settings.CustomerData.CustomerPropertyList[0].CustomerUnitList[0].UnitNo, Color.Blue, Color.Black);
                 SelectedUnit = Settings.CustomerData.CustomerPropertyList[0].CustomerUnitList[0];
             }else if(Settings.CustomerData.CustomerPropertyList.Count == 1 && Settings.CustomerData.CustomerPropertyList[0].CustomerUnitList.Count > 1)
             {

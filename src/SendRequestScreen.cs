@@ -1895,8 +1895,7 @@ namespace norroRex
                 switch (SelectionPopup.Tag)
                 {
                     case "Property":
-                        FormattedString fs1 = Settings.SetFormattedText("Property: ", SelectionPopup.SelectedItem, Color.Blue, Color.Black);
-                        LBProperty.FormattedText = fs1;
+                        LBProperty.FormattedText = Settings.SetFormattedText("Property: ", SelectionPopup.SelectedItem, Color.Blue, Color.Black);
                         int propertyIndex = SelectionPopup.SelectedIndex;
                         // SelectedIndex lines up with CustomerPropertyList because the picker
                         // items were built from that list in order.
@@ -1905,8 +1904,7 @@ namespace norroRex
                         // unit goes back to its placeholder and must be picked.
                         if (Settings.CustomerData.CustomerPropertyList[propertyIndex].CustomerUnitList.Count == 1)
                         {
-                            FormattedString fsUnit = Settings.SetFormattedText("UnitNo: ", SelectedProperty.CustomerUnitList[0].UnitNo, Color.Blue, Color.Black);
-                            LBUnitNo.FormattedText = fsUnit;
+                            LBUnitNo.FormattedText = Settings.SetFormattedText("UnitNo: ", SelectedProperty.CustomerUnitList[0].UnitNo, Color.Blue, Color.Black);
                             SelectedUnit = SelectedProperty.CustomerUnitList[0];
                             if (Settings.cash.user.UserType != "Customer" || Settings.cash.user.Exp4 != "1" && Settings.cash.user.Exp4 != "0")
                             {
@@ -1937,8 +1935,7 @@ namespace norroRex
                         SelectedAssets = new List<SelectionItem>();
                         break;
                     case "UnitNo":
-                        FormattedString fs = Settings.SetFormattedText("UnitNo: ", SelectionPopup.SelectedItem, Color.Blue, Color.Black);
-                        LBUnitNo.FormattedText = fs;
+                        LBUnitNo.FormattedText = Settings.SetFormattedText("UnitNo: ", SelectionPopup.SelectedItem, Color.Blue, Color.Black);
                         SelectedUnit = SelectedProperty.CustomerUnitList[SelectionPopup.SelectedIndex];
                         if (Settings.cash.user.UserType != "Customer" || Settings.cash.user.Exp4 != "1" && Settings.cash.user.Exp4 != "0")
                         {
@@ -1960,12 +1957,10 @@ namespace norroRex
                         SelectedAssets = new List<SelectionItem>();
                         break;
                     case "Problem":
-                        FormattedString fs2 = Settings.SetFormattedText("Maintenance Request: ", SelectionPopup.SelectedItem, Color.Blue, Color.Black);
-                        LBProblem.FormattedText = fs2;
+                        LBProblem.FormattedText = Settings.SetFormattedText("Maintenance Request: ", SelectionPopup.SelectedItem, Color.Blue, Color.Black);
                         break;
                     case "Status":
-                        FormattedString fs3 = Settings.SetFormattedText("Status: ", SelectionPopup.SelectedItem, Color.Blue, Color.Black);
-                        LBStatus.FormattedText = fs3;
+                        LBStatus.FormattedText = Settings.SetFormattedText("Status: ", SelectionPopup.SelectedItem, Color.Blue, Color.Black);
                         break;
                 }
             }
@@ -2756,17 +2751,14 @@ namespace norroRex
             LBUnitStatus.IsVisible = false;
             if (Settings.CustomerData.CustomerPropertyList.Count == 1 && Settings.CustomerData.CustomerPropertyList[0].CustomerUnitList.Count == 1)
             {
-                FormattedString fs1 = Settings.SetFormattedText("Property: ", Settings.CustomerData.CustomerPropertyList[0].PropertyName, Color.Blue, Color.Black);
-                LBProperty.FormattedText = fs1;
+                LBProperty.FormattedText = Settings.SetFormattedText("Property: ", Settings.CustomerData.CustomerPropertyList[0].PropertyName, Color.Blue, Color.Black);
                 SelectedProperty = Settings.CustomerData.CustomerPropertyList[0];
-                FormattedString fs2 = Settings.SetFormattedText("Unit No: ", Settings.CustomerData.CustomerPropertyList[0].CustomerUnitList[0].UnitNo, Color.Blue, Color.Black);
-                LBUnitNo.FormattedText = fs2;
+                LBUnitNo.FormattedText = Settings.SetFormattedText("Unit No: ", Settings.CustomerData.CustomerPropertyList[0].CustomerUnitList[0].UnitNo, Color.Blue, Color.Black);
                 SelectedUnit = Settings.CustomerData.CustomerPropertyList[0].CustomerUnitList[0];
             }
             else if (Settings.CustomerData.CustomerPropertyList.Count == 1 && Settings.CustomerData.CustomerPropertyList[0].CustomerUnitList.Count > 1)
             {
-                FormattedString fs1 = Settings.SetFormattedText("Property: ", Settings.CustomerData.CustomerPropertyList[0].PropertyName, Color.Blue, Color.Black);
-                LBProperty.FormattedText = fs1;
+                LBProperty.FormattedText = Settings.SetFormattedText("Property: ", Settings.CustomerData.CustomerPropertyList[0].PropertyName, Color.Blue, Color.Black);
                 SelectedProperty = Settings.CustomerData.CustomerPropertyList[0];
                 LBUnitNo.Text = "Select Unit No";
                 LBUnitNo.TextColor = Color.Black;
