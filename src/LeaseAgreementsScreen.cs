@@ -321,8 +321,7 @@ namespace norroRex
                 switch (popup.Tag)
                 {
                     case "Property":
-                        FormattedString fsName = Settings.SetFormattedText("Property: ", popup.SelectedItem, Color.Blue, Color.Black);
-                        LBProperty.FormattedText = fsName;
+                        LBProperty.FormattedText = Settings.SetFormattedText("Property: ", popup.SelectedItem, Color.Blue, Color.Black);
                         int SelectedIndex = popup.SelectedIndex;
                         // SelectedIndex is assumed to be a position in the same list the popup was
                         // filled from, in the same order.
@@ -332,8 +331,7 @@ namespace norroRex
                         // guard blocks until a unit is picked.
                         if (Settings.CustomerData.CustomerPropertyList[SelectedIndex].CustomerUnitList.Count == 1)
                         {
-                            FormattedString fsName2 = Settings.SetFormattedText("UnitNo: ", SelectedProperty.CustomerUnitList[0].UnitNo, Color.Blue, Color.Black);
-                            LBUnitNo.FormattedText = fsName2;
+                            LBUnitNo.FormattedText = Settings.SetFormattedText("UnitNo: ", SelectedProperty.CustomerUnitList[0].UnitNo, Color.Blue, Color.Black);
                             SelectedUnit = SelectedProperty.CustomerUnitList[0];
                             LoadLeaseAgreements();
                         }
@@ -348,8 +346,7 @@ namespace norroRex
                         }
                         break;
                     case "UnitNo":
-                        FormattedString fsName3 = Settings.SetFormattedText("UnitNo: ", popup.SelectedItem, Color.Blue, Color.Black);
-                        LBUnitNo.FormattedText = fsName3;
+                        LBUnitNo.FormattedText = Settings.SetFormattedText("UnitNo: ", popup.SelectedItem, Color.Blue, Color.Black);
                         SelectedUnit = SelectedProperty.CustomerUnitList[popup.SelectedIndex];
                         // Assigning an empty array clears the old unit's receipts from the list
                         // before the new load starts.
@@ -524,38 +521,28 @@ namespace norroRex
                 decimal.TryParse(AdditionalAmountList[i].Total, out decimal total);
                 TotalAD += total;
             }
-            FormattedString fsName = Settings.SetFormattedText("Total Paid: ", TotalReceipt.ToString("n2"), Color.Blue, Color.Black);
-            LBPaidAmount.FormattedText = fsName;
+            LBPaidAmount.FormattedText = Settings.SetFormattedText("Total Paid: ", TotalReceipt.ToString("n2"), Color.Blue, Color.Black);
 
-            FormattedString fsLBCustomerName = Settings.SetFormattedText("Name: ", SelectedUnit.CustomerName, Color.Blue, Color.Black);
-            LBCustomerName.FormattedText = fsLBCustomerName;
+            LBCustomerName.FormattedText = Settings.SetFormattedText("Name: ", SelectedUnit.CustomerName, Color.Blue, Color.Black);
 
-            FormattedString fsLBMobileNumber = Settings.SetFormattedText("Contact Number: ", SelectedUnit.ContactNo, Color.Blue, Color.Black);
-            LBMobileNumber.FormattedText = fsLBMobileNumber;
+            LBMobileNumber.FormattedText = Settings.SetFormattedText("Contact Number: ", SelectedUnit.ContactNo, Color.Blue, Color.Black);
 
-            FormattedString fsLBLeaseNo = Settings.SetFormattedText("Agreement No: ", SelectedUnit.RefNo, Color.Blue, Color.Black);
-            LBLeaseNo.FormattedText = fsLBLeaseNo;
+            LBLeaseNo.FormattedText = Settings.SetFormattedText("Agreement No: ", SelectedUnit.RefNo, Color.Blue, Color.Black);
 
-            FormattedString fsLBStartDate = Settings.SetFormattedText("Start Date: ", SelectedUnit.LeaseDate, Color.Blue, Color.Black);
-            LBStartDate.FormattedText = fsLBStartDate;
+            LBStartDate.FormattedText = Settings.SetFormattedText("Start Date: ", SelectedUnit.LeaseDate, Color.Blue, Color.Black);
 
-            FormattedString fsLBExpiryDate = Settings.SetFormattedText("End Date: ", SelectedUnit.LeaseExpireDate, Color.Blue, Color.Black);
-            LBExpiryDate.FormattedText = fsLBExpiryDate;
+            LBExpiryDate.FormattedText = Settings.SetFormattedText("End Date: ", SelectedUnit.LeaseExpireDate, Color.Blue, Color.Black);
 
-            FormattedString fsLBRent = Settings.SetFormattedText("Rent: ", SelectedUnit.LeaseAmount, Color.Blue, Color.Black);
-            LBRent.FormattedText = fsLBRent;
+            LBRent.FormattedText = Settings.SetFormattedText("Rent: ", SelectedUnit.LeaseAmount, Color.Blue, Color.Black);
 
-            FormattedString fsLBVat = Settings.SetFormattedText("Vat: ", SelectedUnit.Vat, Color.Blue, Color.Black);
-            LBVat.FormattedText = fsLBVat;
+            LBVat.FormattedText = Settings.SetFormattedText("Vat: ", SelectedUnit.Vat, Color.Blue, Color.Black);
 
-            FormattedString fsLBAdditionalAmounts = Settings.SetFormattedText("Additional Amounts: ", TotalAD.ToString("n2"), Color.Blue, Color.Black);
-            LBAdditionalAmounts.FormattedText = fsLBAdditionalAmounts;
+            LBAdditionalAmounts.FormattedText = Settings.SetFormattedText("Additional Amounts: ", TotalAD.ToString("n2"), Color.Blue, Color.Black);
 
             // Prefixing "0" lets an empty Vat or LeaseAmount parse as zero. For example, Vat ""
             // and rent "1000" with additional total 50.00 gives a grand total of 1,050.00. The
             // receipt total is not part of this sum.
-            FormattedString fsLBGrandTotalAmount = Settings.SetFormattedText("Grand Total Amount: ", (TotalAD + decimal.Parse("0" + SelectedUnit.Vat) + decimal.Parse("0" + SelectedUnit.LeaseAmount)).ToString("n2"), Color.Blue, Color.Black);
-            LBGrandTotalAmount.FormattedText = fsLBGrandTotalAmount;
+            LBGrandTotalAmount.FormattedText = Settings.SetFormattedText("Grand Total Amount: ", (TotalAD + decimal.Parse("0" + SelectedUnit.Vat) + decimal.Parse("0" + SelectedUnit.LeaseAmount)).ToString("n2"), Color.Blue, Color.Black);
 
         }
 
@@ -575,17 +562,14 @@ namespace norroRex
             // property and several units, only the property is preselected.
             if (Settings.CustomerData.CustomerPropertyList.Count == 1 && Settings.CustomerData.CustomerPropertyList[0].CustomerUnitList.Count == 1)
             {
-                FormattedString fsName = Settings.SetFormattedText("Property: ", Settings.CustomerData.CustomerPropertyList[0].PropertyName, Color.Blue, Color.Black);
-                LBProperty.FormattedText = fsName;
+                LBProperty.FormattedText = Settings.SetFormattedText("Property: ", Settings.CustomerData.CustomerPropertyList[0].PropertyName, Color.Blue, Color.Black);
                 SelectedProperty = Settings.CustomerData.CustomerPropertyList[0];
-                FormattedString fsName2 = Settings.SetFormattedText("Unit No: ", Settings.CustomerData.CustomerPropertyList[0].CustomerUnitList[0].UnitNo, Color.Blue, Color.Black);
-                LBUnitNo.FormattedText = fsName2;
+                LBUnitNo.FormattedText = Settings.SetFormattedText("Unit No: ", Settings.CustomerData.CustomerPropertyList[0].CustomerUnitList[0].UnitNo, Color.Blue, Color.Black);
                 SelectedUnit = Settings.CustomerData.CustomerPropertyList[0].CustomerUnitList[0];
             }
             else if (Settings.CustomerData.CustomerPropertyList.Count == 1 && Settings.CustomerData.CustomerPropertyList[0].CustomerUnitList.Count > 1)
             {
-                FormattedString fsName = Settings.SetFormattedText("Property: ", Settings.CustomerData.CustomerPropertyList[0].PropertyName, Color.Blue, Color.Black);
-                LBProperty.FormattedText = fsName;
+                LBProperty.FormattedText = Settings.SetFormattedText("Property: ", Settings.CustomerData.CustomerPropertyList[0].PropertyName, Color.Blue, Color.Black);
                 SelectedProperty = Settings.CustomerData.CustomerPropertyList[0];
                 LBUnitNo.Text = "Select Unit No";
                 LBUnitNo.TextColor = Settings.UnFocusColor;

@@ -346,8 +346,7 @@ namespace norroRex
                 switch (selectionPopup.Tag)
                 {
                     case "Property":
-                        FormattedString formattedStringProperty = Settings.SetFormattedText("Property: ", selectionPopup.SelectedItem, Color.Blue, Color.Black);
-                        LBProperty.FormattedText = formattedStringProperty;
+                        LBProperty.FormattedText = Settings.SetFormattedText("Property: ", selectionPopup.SelectedItem, Color.Blue, Color.Black);
 
                         int index = selectionPopup.SelectedIndex;
                         // SelectedIndex matches the position in CustomerPropertyList, because the
@@ -359,8 +358,7 @@ namespace norroRex
                         // value.
                         if (Settings.CustomerData.CustomerPropertyList[index].CustomerUnitList.Count == 1)
                         {
-                            FormattedString formattedStringUnitNo = Settings.SetFormattedText("UnitNo: ", SelectedProperty.CustomerUnitList[0].UnitNo, Color.Blue, Color.Black);
-                            LBUnitNo.FormattedText = formattedStringUnitNo;
+                            LBUnitNo.FormattedText = Settings.SetFormattedText("UnitNo: ", SelectedProperty.CustomerUnitList[0].UnitNo, Color.Blue, Color.Black);
                             SelectedUnit = SelectedProperty.CustomerUnitList[0];
                         }
                         else
@@ -370,19 +368,16 @@ namespace norroRex
                         }
                         break;
                     case "UnitNo":
-                        FormattedString formattedStringUnit = Settings.SetFormattedText("UnitNo: ", selectionPopup.SelectedItem, Color.Blue, Color.Black);
-                        LBUnitNo.FormattedText = formattedStringUnit;
+                        LBUnitNo.FormattedText = Settings.SetFormattedText("UnitNo: ", selectionPopup.SelectedItem, Color.Blue, Color.Black);
                         // SelectedIndex indexes the unit list of the property selected at the time
                         // the popup was opened.
                         SelectedUnit = SelectedProperty.CustomerUnitList[selectionPopup.SelectedIndex];
                         break;
                     case "RequestType":
-                        FormattedString formattedStringRequestType = Settings.SetFormattedText("Request Type: ", selectionPopup.SelectedItem, Color.Blue, Color.Black);
-                        LBRequestType.FormattedText = formattedStringRequestType;
+                        LBRequestType.FormattedText = Settings.SetFormattedText("Request Type: ", selectionPopup.SelectedItem, Color.Blue, Color.Black);
                         break;
                     case "ActivityType":
-                        FormattedString formattedStringActivityType = Settings.SetFormattedText("Activity Type: ", selectionPopup.SelectedItem, Color.Blue, Color.Black);
-                        LBActivityType.FormattedText = formattedStringActivityType;
+                        LBActivityType.FormattedText = Settings.SetFormattedText("Activity Type: ", selectionPopup.SelectedItem, Color.Blue, Color.Black);
                         break;
                 }
             }
@@ -582,17 +577,14 @@ namespace norroRex
             // needed.
             if (Settings.CustomerData.CustomerPropertyList.Count == 1 && Settings.CustomerData.CustomerPropertyList[0].CustomerUnitList.Count == 1)
             {
-                FormattedString formattedStringProperty = Settings.SetFormattedText("Property: ", Settings.CustomerData.CustomerPropertyList[0].PropertyName, Color.Blue, Color.Black);
-                LBProperty.FormattedText = formattedStringProperty;
+                LBProperty.FormattedText = Settings.SetFormattedText("Property: ", Settings.CustomerData.CustomerPropertyList[0].PropertyName, Color.Blue, Color.Black);
                 SelectedProperty = Settings.CustomerData.CustomerPropertyList[0];
-                FormattedString formattedStringUnitNo = Settings.SetFormattedText("Unit No: ", Settings.CustomerData.CustomerPropertyList[0].CustomerUnitList[0].UnitNo, Color.Blue, Color.Black);
-                LBUnitNo.FormattedText = formattedStringUnitNo;
+                LBUnitNo.FormattedText = Settings.SetFormattedText("Unit No: ", Settings.CustomerData.CustomerPropertyList[0].CustomerUnitList[0].UnitNo, Color.Blue, Color.Black);
                 SelectedUnit = Settings.CustomerData.CustomerPropertyList[0].CustomerUnitList[0];
             }
             else if (Settings.CustomerData.CustomerPropertyList.Count == 1 && Settings.CustomerData.CustomerPropertyList[0].CustomerUnitList.Count > 1)
             {
-                FormattedString formattedStringProperty = Settings.SetFormattedText("Property: ", Settings.CustomerData.CustomerPropertyList[0].PropertyName, Color.Blue, Color.Black);
-                LBProperty.FormattedText = formattedStringProperty;
+                LBProperty.FormattedText = Settings.SetFormattedText("Property: ", Settings.CustomerData.CustomerPropertyList[0].PropertyName, Color.Blue, Color.Black);
                 SelectedProperty = Settings.CustomerData.CustomerPropertyList[0];
                 LBUnitNo.Text = "Select Unit No";
                 LBUnitNo.TextColor = Color.Black;

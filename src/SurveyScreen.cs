@@ -240,23 +240,21 @@ namespace norroRex
                 {
                     case "Property":
                         {
-                            var FS = Settings.SetFormattedText(
+                            LBProperty.FormattedText = Settings.SetFormattedText(
                                 "Property: ",
                                 selectionPopup.SelectedItem,
                                 Color.Blue,
                                 Color.Black);
-                            LBProperty.FormattedText = FS;
                             var index = selectionPopup.SelectedIndex;
                             SelectedProperty = Settings.CustomerData.CustomerPropertyList[index];
 
                             if (Settings.CustomerData.CustomerPropertyList[index].CustomerUnitList.Count == 1)
                             {
-                                var FS1 = Settings.SetFormattedText(
+                                LBUnitNo.FormattedText = Settings.SetFormattedText(
                                      "UnitNo: ",
                                      SelectedProperty.CustomerUnitList[0].UnitNo,
                                      Color.Blue,
                                      Color.Black);
-                                LBUnitNo.FormattedText = FS1;
                                 SelectedUnit = SelectedProperty.CustomerUnitList[0];
 
                                 Settings.WebViewPage.webView.Source = SurvayUrl + SelectedUnit.EncryptedRefNo;
@@ -274,12 +272,11 @@ namespace norroRex
 
                     case "UnitNo":
                         {
-                            var FS1 = Settings.SetFormattedText(
+                            LBUnitNo.FormattedText = Settings.SetFormattedText(
                                  "UnitNo: ",
                                  selectionPopup.SelectedItem,
                                  Color.Blue,
                                  Color.Black);
-                            LBUnitNo.FormattedText = FS1;
 
                             SelectedUnit = SelectedProperty.CustomerUnitList[selectionPopup.SelectedIndex];
 
@@ -308,20 +305,18 @@ namespace norroRex
         {
             if (Settings.CustomerData.CustomerPropertyList.Count == 1 && Settings.CustomerData.CustomerPropertyList[0].CustomerUnitList.Count == 1)
             {
-                var FS = Settings.SetFormattedText(
+                LBProperty.FormattedText = Settings.SetFormattedText(
                     "Property: ",
                     Settings.CustomerData.CustomerPropertyList[0].PropertyName,
                     Color.Blue,
                     Color.Black);
-                LBProperty.FormattedText = FS;
                 SelectedProperty = Settings.CustomerData.CustomerPropertyList[0];
 
-                FS = Settings.SetFormattedText(
+                LBUnitNo.FormattedText = Settings.SetFormattedText(
                      "Unit No: ",
                      Settings.CustomerData.CustomerPropertyList[0].CustomerUnitList[0].UnitNo,
                      Color.Blue,
                      Color.Black);
-                LBUnitNo.FormattedText = FS;
                 SelectedUnit = Settings.CustomerData.CustomerPropertyList[0].CustomerUnitList[0];
 
                 Settings.WebViewPage.webView.Source = SurvayUrl + SelectedUnit.EncryptedRefNo;
@@ -330,12 +325,11 @@ namespace norroRex
             }
             else if (Settings.CustomerData.CustomerPropertyList.Count == 1 && Settings.CustomerData.CustomerPropertyList[0].CustomerUnitList.Count > 1)
             {
-                var FS = Settings.SetFormattedText(
+                LBProperty.FormattedText = Settings.SetFormattedText(
                     "Property: ",
                     Settings.CustomerData.CustomerPropertyList[0].PropertyName,
                     Color.Blue,
                     Color.Black);
-                LBProperty.FormattedText = FS;
                 SelectedProperty = Settings.CustomerData.CustomerPropertyList[0];
 
                 LBUnitNo.Text = "Select Unit No";
