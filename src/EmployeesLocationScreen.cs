@@ -319,9 +319,7 @@ namespace norroRex
                     // Keeps the position in the full array, so a tap on a filtered row still finds
                     // the right employee.
                     int index = i;
-                    FormattedString fs = Settings.SetFormattedText("Name: ", EmployeesLocationList[i].FullName, Color.Blue, Color.Black);
-                    FormattedString fs2 = Settings.SetFormattedText("Updated On: ", EmployeesLocationList[i].ModifiedOn, Color.Blue, Color.Black);
-                    EmployeesLocationViewItemList.Add(new EmployeesLocationViewItem { UpdateTime = fs2, FullName = fs, Index = index });
+                    EmployeesLocationViewItemList.Add(new EmployeesLocationViewItem { UpdateTime = Settings.SetFormattedText("Updated On: ", EmployeesLocationList[i].ModifiedOn, Color.Blue, Color.Black), FullName = Settings.SetFormattedText("Name: ", EmployeesLocationList[i].FullName, Color.Blue, Color.Black), Index = index });
                 }
             }
 
