@@ -73,18 +73,18 @@ namespace norroRex
             ImgBack.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => { home.SendBackButtonPressed(); }) });
             MenuBar.Children.Add(ImgBack, new Point(5, 5));
 
-            var TopSS = 20.0;
+            var y = 20.0;
             LBEmail = new CustomLabel { WidthRequest = left, HeightRequest = top * 2, TextColor = Color.Black, FontSize = Settings.FontSize };
-            Container.Children.Add(LBEmail, new Point(10, TopSS));
-            TopSS += top * 2;
+            Container.Children.Add(LBEmail, new Point(10, y));
+            y += top * 2;
             ECode = new Entry { WidthRequest = left, HeightRequest = top, TextColor = Color.Black, FontSize = Settings.FontSize, Placeholder = "Code", Text = "", Keyboard = Keyboard.Numeric, BackgroundColor = Color.White };
-            Container.Children.Add(ECode, new Point(10, TopSS));
-            TopSS += top;
+            Container.Children.Add(ECode, new Point(10, y));
+            y += top;
             BTContinue = new Button { WidthRequest = left, HeightRequest = top, TextColor = Color.White, BackgroundColor = Settings.AppColor, FontSize = Settings.FontSize, Text = "Continue", FontAttributes = FontAttributes.Bold };
             BTContinue.Clicked += BTContinue_Clicked;
-            Container.Children.Add(BTContinue, new Point(10, TopSS));
+            Container.Children.Add(BTContinue, new Point(10, y));
             AILoading = new ActivityIndicator { Color = Color.Blue, IsRunning = true, IsVisible = false, WidthRequest = w };
-            Container.Children.Add(AILoading, new Point(0, TopSS + top));
+            Container.Children.Add(AILoading, new Point(0, y + top));
         }
 
         private async void BTContinue_Clicked(object sender, EventArgs e)
@@ -100,9 +100,9 @@ namespace norroRex
             AILoading.IsVisible = true;
             try
             {
-                var JSonSer = JsonConvert.SerializeObject(new CheckCode { AppKey = Settings.AppKey, RecordId = RecordId, Code = ECode.Text, BaseDBName = Settings.cash.BaseDBName, DBName = Settings.cash.DBName });
-                var value = new FormUrlEncodedContent(new List<KeyValuePair<string, string>> { new KeyValuePair<string, string>("Content", JSonSer) });
-                HttpResponseMessage response = await Settings.httpClient.PostAsync(new Uri(Settings.cash.WebServiceUrl + "/CheckCode"), value);
+                var content = JsonConvert.SerializeObject(new CheckCode { AppKey = Settings.AppKey, RecordId = RecordId, Code = ECode.Text, BaseDBName = Settings.cash.BaseDBName, DBName = Settings.cash.DBName });
+                var httpContent = new FormUrlEncodedContent(new List<KeyValuePair<string, string>> { new KeyValuePair<string, string>("Content", content) });
+                HttpResponseMessage response = await Settings.httpClient.PostAsync(new Uri(Settings.cash.WebServiceUrl + "/CheckCode"), httpContent);
                 response.EnsureSuccessStatusCode();
                 var json = Settings.GetJson(await response.Content.ReadAsStringAsync());
                 if (json == "true")

@@ -68,18 +68,18 @@ namespace norroRex
             ImgBack.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(() => { home.SendBackButtonPressed(); }) });
             MenuBar.Children.Add(ImgBack, new Point(5, 5));
 
-            var TopSS = 20.0;
+            var y = 20.0;
             EPassword = new Entry { WidthRequest = left, HeightRequest = top, TextColor = Color.Black, FontSize = Settings.FontSize, Placeholder = "New Password", Text = "", IsPassword = true, BackgroundColor = Color.White };
-            Container.Children.Add(EPassword, new Point(10, TopSS));
-            TopSS += top;
+            Container.Children.Add(EPassword, new Point(10, y));
+            y += top;
             ERepeatPassword = new Entry { WidthRequest = left, HeightRequest = top, TextColor = Color.Black, FontSize = Settings.FontSize, Placeholder = "Repeat Password", Text = "", IsPassword = true, BackgroundColor = Color.White };
-            Container.Children.Add(ERepeatPassword, new Point(10, TopSS));
-            TopSS += top;
+            Container.Children.Add(ERepeatPassword, new Point(10, y));
+            y += top;
             BTSave = new Button { WidthRequest = left, HeightRequest = top, TextColor = Color.White, BackgroundColor = Settings.AppColor, FontSize = Settings.FontSize, Text = "Save", FontAttributes = FontAttributes.Bold };
             BTSave.Clicked += BTSave_Clicked;
-            Container.Children.Add(BTSave, new Point(10, TopSS));
+            Container.Children.Add(BTSave, new Point(10, y));
             AILoading = new ActivityIndicator { Color = Color.Blue, IsRunning = true, IsVisible = false, WidthRequest = w };
-            Container.Children.Add(AILoading, new Point(0, TopSS + top));
+            Container.Children.Add(AILoading, new Point(0, y + top));
         }
 
         private async void BTSave_Clicked(object sender, EventArgs e)
@@ -94,9 +94,9 @@ namespace norroRex
                 AILoading.IsVisible = true;
                 try
                 {
-                    var JSonSer = JsonConvert.SerializeObject(new ResetPasswordRequest { AppKey = Settings.AppKey, RecordId = RecordId, Password = EPassword.Text, BaseDBName = Settings.cash.BaseDBName, DBName = Settings.cash.DBName });
-                    var value = new FormUrlEncodedContent(new List<KeyValuePair<string, string>> { new KeyValuePair<string, string>("Content", JSonSer) });
-                    HttpResponseMessage response = await Settings.httpClient.PostAsync(new Uri(Settings.cash.WebServiceUrl + "/ResetPassword"), value);
+                    var content = JsonConvert.SerializeObject(new ResetPasswordRequest { AppKey = Settings.AppKey, RecordId = RecordId, Password = EPassword.Text, BaseDBName = Settings.cash.BaseDBName, DBName = Settings.cash.DBName });
+                    var httpContent = new FormUrlEncodedContent(new List<KeyValuePair<string, string>> { new KeyValuePair<string, string>("Content", content) });
+                    HttpResponseMessage response = await Settings.httpClient.PostAsync(new Uri(Settings.cash.WebServiceUrl + "/ResetPassword"), httpContent);
                     response.EnsureSuccessStatusCode();
                     var json = Settings.GetJson(await response.Content.ReadAsStringAsync());
                     if (json == "true")

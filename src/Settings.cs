@@ -523,11 +523,11 @@ namespace norroRex
                 }
             }
         }
-        public static async Task<bool> UploadImagePartAsync(SendUpdateRequest MyObject)
+        public static async Task<bool> UploadImagePartAsync(SendUpdateRequest requestPart)
         {
             try
             {
-                var data = JsonConvert.SerializeObject(MyObject);
+                var data = JsonConvert.SerializeObject(requestPart);
                 var content = new List<KeyValuePair<string, string>>() { new KeyValuePair<string, string>("Content", data) };
 
                 HttpResponseMessage response_ = await httpClient.PostAsync(new System.Uri(Settings.cash.WebServiceUrl + "/SendUpdateRequest"), new FormUrlEncodedContent(content));
