@@ -210,9 +210,9 @@ namespace norroRex
                 Text = "Cancel",
                 FontAttributes = FontAttributes.Bold
             };
-            // Each button is fieldWidth / 2 - 1 wide, so with the 2-unit gap the pair spans exactly
-            // fieldWidth. With w = 360: fieldWidth = 340, each button is 169, Cancel starts at 181 and ends
-            // at 350.
+            // Each button is fieldWidth / 2 - 1 wide, so with the 2-unit gap the pair spans
+            // exactly fieldWidth. With w = 360: fieldWidth = 340, each button is 169, Cancel starts
+            // at 181 and ends at 350.
             BTCancelLocation = new Point(10 + (BTCancel.WidthRequest) + 2, y);
             Container.Children.Add(BTCancel, BTCancelLocation);
 
